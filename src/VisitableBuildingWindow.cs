@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Base type for building windows; it declares no members.
+/// </summary>
+public abstract class VisitableBuildingWindow : MonoBehaviour
+{
+}
