@@ -233,6 +233,7 @@ namespace Shared.PlayFab
             yield return Server.Server.IGetPossessions();
             // Other code waits on this flag; it becomes true only once possessions have loaded.
             ReadyToPlay = true;
+            LoadMap();
         }
 
         /// <summary>

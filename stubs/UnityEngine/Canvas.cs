@@ -1,0 +1,71 @@
+// Stand-in for UnityEngine's canvas types: Canvas (render mode, scale factor, sorting), CanvasGroup and
+// RenderMode. A root canvas that is not in world space keeps its RectTransform the size of the screen in
+// its own units (screen size / scaleFactor, scaled by scaleFactor and centred on the screen's pixels), as
+// Unity's overlay canvas does; a screen-space-camera canvas is placed the same way. Nothing is drawn.
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
+        private float m_ScaleFactor = 1f;
+
+        public int sortingOrder;
+        public bool overrideSorting;
+        public bool pixelPerfect;
+        public float planeDistance = 100f;
+        public string sortingLayerName = "Default";
+        public float referencePixelsPerUnit = 100f;
+        public Camera worldCamera;
+
+        public RenderMode renderMode
+        {
+            get => m_RenderMode;
+            set { m_RenderMode = value; UpdateRect(); }
+        }
+
+        public float scaleFactor
+        {
+            get => m_ScaleFactor;
+            set { m_ScaleFactor = value > 0f ? value : 0.0001f; UpdateRect(); }
+        }
+
+        public bool isRootCanvas => transform == null || transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (var t = transform?.parent; t != null; t = t.parent)
+                    if (t.gameObject.GetComponent<Canvas>() is Canvas c) root = c;
+                return root;
+            }
+        }
+
+        /// <summary>Sizes a root screen-space canvas to the screen, as Unity does every frame.</summary>
+        internal void UpdateRect()
+        {
+            if (m_gameObject == null || m_RenderMode == RenderMode.WorldSpace || !isRootCanvas) return;
+            if (!(transform is RectTransform rt)) rt = m_gameObject.MakeRect();
+            float w = Screen.width, h = Screen.height, s = m_ScaleFactor;
+            rt.anchorMin = Vector2.zero;
+            rt.anchorMax = Vector2.zero;
+            rt.pivot = new Vector2(0.5f, 0.5f);
+            rt.sizeDelta = new Vector2(w / s, h / s);
+            rt.localScale = new Vector3(s, s, s);
+            rt.localRotation = Quaternion.identity;
+            rt.localPosition = new Vector3(w / 2f, h / 2f, 0f);
+        }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+        public bool interactable = true;
+        public bool blocksRaycasts = true;
+        public bool ignoreParentGroups;
+    }
+}

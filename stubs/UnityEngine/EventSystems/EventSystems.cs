@@ -1,0 +1,165 @@
+// Stand-in for UnityEngine.EventSystems: UIBehaviour, the event data (BaseEventData, PointerEventData),
+// EventSystem (current, selection), the pointer and drag handler interfaces, and ExecuteEvents, with which
+// the Host program delivers pointer events to the handlers of an object and its parents, as Unity's input
+// module does. There is no input module or raycaster: the Host names the object it taps or drags.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() => isActiveAndEnabled;
+        public bool IsDestroyed() => !this;
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+
+    public abstract class AbstractEventData
+    {
+        protected bool m_Used;
+        public virtual bool used => m_Used;
+        public virtual void Use() => m_Used = true;
+        public virtual void Reset() => m_Used = false;
+    }
+
+    public class BaseEventData : AbstractEventData
+    {
+        private readonly EventSystem m_EventSystem;
+
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+
+        public GameObject selectedObject
+        {
+            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
+            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
+        }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public int pointerId { get; set; } = -1;
+        public InputButton button { get; set; } = InputButton.Left;
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public Vector2 scrollDelta { get; set; }
+        public int clickCount { get; set; }
+        public float clickTime { get; set; }
+        public bool eligibleForClick { get; set; }
+        public bool dragging { get; set; }
+        public bool useDragThreshold { get; set; } = true;
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public GameObject rawPointerPress { get; set; }
+        public GameObject pointerDrag { get; set; }
+
+        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
+
+        public override string ToString() => $"pointer {pointerId} {button} at {position} delta {delta} press {pointerPress?.name} drag {pointerDrag?.name}";
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        private static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+        private GameObject m_CurrentSelected;
+
+        public GameObject firstSelectedGameObject;
+        public bool sendNavigationEvents = true;
+        public int pixelDragThreshold = 10;
+
+        /// <summary>The first enabled event system, as in Unity.</summary>
+        public static EventSystem current
+        {
+            get => s_Systems.Count > 0 ? s_Systems[0] : null;
+            set
+            {
+                if (value == null || !s_Systems.Remove(value)) return;
+                s_Systems.Insert(0, value);
+            }
+        }
+
+        public GameObject currentSelectedGameObject => m_CurrentSelected;
+        public bool alreadySelecting { get; private set; }
+
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, null);
+
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (alreadySelecting) return;
+            alreadySelecting = true;
+            m_CurrentSelected = selected;
+            alreadySelecting = false;
+        }
+
+        protected virtual void OnEnable()
+        {
+            s_Systems.Add(this);
+            if (m_CurrentSelected == null && firstSelectedGameObject != null) m_CurrentSelected = firstSelectedGameObject;
+        }
+
+        protected virtual void OnDisable() => s_Systems.Remove(this);
+    }
+
+    /// <summary>Delivers events to the handlers on objects, as Unity's input modules do.</summary>
+    public static class ExecuteEvents
+    {
+        public static Action<IPointerClickHandler, BaseEventData> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
+        public static Action<IPointerDownHandler, BaseEventData> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
+        public static Action<IPointerUpHandler, BaseEventData> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
+        public static Action<IBeginDragHandler, BaseEventData> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
+        public static Action<IDragHandler, BaseEventData> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
+        public static Action<IEndDragHandler, BaseEventData> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
+
+        public static T ValidateEventData<T>(BaseEventData data) where T : class
+            => data as T ?? throw new ArgumentException($"Invalid type: {data?.GetType()} passed to event expecting {typeof(T)}");
+
+        /// <summary>The components of target that take the event: those implementing T, enabled if they are Behaviours; none on an inactive object.</summary>
+        private static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
+        {
+            if (target == null || !target.activeInHierarchy) return new List<T>();
+            return target.GetComponents<Component>().Where(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)).Cast<T>().ToList();
+        }
+
+        /// <summary>Calls functor on every handler of T on target; true if there was any. A handler's exception is logged.</summary>
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, Action<T, BaseEventData> functor) where T : IEventSystemHandler
+        {
+            var handlers = Handlers<T>(target);
+            foreach (var handler in handlers)
+            {
+                try { functor(handler, eventData); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+            return handlers.Count > 0;
+        }
+
+        /// <summary>Executes on the nearest object from root up through its parents that handles T; returns that object, or null.</summary>
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, Action<T, BaseEventData> functor) where T : IEventSystemHandler
+        {
+            for (var t = root != null ? root.transform : null; t != null; t = t.parent)
+                if (Execute(t.gameObject, eventData, functor)) return t.gameObject;
+            return null;
+        }
+
+        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler => Handlers<T>(go).Count > 0;
+
+        /// <summary>The nearest object from root up through its parents that would take an event of T.</summary>
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (var t = root != null ? root.transform : null; t != null; t = t.parent)
+                if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
+            return null;
+        }
+    }
+}

@@ -1,0 +1,51 @@
+// Runs the Host program as a player would: a script of commands, its own state files, its own server.
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Game.Tests
+{
+    public sealed class HostRun : IDisposable
+    {
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+        public HostRun()
+        {
+            Directory.CreateDirectory(Dir);
+        }
+
+        public string ServerState => Path.Combine(Dir, "server.json");
+        public string PlayFabState => Path.Combine(Dir, "playfab.json");
+        public string PlayerPrefs => Path.Combine(Dir, "playerprefs.json");
+
+        /// <summary>Runs the commands (one per line) and answers all that the program printed.</summary>
+        public string Run(params string[] commands)
+        {
+            string script = Path.Combine(Dir, "commands.txt");
+            File.WriteAllLines(script, commands);
+            var start = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = Dir,
+            };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            start.ArgumentList.Add(script);
+            start.Environment.Remove("GAME_SERVER_URL");
+            start.Environment["GAME_SERVER_STATE_PATH"] = ServerState;
+            start.Environment["PLAYFAB_STATE_PATH"] = PlayFabState;
+            start.Environment["PLAYERPREFS_PATH"] = PlayerPrefs;
+            start.Environment["TZ"] = "UTC";
+            using var process = Process.Start(start);
+            var errors = process.StandardError.ReadToEndAsync();
+            string output = process.StandardOutput.ReadToEnd();
+            if (!process.WaitForExit(120_000)) process.Kill();
+            return output + errors.Result;
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+}
