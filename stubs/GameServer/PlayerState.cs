@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
@@ -18,11 +17,49 @@ namespace GameServer
         [JsonProperty("diamonds")] public int Diamonds;
         [JsonProperty("buildings")] public List<Building> Buildings = new List<Building>();
         [JsonProperty("constructionSites")] public List<ConstructionSite> ConstructionSites = new List<ConstructionSite>();
-        [JsonProperty("cars")] public List<JObject> Cars = new List<JObject>();
-        [JsonProperty("lootboxes")] public List<JObject> Lootboxes = new List<JObject>();
+        [JsonProperty("cars")] public List<Car> Cars = new List<Car>();
+        /// <summary>The id of the car that defends the player's loot; null when none is chosen.</summary>
+        [JsonProperty("defendingCar")] public string DefendingCar;
+        [JsonProperty("lootboxes")] public List<Lootbox> Lootboxes = new List<Lootbox>();
+        [JsonProperty("technologies")] public List<Technology> Technologies = new List<Technology>();
+        /// <summary>The mission the player has a car in; null when there is none.</summary>
+        [JsonProperty("activeMission")] public Mission ActiveMission;
+        /// <summary>What the player has allowed or refused, by the name of the permission ("PushNotifications").</summary>
+        [JsonProperty("permissions")] public Dictionary<string, bool> Permissions = new Dictionary<string, bool>();
         [JsonProperty("tutorialProgress")] public TutorialProgress TutorialProgress = new TutorialProgress();
         [JsonProperty("usedOffers")] public int UsedOffers;
         [JsonProperty("seenOffers")] public int SeenOffers;
+
+        /// <summary>
+        /// Applies what finished by now: a construction site becomes a level 1 building, a
+        /// building upgrade adds its level, a car upgrade adds its star.
+        /// </summary>
+        public void Settle(DateTime now)
+        {
+            foreach (var site in ConstructionSites.FindAll(s => s.FinishTime <= now))
+            {
+                ConstructionSites.Remove(site);
+                Buildings.Add(site.ToBuilding());
+            }
+            foreach (var building in Buildings)
+            {
+                if (building.UpgradeFinishTime != null && building.UpgradeFinishTime <= now)
+                {
+                    building.Level++;
+                    building.UpgradeFinishTime = null;
+                }
+            }
+            foreach (var car in Cars)
+            {
+                if (car.UpgradeFinishTime != null && car.UpgradeFinishTime <= now)
+                {
+                    car.Stars++;
+                    car.UpgradeFinishTime = null;
+                }
+            }
+        }
+
+        public static string NewId() => Guid.NewGuid().ToString("N");
     }
 
     public class Position
@@ -49,6 +86,74 @@ namespace GameServer
         [JsonProperty("TypeId")] public string TypeId;
         [JsonProperty("Position")] public Position Position = new Position();
         [JsonProperty("FinishTime")] public DateTime FinishTime;
+
+        /// <summary>The level 1 building the site turns into, with an id of its own.</summary>
+        public Building ToBuilding() => new Building
+        {
+            Id = PlayerState.NewId(),
+            TypeId = TypeId,
+            Level = 1,
+            Position = Position,
+        };
+    }
+
+    /// <summary>A car: Model is a model id, Rarity the index of its rarity (Common 0 .. Legendary 4).</summary>
+    public class Car
+    {
+        [JsonProperty("_id")] public string Id;
+        [JsonProperty("Model")] public string Model;
+        [JsonProperty("Rarity")] public int Rarity;
+        [JsonProperty("Stars")] public int Stars = 1;
+        /// <summary>Durability segments (0 to 4) at RepairStarted; one comes back per repair time of its rarity after that.</summary>
+        [JsonProperty("Durability")] public int Durability = 4;
+        /// <summary>Null while the car is undamaged.</summary>
+        [JsonProperty("RepairStarted")] public DateTime? RepairStarted;
+        [JsonProperty("UpgradeFinishTime")] public DateTime? UpgradeFinishTime;
+    }
+
+    /// <summary>An unopened lootbox; TypeId is the _id of one of the game data's LootboxTypes.</summary>
+    public class Lootbox
+    {
+        [JsonProperty("_id")] public string Id;
+        [JsonProperty("TypeId")] public string TypeId;
+    }
+
+    /// <summary>A researched technology; Type is Engine, Gearbox, Suspension, Chassis or Tires.</summary>
+    public class Technology
+    {
+        [JsonProperty("_id")] public string Id;
+        [JsonProperty("Type")] public string Type;
+        [JsonProperty("Level")] public int Level;
+        [JsonProperty("RequiredLabLevel")] public int RequiredLabLevel;
+        [JsonProperty("Bonus")] public double Bonus;
+    }
+
+    /// <summary>A mission event as one player sees it: Car is the player's car in it, or null.</summary>
+    public class Mission
+    {
+        [JsonProperty("_id")] public string Id;
+        [JsonProperty("Name")] public string Name;
+        [JsonProperty("Surface")] public string Surface;
+        [JsonProperty("Standing")] public int Standing;
+        [JsonProperty("StartTime")] public DateTime StartTime;
+        [JsonProperty("EndTime")] public DateTime EndTime;
+        [JsonProperty("Car")] public Car Car;
+        [JsonProperty("Rewards")] public List<MissionReward> Rewards = new List<MissionReward>();
+    }
+
+    /// <summary>The reward for the standings MinStanding to MaxStanding.</summary>
+    public class MissionReward
+    {
+        [JsonProperty("MinStanding")] public int MinStanding;
+        [JsonProperty("MaxStanding")] public int MaxStanding;
+        [JsonProperty("Rewards")] public List<MissionRewardPiece> Rewards = new List<MissionRewardPiece>();
+    }
+
+    /// <summary>Type is Coins, Gold, MetalChest, Diamonds, CommonCrate, SilverCrate or GoldenCrate.</summary>
+    public class MissionRewardPiece
+    {
+        [JsonProperty("Type")] public string Type;
+        [JsonProperty("Amount")] public int Amount;
     }
 
     public class TutorialProgress

@@ -48,7 +48,7 @@ namespace GameServer
         /// <summary>Routes keyed by "METHOD path" (path without leading slash).</summary>
         public readonly Dictionary<string, Func<RequestContext, object>> Routes;
         /// <summary>Routes that need no known player.</summary>
-        public readonly HashSet<string> OpenRoutes = new HashSet<string> { "POST register" };
+        public readonly HashSet<string> OpenRoutes = new HashSet<string> { "POST register", "GET game-data" };
 
         public string Url { get; private set; }
 
@@ -70,7 +70,16 @@ namespace GameServer
             Routes = new Dictionary<string, Func<RequestContext, object>>
             {
                 ["POST register"] = Register,
-                ["GET possessions"] = c => c.Player,
+                ["GET game-data"] = GameData,
+                ["GET possessions"] = Possessions,
+                ["GET buildings"] = c => new { buildings = c.Player.Buildings, constructionSites = c.Player.ConstructionSites },
+                ["POST buildings/build"] = Build,
+                ["POST buildings/rush-build"] = RushBuild,
+                ["POST buildings/cancel-build"] = CancelBuild,
+                ["POST buildings/upgrade"] = Upgrade,
+                ["POST buildings/rush-upgrade"] = RushUpgrade,
+                ["POST buildings/cancel-upgrade"] = CancelUpgrade,
+                ["POST buildings/upgrade-seen"] = UpgradeSeen,
             };
         }
 
@@ -178,6 +187,7 @@ namespace GameServer
                 Players.TryGetValue(c.PlayerId, out c.Player);
                 if (c.Player == null && !OpenRoutes.Contains(route))
                     throw new ServerError(401, "unknown player " + c.PlayerId);
+                c.Player?.Settle(DateTime.UtcNow);
                 object answer = handler(c);
                 // Serialize inside the lock so the answer is a snapshot of the state.
                 JToken token = answer == null ? null : JToken.FromObject(answer, Json);
@@ -200,6 +210,161 @@ namespace GameServer
             Players[c.PlayerId] = state;
             c.Player = state;
             return state;
+        }
+
+        /// <summary>The static data the game loads at the start: title data, buildings, car models and lootbox types.</summary>
+        object GameData(RequestContext c) => new JObject
+        {
+            ["TitleData"] = Data["TitleData"],
+            ["Buildings"] = Data["Buildings"],
+            ["Models"] = Data["Models"],
+            ["LootboxTypes"] = Data["LootboxTypes"],
+        };
+
+        /// <summary>The player's whole state, and the server's clock.</summary>
+        object Possessions(RequestContext c)
+        {
+            var possessions = JObject.FromObject(c.Player, Json);
+            possessions["serverTime"] = DateTime.UtcNow;
+            return possessions;
+        }
+
+        // ---- buildings ----
+
+        /// <summary>The game data of the building type with this id (its ID field).</summary>
+        JObject BuildingType(string typeId)
+        {
+            foreach (var type in ((JObject)Data["Buildings"]).Properties())
+                if ((string)type.Value["ID"] == typeId) return (JObject)type.Value;
+            throw new ServerError(400, "no building type " + typeId);
+        }
+
+        /// <summary>The player's building of this type, or null.</summary>
+        static Building BuildingOf(PlayerState player, JObject type) =>
+            player.Buildings.Find(b => b.TypeId == (string)type["ID"]);
+
+        /// <summary>The player's building with this id.</summary>
+        static Building OwnBuilding(PlayerState player, JToken id) =>
+            player.Buildings.Find(b => b.Id == (string)id) ?? throw new ServerError(400, "no building " + id);
+
+        static void Charge(PlayerState player, int coins, int metal, int diamonds)
+        {
+            if (player.Coins < coins) throw new ServerError(400, "not enough coins");
+            if (player.Metal < metal) throw new ServerError(400, "not enough metal");
+            if (player.Diamonds < diamonds) throw new ServerError(400, "not enough diamonds");
+            player.Coins -= coins;
+            player.Metal -= metal;
+            player.Diamonds -= diamonds;
+        }
+
+        /// <summary>Only one construction or upgrade runs at a time.</summary>
+        static void CheckNothingUnderWay(PlayerState player)
+        {
+            if (player.ConstructionSites.Count > 0 || player.Buildings.Exists(b => b.UpgradeFinishTime != null))
+                throw new ServerError(400, "another construction or upgrade is under way");
+        }
+
+        /// <summary>The coins and metal of upgrading a building from its level: both grow by CostMultiplier per level, metal only from MetalStartLevel.</summary>
+        static (int coins, int metal) UpgradeCost(JObject type, int level)
+        {
+            double multiplier = Math.Pow((double)type["CostMultiplier"], level);
+            int coins = (int)Math.Round((int)type["BaseCoinCost"] * multiplier);
+            int metal = level + 1 < (int)type["MetalStartLevel"] ? 0 : (int)Math.Round((int)type["BaseMetalCost"] * multiplier);
+            return (coins, metal);
+        }
+
+        /// <summary>Seconds an upgrade takes: its cost over "Time divisor", shortened by the construction yard.</summary>
+        int UpgradeTime(PlayerState player, int cost)
+        {
+            double time = cost / (double)Data["TitleData"]["Buildings"]["Time divisor"];
+            var yard = BuildingOf(player, (JObject)Data["Buildings"]["ConstructionYard"]);
+            if (yard != null)
+                time *= Math.Pow((double)Data["Buildings"]["ConstructionYard"]["BuildTimeMultiplier"], yard.Level);
+            return (int)Math.Round(time);
+        }
+
+        /// <summary>Body {position:{x,y,z}, type}: charges the build cost and places a site that finishes after BuildTime.</summary>
+        object Build(RequestContext c)
+        {
+            var type = BuildingType((string)c.Body["type"]);
+            if (BuildingOf(c.Player, type) != null) throw new ServerError(400, "already built: " + type["ID"]);
+            CheckNothingUnderWay(c.Player);
+            var headquarters = BuildingOf(c.Player, (JObject)Data["Buildings"]["Headquarters"]);
+            if ((headquarters?.Level ?? 0) < (int)type["RequiredHQLevel"])
+                throw new ServerError(400, "headquarters level too low for " + type["ID"]);
+
+            int coins = (int?)type["BuildCost"] ?? (int)type["BaseCoinCost"];
+            int metal = (int)type["MetalStartLevel"] > 1 ? 0 : (int)type["BaseMetalCost"];
+            Charge(c.Player, coins, metal, 0);
+
+            var site = new ConstructionSite
+            {
+                Id = PlayerState.NewId(),
+                TypeId = (string)type["ID"],
+                Position = Read<Position>(c.Body["position"]) ?? new Position(),
+                FinishTime = DateTime.UtcNow.AddSeconds((int)type["BuildTime"]),
+            };
+            c.Player.ConstructionSites.Add(site);
+            return site;
+        }
+
+        /// <summary>Body {diamonds}: finishes the player's construction site now.</summary>
+        object RushBuild(RequestContext c)
+        {
+            if (c.Player.ConstructionSites.Count == 0) throw new ServerError(400, "no construction site");
+            Charge(c.Player, 0, 0, (int)c.Body["diamonds"]);
+            var site = c.Player.ConstructionSites[0];
+            c.Player.ConstructionSites.Remove(site);
+            var building = site.ToBuilding();
+            c.Player.Buildings.Add(building);
+            return building;
+        }
+
+        /// <summary>Gives up the player's construction site, without a refund.</summary>
+        object CancelBuild(RequestContext c)
+        {
+            if (c.Player.ConstructionSites.Count == 0) throw new ServerError(400, "no construction site");
+            c.Player.ConstructionSites.Clear();
+            return new JObject();
+        }
+
+        /// <summary>Body {id}: charges the upgrade cost at the building's level and sets its finish time.</summary>
+        object Upgrade(RequestContext c)
+        {
+            var building = OwnBuilding(c.Player, c.Body["id"]);
+            CheckNothingUnderWay(c.Player);
+            var (coins, metal) = UpgradeCost(BuildingType(building.TypeId), building.Level);
+            Charge(c.Player, coins, metal, 0);
+            building.UpgradeFinishTime = DateTime.UtcNow.AddSeconds(UpgradeTime(c.Player, coins + metal));
+            return building;
+        }
+
+        /// <summary>Body {id, diamonds}: finishes the building's upgrade now.</summary>
+        object RushUpgrade(RequestContext c)
+        {
+            var building = OwnBuilding(c.Player, c.Body["id"]);
+            if (building.UpgradeFinishTime == null) throw new ServerError(400, "not upgrading: " + building.Id);
+            Charge(c.Player, 0, 0, (int)c.Body["diamonds"]);
+            building.Level++;
+            building.UpgradeFinishTime = null;
+            return building;
+        }
+
+        /// <summary>Body {id}: stops the building's upgrade, without a refund.</summary>
+        object CancelUpgrade(RequestContext c)
+        {
+            var building = OwnBuilding(c.Player, c.Body["id"]);
+            if (building.UpgradeFinishTime == null) throw new ServerError(400, "not upgrading: " + building.Id);
+            building.UpgradeFinishTime = null;
+            return building;
+        }
+
+        /// <summary>Body {id}: the player has seen the popup of the building's current level.</summary>
+        object UpgradeSeen(RequestContext c)
+        {
+            var building = OwnBuilding(c.Player, c.Body["id"]);
+            building.SeenLevel = building.Level;
+            return building;
         }
     }
 }

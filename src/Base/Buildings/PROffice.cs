@@ -1,6 +1,6 @@
 using UnityEngine;
 using Shared.Cars;
-using Shared.Logic.Currencies;
+using static Shared.Logic.Currencies;
 
 namespace Base.Buildings
 {

@@ -1,4 +1,3 @@
-using Shared.Logic.Tracks;
 using UnityEngine;
 
 

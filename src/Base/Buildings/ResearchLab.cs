@@ -1,5 +1,5 @@
 using Shared.Logic;
-using Shared.Logic.Currencies;
+using static Shared.Logic.Currencies;
 using Shared.Utilities;
 using System;
 using System.Collections.Generic;

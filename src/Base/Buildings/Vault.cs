@@ -1,5 +1,5 @@
 using Shared.Utilities;
-using Shared.Logic.Currencies;
+using static Shared.Logic.Currencies;
 using System;
 using UnityEngine;
 

@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using ConstructionSite = Base.Buildings.ConstructionSite;
+using Building = Base.Buildings.Building;
 
 namespace Base.UI
 {

@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
+using Car = Shared.Cars.Car;
 
 namespace Base.UI
 {

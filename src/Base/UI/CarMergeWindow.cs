@@ -10,6 +10,7 @@ using Shared.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Car = Shared.Cars.Car;
 
 namespace Base.UI
 {

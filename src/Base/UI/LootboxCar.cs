@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Base.Buildings;
 using Base.Communication.Structs;
-using Base.Logic;
 using Base.UI.CarList;
 using Newtonsoft.Json;
 using Server;

@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
+using Lootbox = Shared.Logic.Lootbox;
 
 namespace Base.UI
 {

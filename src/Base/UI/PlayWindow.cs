@@ -5,7 +5,6 @@ using Shared.Logic;
 using Shared.Tutorial;
 using Shared.Utilities;
 using TMPro;
-using UI.Screens;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using Server;
 using Shared.Cars;
 using Shared.Effects;
 using Shared.Logic;
-using Shared.Networking;
 using Shared.Utilities;
 using TMPro;
 using UnityEngine;

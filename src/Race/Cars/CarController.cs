@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Race.Track;
-using Race.Track.Surface;
+using static Race.Track.Surface;
 using Race.Effects;
 using Race.Audio;
 

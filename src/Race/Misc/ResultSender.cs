@@ -9,6 +9,7 @@ using Shared.Tutorial;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using Car = Shared.Cars.Car;
 
 namespace Race.Misc
 {

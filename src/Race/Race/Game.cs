@@ -129,7 +129,7 @@ namespace Race.Race
             // track.
             Instantiate(m_trackPrefab);
             var track = m_container.Tracks[SelectedTrack].Track;
-            track.GenerateTrack(fromStart: true, startFromMiddle: StartFromMiddle);
+            track.GenerateTrack(generateWaypoints: true, startFromMiddle: StartFromMiddle);
             Waypoints = track.Waypoints;
             
             FindObjectOfType<Light>().intensity = LightIntensities[track.Surface.Weather];

@@ -1,3 +1,5 @@
+using System.Collections;
+using Race.Misc;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -24,6 +26,24 @@ namespace Shared.Effects
         public void LoadScene(string sceneName)
         {
             SceneManager.LoadScene(sceneName);
+        }
+
+        /// <summary>
+        /// Leaves the race: lets the result sender load the Base scene once the server has
+        /// answered.
+        /// </summary>
+        public void CompleteRace()
+        {
+            StartCoroutine(ICompleteRace());
+        }
+
+        private IEnumerator ICompleteRace()
+        {
+            // The sender of a race quit this frame starts next frame and clears the flag then, so
+            // the flag is set a frame later than that.
+            yield return null;
+            yield return null;
+            ResultSender.CanChangeScene = true;
         }
     }
 }

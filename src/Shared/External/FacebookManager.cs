@@ -1,13 +1,34 @@
 using System;
 using Facebook.Unity;
+using PlayFab;
+using Shared.PlayFab;
+using UnityEngine;
 
 namespace Shared.External
 {
     /// <summary>
-    /// The game's use of the Facebook SDK: initialization and the player's access token.
+    /// The game's use of the Facebook SDK: initialization, the player's access token, and linking
+    /// the player's account to Facebook.
     /// </summary>
     public static class FacebookManager
     {
+        /// <summary>
+        /// Why linking failed.
+        /// </summary>
+        public enum Error
+        {
+            /// <summary>The Facebook account already belongs to another player.</summary>
+            ExistingFacebookUser,
+            /// <summary>No Facebook access token could be had.</summary>
+            LoginFailed,
+            Unknown
+        }
+
+        /// <summary>
+        /// PlayerPrefs key of how the game signs in on start: 0 with the device, 1 with Facebook.
+        /// </summary>
+        private const string LoginMethodKey = "LoginMethod";
+
         /// <summary>Initializes the SDK once; callback (may be null) runs when it is ready.</summary>
         public static void Init(Action callback)
         {
@@ -38,6 +59,52 @@ namespace Shared.External
                     callback(result.AccessToken);
                 }
             });
+        }
+
+        /// <summary>
+        /// Links the signed-in player to their Facebook account. With forceLink, an account that
+        /// already belongs to another player is taken over.
+        /// </summary>
+        public static void LinkFacebookAccount(bool forceLink, Action callback, Action<Error> errorCallback)
+        {
+            GetAccessToken(
+                token => PlayFabManager.LinkFacebookAccount(token, forceLink, callback, code => errorCallback(ToError(code))),
+                () => errorCallback(Error.LoginFailed));
+        }
+
+        /// <summary>
+        /// Unlinks Facebook from the player; the next start signs in with the device again.
+        /// </summary>
+        public static void UnlinkFacebookAccount(Action callback)
+        {
+            PlayFabManager.UnlinkFacebookAccount(() =>
+            {
+                PlayerPrefs.SetInt(LoginMethodKey, 0);
+                callback();
+            });
+        }
+
+        /// <summary>
+        /// Logs out of Facebook; the next start signs in with the device.
+        /// </summary>
+        public static void LogOut()
+        {
+            if (FB.IsLoggedIn)
+            {
+                FB.LogOut();
+            }
+            PlayerPrefs.SetInt(LoginMethodKey, 0);
+        }
+
+        private static Error ToError(PlayFabErrorCode code)
+        {
+            switch (code)
+            {
+                case PlayFabErrorCode.LinkedAccountAlreadyClaimed:
+                    return Error.ExistingFacebookUser;
+                default:
+                    return Error.Unknown;
+            }
         }
     }
 }

@@ -3,9 +3,9 @@ using System;
 namespace Shared.Logic
 {
     /// <summary>The player's balances of coins, metal and diamonds.</summary>
-    public class Currencies
+    public partial class Currencies
     {
-        public class Currency
+        public partial class Currency
         {
             public delegate void BalanceChange();
             public delegate void BalanceLimitExceed(string currency);
@@ -13,17 +13,29 @@ namespace Shared.Logic
             public event BalanceChange OnBalanceChange;
             public event BalanceLimitExceed OnBalanceLimitExceed;
 
-            private readonly string m_name;
-
-            public Currency(string name)
+            public Currency(string id)
             {
-                m_name = name;
+                Id = id;
             }
+
+            /// <summary>"coins", "metal" or "diamonds".</summary>
+            public string Id { get; }
 
             public int Balance { get; private set; }
 
             /// <summary>The most the vaults hold; int.MaxValue where nothing limits it.</summary>
-            public int MaxBalance { get; set; } = int.MaxValue;
+            public int MaxBalance
+            {
+                get
+                {
+                    int maxBalance = int.MaxValue;
+                    ReadMaxBalance(ref maxBalance);
+                    return maxBalance;
+                }
+            }
+
+            /// <summary>Lowers maxBalance to the vault limit (Currencies.Vault.cs).</summary>
+            partial void ReadMaxBalance(ref int maxBalance);
 
             public bool HasEnough(int amount)
             {
@@ -35,21 +47,28 @@ namespace Shared.Logic
                 SetBalance(Balance + amount);
             }
 
+            /// <summary>Changes the balance without raising OnBalanceLimitExceed, for gains that may go over the limit.</summary>
+            public void ChangeBalanceNoPrompt(int amount)
+            {
+                Balance += amount;
+                OnBalanceChange?.Invoke();
+            }
+
             public void SetBalance(int balance)
             {
                 Balance = balance;
                 OnBalanceChange?.Invoke();
                 if (Balance > MaxBalance)
                 {
-                    OnBalanceLimitExceed?.Invoke(m_name);
+                    OnBalanceLimitExceed?.Invoke(Id);
                 }
             }
         }
 
         public static Currencies I { get; } = new Currencies();
 
-        public Currency Coins { get; } = new Currency("Coins");
-        public Currency Metal { get; } = new Currency("Metal");
-        public Currency Diamonds { get; } = new Currency("Diamonds");
+        public Currency Coins { get; } = new Currency("coins");
+        public Currency Metal { get; } = new Currency("metal");
+        public Currency Diamonds { get; } = new Currency("diamonds");
     }
 }

@@ -1,6 +1,5 @@
 using Shared.Cars;
-using Shared.Drops;
-using Shared.Logic.Currencies;
+using static Shared.Logic.Currencies;
 
 namespace Base.Communication.Structs
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Base.UI.ResearchLab;
 using Server;
 using Shared.Cars;
 using Shared.Localization;

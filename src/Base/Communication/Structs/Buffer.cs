@@ -1,0 +1,14 @@
+using System;
+
+namespace Base.Communication.Structs
+{
+    /// <summary>
+    /// Raw bytes as the server writes them: {"type": "Buffer", "data": [bytes]}.
+    /// </summary>
+    [Serializable]
+    public struct Buffer
+    {
+        public string type;
+        public byte[] data;
+    }
+}

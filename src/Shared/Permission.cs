@@ -1,0 +1,10 @@
+namespace Shared
+{
+    /// <summary>
+    /// Something the player has allowed or refused the game to do.
+    /// </summary>
+    public enum Permission
+    {
+        PushNotifications
+    }
+}
