@@ -1,6 +1,7 @@
 // A plain stand-in of the game's own HTTP server: listens on 127.0.0.1 with HttpListener, keeps the
 // players' state in memory and in a JSON file, and answers from that state, the request and GameData.json.
 using System;
+using System.Reflection;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -20,6 +21,14 @@ namespace GameServer
     }
 
     /// <summary>What a handler gets: the caller (Player is null only for "POST register"), body and query.</summary>
+    /// <summary>Names the route ("METHOD path") a handler of StandInServer answers.</summary>
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    public sealed class RouteAttribute : Attribute
+    {
+        public readonly string Name;
+        public RouteAttribute(string name) { Name = name; }
+    }
+
     public class RequestContext
     {
         public PlayerState Player;
@@ -81,6 +90,10 @@ namespace GameServer
                 ["POST buildings/cancel-upgrade"] = CancelUpgrade,
                 ["POST buildings/upgrade-seen"] = UpgradeSeen,
             };
+            // Handlers in the other files of this class name their route with [Route("METHOD path")].
+            foreach (var method in GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                foreach (RouteAttribute route in method.GetCustomAttributes(typeof(RouteAttribute), false))
+                    Routes[route.Name] = (Func<RequestContext, object>)method.CreateDelegate(typeof(Func<RequestContext, object>), this);
         }
 
         public string Start()

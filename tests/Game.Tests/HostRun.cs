@@ -2,6 +2,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using GameServer;
 
 namespace Game.Tests
 {
@@ -41,6 +43,16 @@ namespace Game.Tests
             string output = process.StandardOutput.ReadToEnd();
             if (!process.WaitForExit(120_000)) process.Kill();
             return output + errors.Result;
+        }
+
+        /// <summary>Makes a signed-in, registered player (EULA accepted) and lets the test shape its server state.</summary>
+        public void NewPlayer(Action<PlayerState> edit)
+        {
+            File.WriteAllText(PlayerPrefs, "{\"EulaAccepted\": 1}");
+            Run("wait 2", "quit");
+            var server = new StandInServer(ServerState);
+            edit(server.Players.Values.Single());
+            server.Save();
         }
 
         public void Dispose()
