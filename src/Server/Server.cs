@@ -3,10 +3,19 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Base.Buildings;
+using Base.Communication.Structs;
+using Base.Data;
 using Newtonsoft.Json;
+using Shared;
+using Shared.Cars;
 using Shared.Logic;
 using UnityEngine;
 using UnityEngine.Networking;
+using Building = Base.Communication.Structs.Building;
+using Car = Base.Communication.Structs.Car;
+using ConstructionSite = Base.Communication.Structs.ConstructionSite;
+using Lootbox = Base.Communication.Structs.Lootbox;
 
 namespace Server
 {
@@ -104,15 +113,28 @@ namespace Server
             Debug.Log("Possessions loaded: " + possessions.coins + " coins, " + possessions.metal + " metal, " + possessions.diamonds + " diamonds");
         }
 
-        /// <summary>Takes the answer of GET game-data (Server.Loading.cs).</summary>
-        static partial void LoadGameData(UnityWebRequest request);
+        private static void LoadGameData(UnityWebRequest request)
+        {
+            var data = ParseResponse<GameData>(request);
 
-        /// <summary>Takes the possessions that are not the player's own account (Server.Loading.cs).</summary>
-        static partial void LoadPossessions(Possessions possessions);
+            TitleData.Load(data.TitleData.ToString(Formatting.None));
+            BuildingDataContainer.Load(data.Buildings);
+            Models.Load(data.Models);
+            LootboxTypes.Load(data.LootboxTypes);
+        }
+
+        private static void LoadPossessions(Possessions possessions)
+        {
+            ServerTime.Synchronize(possessions.serverTime);
+            Buildings.BuildingData = new List<Building>(possessions.buildings ?? new List<Building>());
+            Buildings.ConstructionSiteData = new List<ConstructionSite>(possessions.constructionSites ?? new List<ConstructionSite>());
+            Technologies.Load(possessions.technologies ?? new List<Technology>());
+            Missions.ActiveMission = possessions.activeMission;
+        }
     }
 
-    /// <summary>The answer of GET possessions: everything the player owns (the rest in Possessions.cs).</summary>
-    public partial class Possessions
+    /// <summary>The answer of GET possessions: everything the player owns.</summary>
+    public class Possessions
     {
         public string name;
         public DateTime registered;
@@ -124,6 +146,18 @@ namespace Server
         public Player.Progress tutorialProgress;
         public int usedOffers;
         public int seenOffers;
+        public List<Building> buildings;
+        public List<ConstructionSite> constructionSites;
+        public List<Car> cars;
+        public List<Lootbox> lootboxes;
+        /// <summary>The id of the defending car; null when none is chosen.</summary>
+        public string defendingCar;
+        public Dictionary<Permission, bool> permissions;
+        public List<Technology> technologies;
+        /// <summary>The mission the player has a car in; null when there is none.</summary>
+        public Mission? activeMission;
+        /// <summary>The server's clock when it answered.</summary>
+        public DateTime serverTime;
     }
 }
 

@@ -1,11 +1,12 @@
+using Base.Buildings;
 using System;
 
 namespace Shared.Logic
 {
     /// <summary>The player's balances of coins, metal and diamonds.</summary>
-    public partial class Currencies
+    public class Currencies
     {
-        public partial class Currency
+        public class Currency
         {
             public delegate void BalanceChange();
             public delegate void BalanceLimitExceed(string currency);
@@ -28,14 +29,10 @@ namespace Shared.Logic
             {
                 get
                 {
-                    int maxBalance = int.MaxValue;
-                    ReadMaxBalance(ref maxBalance);
-                    return maxBalance;
+                    // Coins and metal are limited by the vault (its base storage without one).
+                    return BuildingDataContainer.Vault != null ? Vault.GetMaximumBalance(this) : int.MaxValue;
                 }
             }
-
-            /// <summary>Lowers maxBalance to the vault limit (Currencies.Vault.cs).</summary>
-            partial void ReadMaxBalance(ref int maxBalance);
 
             public bool HasEnough(int amount)
             {
