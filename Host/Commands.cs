@@ -1,4 +1,4 @@
-// The typed commands that stand for a player's taps: wait, click, call, show, quit.
+// The typed commands that stand for a player's taps: wait, click, call, drag, show, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,6 +35,7 @@ namespace Host
                     case "wait": Runtime.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture), Frame); break;
                     case "click": Click(Resolve(words[1])); break;
                     case "call": Call(words[1], words.Skip(2).ToArray()); break;
+                    case "drag": Drag(Resolve(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)); break;
                     case "show": Show(words.Length > 1 ? Resolve(words[1]) : null); break;
                     case "quit": return false;
                     default: m_out.WriteLine("unknown command: " + words[0]); break;
@@ -60,6 +61,56 @@ namespace Host
             var data = new PointerEventData(EventSystem.current) { position = target.transform.position };
             if (ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler) == null)
                 throw new ArgumentException(target.name + " takes no click");
+        }
+
+        /// <summary>Frames a drag takes, one pointer move a frame.</summary>
+        private const int DragFrames = 10;
+
+        /// <summary>
+        /// A one-finger drag on target by (dx, dy) screen pixels from the screen's centre, delivered as Unity's
+        /// input module does: pointer down, then each frame a move (begin drag on the first), end drag and
+        /// pointer up; the finger is also Input's one touch. A move under the drag threshold is a tap (down,
+        /// up and click).
+        /// </summary>
+        private static void Drag(GameObject target, float dx, float dy)
+        {
+            var position = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            var data = new PointerEventData(EventSystem.current) { position = position, pressPosition = position, eligibleForClick = true };
+            Input.SetTouches(new Touch { position = position, phase = TouchPhase.Began });
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler)
+                ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+            data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(target);
+            Runtime.Step(Frame);
+
+            var delta = new Vector2(dx, dy);
+            bool drags = data.pointerDrag != null && delta.magnitude >= (EventSystem.current?.pixelDragThreshold ?? 10);
+            for (int i = 0; drags && i < DragFrames; i++)
+            {
+                data.delta = delta / DragFrames;
+                data.position += data.delta;
+                Input.SetTouches(new Touch { position = data.position, deltaPosition = data.delta, phase = TouchPhase.Moved });
+                if (!data.dragging)
+                {
+                    ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+                    data.dragging = true;
+                    if (data.pointerPress != data.pointerDrag)
+                    {
+                        ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+                        data.eligibleForClick = false;
+                        data.pointerPress = null;
+                    }
+                }
+                ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+                Runtime.Step(Frame);
+            }
+
+            data.delta = Vector2.zero;
+            Input.SetTouches(new Touch { position = data.position, phase = TouchPhase.Ended });
+            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+            if (data.eligibleForClick && !data.dragging) ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+            if (data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
+            data.dragging = false;
+            Input.SetTouches();
         }
 
         private static void Call(string typeAndMethod, string[] args)
@@ -104,6 +155,11 @@ namespace Host
         private static IEnumerable<string> Describe(Component c)
         {
             if (c is Behaviour b && !b.enabled) yield break;
+            if (c is Camera camera)
+            {
+                var p = camera.transform.position;
+                yield return string.Format(CultureInfo.InvariantCulture, "position=({0:0.##}, {1:0.##}, {2:0.##}) orthographicSize={3:0.##}", p.x, p.y, p.z, camera.orthographicSize);
+            }
             foreach (var name in new[] { "text", "value", "isOn", "fillAmount" })
             {
                 var p = c.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public);

@@ -48,9 +48,6 @@ namespace Host
             accept.onClick.AddListener(prompt.Accept);
         }
 
-        private static void Base()
-        {
-            new GameObject("Canvas");
-        }
+        private static void Base() => BaseScene.Build();
     }
 }
