@@ -59,8 +59,10 @@ namespace Host
         private static void Click(GameObject target)
         {
             var data = new PointerEventData(EventSystem.current) { position = target.transform.position };
-            if (ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler) == null)
-                throw new ArgumentException(target.name + " takes no click");
+            if (ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler) != null) return;
+            // Off the UI, Unity sends OnMouseDown to the scripts of an object with a collider.
+            if (target.GetComponent<Collider2D>() == null) throw new ArgumentException(target.name + " takes no click");
+            foreach (var script in target.GetComponents<MonoBehaviour>()) Runtime.Send(script, "OnMouseDown");
         }
 
         /// <summary>Frames a drag takes, one pointer move a frame.</summary>
@@ -120,19 +122,21 @@ namespace Host
             var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
                 .FirstOrDefault(t => typeof(Component).IsAssignableFrom(t) && (t.FullName == typeName || t.Name == typeName))
                 ?? throw new ArgumentException("no component type " + typeName);
-            var target = Object.FindObjectsOfType(type).FirstOrDefault(c => !(c is Behaviour b) || b.isActiveAndEnabled)
-                ?? throw new ArgumentException("no active " + typeName);
             var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public)
                 .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length)
                 ?? throw new ArgumentException(typeName + " has no public " + methodName + " taking " + args.Length + " arguments");
+            // A static method (such as a dialog's Show) needs no active component.
+            var target = method.IsStatic ? null : Object.FindObjectsOfType(type).FirstOrDefault(c => !(c is Behaviour b) || b.isActiveAndEnabled)
+                ?? throw new ArgumentException("no active " + typeName);
             var values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
-            method.Invoke(method.IsStatic ? null : target, values);
+            method.Invoke(target, values);
         }
 
         private static object Convert(string value, Type type)
         {
             if (type.IsEnum) return Enum.Parse(type, value, true);
             if (type == typeof(string)) return value;
+            if (type == typeof(DateTime)) return DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
             return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
@@ -160,7 +164,7 @@ namespace Host
                 var p = camera.transform.position;
                 yield return string.Format(CultureInfo.InvariantCulture, "position=({0:0.##}, {1:0.##}, {2:0.##}) orthographicSize={3:0.##}", p.x, p.y, p.z, camera.orthographicSize);
             }
-            foreach (var name in new[] { "text", "value", "isOn", "fillAmount" })
+            foreach (var name in new[] { "text", "value", "isOn", "fillAmount", "playedState" })
             {
                 var p = c.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public);
                 if (p == null || p.GetIndexParameters().Length > 0) continue;
@@ -169,6 +173,8 @@ namespace Host
                 else if (v is float f) yield return name + "=" + f.ToString("0.##", CultureInfo.InvariantCulture);
                 else if (v != null) yield return name + "=" + v;
             }
+            // Sprites are blank; one given a name (a car's picture, a selected look) shows it.
+            if (c is UnityEngine.UI.Image image && image.sprite != null && image.sprite.name != "") yield return "sprite=" + image.sprite.name;
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Host
             Runtime.RegisterScene("LoadingScreen", LoadingScreen);
             Runtime.RegisterScene("TermsOfServicePrompt", TermsOfServicePrompt);
             Runtime.RegisterScene("Base", Base);
+            Runtime.RegisterScene(global::Base.UI.PreraceScreen.RaceSceneName, RaceScene.Build);
         }
 
         private static GameObject Child(GameObject parent, string name)

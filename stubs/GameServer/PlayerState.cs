@@ -24,11 +24,23 @@ namespace GameServer
         [JsonProperty("technologies")] public List<Technology> Technologies = new List<Technology>();
         /// <summary>The mission the player has a car in; null when there is none.</summary>
         [JsonProperty("activeMission")] public Mission ActiveMission;
+        /// <summary>Where this player's mission events are counted from: run k of an event starts k of its Periods later.</summary>
+        [JsonProperty("missionEpoch")] public DateTime MissionEpoch = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         /// <summary>What the player has allowed or refused, by the name of the permission ("PushNotifications").</summary>
         [JsonProperty("permissions")] public Dictionary<string, bool> Permissions = new Dictionary<string, bool>();
         [JsonProperty("tutorialProgress")] public TutorialProgress TutorialProgress = new TutorialProgress();
         [JsonProperty("usedOffers")] public int UsedOffers;
         [JsonProperty("seenOffers")] public int SeenOffers;
+        /// <summary>A car a lootbox gave while the garage was full: it waits for a garage upgrade or a discard. Null when none.</summary>
+        [JsonProperty("pendingCar")] public Car PendingCar;
+        /// <summary>The races this player drove, oldest first (see DuelRecord).</summary>
+        [JsonProperty("duels")] public List<DuelRecord> Duels = new List<DuelRecord>();
+        /// <summary>The opponent duels/find-enemy found, kept until the duel's result comes (see Opponent); null when none.</summary>
+        [JsonProperty("opponent")] public Opponent Opponent;
+        /// <summary>Transaction ids of the store receipts of this player's starter bundle purchases.</summary>
+        [JsonProperty("usedReceipts")] public List<string> UsedReceipts = new List<string>();
+        /// <summary>How many of the diamonds that PlayFab's receipt checks credited to the account are already in Diamonds.</summary>
+        [JsonProperty("playFabDiamondsTaken")] public int PlayFabDiamondsTaken;
 
         /// <summary>
         /// Applies what finished by now: a construction site becomes a level 1 building, a
@@ -154,6 +166,34 @@ namespace GameServer
     {
         [JsonProperty("Type")] public string Type;
         [JsonProperty("Amount")] public int Amount;
+    }
+
+    /// <summary>
+    /// One race the player drove. Opponent is the opponent's player id, or null for an opponent the server
+    /// made up; when it is a player's id, the race is that player's defence and Loot was taken from them.
+    /// Result is "Victory" or "Defeat" from this player's side; Car is the id of this player's car;
+    /// FastestLap is in seconds (float.MaxValue when no lap was finished).
+    /// </summary>
+    public class DuelRecord
+    {
+        [JsonProperty("opponent")] public string Opponent;
+        [JsonProperty("opponentName")] public string OpponentName;
+        [JsonProperty("car")] public string Car;
+        /// <summary>The opponent's car as it raced; null when the opponent had none.</summary>
+        [JsonProperty("opponentCar")] public Car OpponentCar;
+        [JsonProperty("result")] public string Result;
+        [JsonProperty("ratingChange")] public int RatingChange;
+        [JsonProperty("loot")] public DuelLoot Loot = new DuelLoot();
+        [JsonProperty("track")] public int Track;
+        [JsonProperty("fastestLap")] public float FastestLap;
+        [JsonProperty("time")] public DateTime Time;
+    }
+
+    /// <summary>Coins and metal won in a duel (or, for the opponent, lost).</summary>
+    public class DuelLoot
+    {
+        [JsonProperty("coins")] public int Coins;
+        [JsonProperty("metal")] public int Metal;
     }
 
     public class TutorialProgress

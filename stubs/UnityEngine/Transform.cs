@@ -158,7 +158,10 @@ namespace UnityEngine
                 foreach (var t in child.SelfAndDescendants()) yield return t;
         }
 
-        public new T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        // As in Unity, the object itself is searched even when inactive; includeInactive is about its children.
+        public new T GetComponentInChildren<T>(bool includeInactive = false)
+            => SelfAndDescendants().Where(t => includeInactive || t == this || t.gameObject.activeInHierarchy)
+                .SelectMany(t => t.gameObject.GetComponents<T>()).FirstOrDefault();
 
         public new T[] GetComponentsInChildren<T>(bool includeInactive = false)
             => SelfAndDescendants().Where(t => includeInactive || t.gameObject.activeInHierarchy)

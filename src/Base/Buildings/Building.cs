@@ -87,7 +87,8 @@ namespace Base.Buildings
 
 		public void SetLevelText()
 		{
-			m_levelText.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = Level.ToString();
+			// Found while hidden too: Workshop.Awake hides the label for a restored car upgrade before the level is set.
+			m_levelText.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = Level.ToString();
 
 			// Two-digit levels need a wider label; the width is never shrunk back if the level
 			// drops.
@@ -333,6 +334,11 @@ namespace Base.Buildings
 			yield return request.SendWebRequest();
 
 			Server.Server.DisposeRequest(request);
+
+			// The conversion is taken locally as on the server, before IUpgrade charges the cost.
+			Currencies.I.Coins.ChangeBalanceNoPrompt(UpgradeCoinCost);
+			Currencies.I.Metal.ChangeBalanceNoPrompt(UpgradeMetalCost);
+			Currencies.I.Diamonds.ChangeBalance(-MathUtils.SoftCurrencyToDiamonds(UpgradeCoinCost + UpgradeMetalCost, UpgradeCoinCost + UpgradeMetalCost));
 			
 			yield return IUpgrade();
 			// The instant path runs the normal upgrade first, so costs are deducted and a

@@ -35,7 +35,8 @@ namespace Base.UI
         public event RushCostChanged OnRushCostChanged;
         public delegate void RushCostChanged();
 
-        private void Awake()
+        // Set on every enable, as OnDisable clears it: the panel of a building upgraded twice wakes only once.
+        private void OnEnable()
         {
             I = this;
         }

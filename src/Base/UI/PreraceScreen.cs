@@ -102,7 +102,6 @@ namespace Base.UI
             global::Race.Race.Game.SelectedTrack = m_duelInfo.track;
             global::Race.Race.Game.PlayerCar = m_selectedCar;
             global::Race.Race.Game.EnemyCar = Shared.Cars.Car.FromStruct(m_duelInfo.car);
-            global::Race.Race.Game.AutoPlay = false;
 
             if (TutorialManager.I)
             {

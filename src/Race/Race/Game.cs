@@ -156,8 +156,8 @@ namespace Race.Race
             m_autoPlayText.gameObject.SetActive(AutoPlay);
             
             ChangeStanding();
-            // The lap counter starts at 0; with 3 laps it shows the lap label followed by "0/3".
-            m_lapText.text = string.Format("{0}0/{1}", Localizations.I.Translate("RACE_LAP"), NumberOfLaps);
+            // The lap counter starts at 0; with 3 laps it shows the lap label, a space and "0/3", as ChangeLap does.
+            m_lapText.text = string.Format("{0} 0/{1}", Localizations.I.Translate("RACE_LAP"), NumberOfLaps);
             // Dividing the field of view by the multiplier narrows the view as the multiplier
             // grows; 2 turns 60 degrees into 30.
             Camera.main.fieldOfView /= CameraMultiplier;

@@ -18,6 +18,11 @@ namespace Shared.Cars
             }
         }
 
+        public static IEnumerable<Model> GetAll()
+        {
+            return s_models.Values;
+        }
+
         /// <summary>
         /// Throws KeyNotFoundException for an id that is not a model.
         /// </summary>

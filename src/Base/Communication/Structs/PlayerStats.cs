@@ -11,9 +11,8 @@ namespace Base.Communication.Structs
 
         public float WinFraction
         {
-            // With zero races this gives NaN when there are also zero victories, and infinity
-            // otherwise.
-            get { return (float)victories / races; }
+            // Zero with zero races (it read 0/0 = NaN, shown as "NaN %" on a new player's profile).
+            get { return races == 0 ? 0f : (float)victories / races; }
         }
     }
 }

@@ -87,8 +87,9 @@ namespace Base.UI.CarList
 		public bool IsUsable
 		{
 			// A car with zero durability is never usable. A car booked for the active mission
-			// stays usable only until that mission's start time.
-			get { return m_car.GetDurability() != 0 && (!WillBeUsedInMission || Missions.ActiveMission.Value.StartTime > DateTime.Now); }
+			// stays usable only until that mission's start time (on the server's clock, as the
+			// mission window counts it; it was compared with the local DateTime.Now).
+			get { return m_car.GetDurability() != 0 && (!WillBeUsedInMission || Missions.ActiveMission.Value.StartTime > ServerTime.Now); }
 		}
 
 		private bool WillBeUsedInMission

@@ -1,0 +1,180 @@
+using System;
+using System.Linq;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class RaceTests
+    {
+        /// <summary>A player with a base and a fast car, and a kept opponent: a slow car on track 1 (no traffic).</summary>
+        private static void Duelist(PlayerState s)
+        {
+            Seed.Base(s);
+            s.Cars.Add(new Car { Id = "fast", Model = "roadster", Rarity = 2, Stars = 3 });
+            s.Opponent = new Opponent
+            {
+                Name = "Rita", Rating = 40, Car = new Car { Id = "rita-car", Model = "hatchback" },
+                Track = 1, Coins = 120, Metal = 60, Lootbox = new Lootbox { Id = "box", TypeId = "wooden" },
+            };
+        }
+
+        /// <summary>The text after the last "show" command.</summary>
+        private static string LastShow(string output) => output.Substring(output.LastIndexOf("> show"));
+
+        /// <summary>The lines of the pre-race car tile that shows this model.</summary>
+        private static string Tile(string show, string model)
+        {
+            int start = show.LastIndexOf("PreraceCar(Clone)", show.IndexOf($"Name  \"{model}\""));
+            int end = show.IndexOf("PreraceCar(Clone)", start + 1);
+            return end < 0 ? show.Substring(start) : show.Substring(start, end - start);
+        }
+
+        private static JToken Call(StandInServer server, string route, string playerId, object body = null) =>
+            JToken.FromObject(server.Routes[route](new RequestContext
+            {
+                Player = server.Players[playerId], PlayerId = playerId, Body = body == null ? new JObject() : JToken.FromObject(body),
+            }), StandInServer.Json);
+
+        [Fact]
+        public void TheRaceButtonOpensThePreraceScreenWithTheFoundOpponentAndSelectsTheStrongestCarThatCanRace()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(s =>
+            {
+                Seed.Base(s);
+                s.Cars.Add(new Car { Id = "broken", Model = "roadster", Rarity = 2, Durability = 0, RepairStarted = DateTime.UtcNow });
+                s.Cars.Add(new Car { Id = "spare", Model = "hatchback" });
+            });
+
+            string output = host.Run("wait 3", "click RaceButton", "wait 1", "show Canvas/Content/PreraceScreen", "quit");
+
+            var opponent = new StandInServer(host.ServerState).Players.Values.Single().Opponent;
+            Assert.Contains($"Opponent  \"{opponent.Name} <sprite name=\"trophy\">{opponent.Rating}\"", output);
+            Assert.Contains($"Reward  \"Win: <sprite name=\"coin\">{opponent.Coins} <sprite name=\"metal\">{opponent.Metal}", output);
+            Assert.Contains("Deactivated", Tile(output, "Roadster"));
+            Assert.DoesNotContain("Selected  fillAmount=1", Tile(output, "Roadster"));
+            Assert.Contains("Selected  fillAmount=1", Tile(output, "Hatchback"));
+        }
+
+        [Fact]
+        public void AnAutoplayDuelIsWonAndContinueShowsTheRatingTheNewLeagueAndTheLootInTheBase()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(s =>
+            {
+                Duelist(s);
+                s.Rating = 190;
+            });
+
+            string output = host.Run("wait 3", "click RaceButton", "wait 1", "click Canvas/Content/PreraceScreen/AutoPlay", "click StartButton",
+                "wait 0.5", "show Canvas", "wait 25", "show Canvas", "click Continue", "wait 2", "show Canvas/Content/RaceResultScreen",
+                "click ResultPanel", "wait 1", "show Canvas/Content/RaceResultScreen", "click NewLeagueWindow", "show Canvas/Content/RaceResultScreen",
+                "click LootDialog", "show Canvas/Content/RaceResultScreen", "click LootboxDialog", "wait 1", "show Canvas/Content", "quit");
+
+            var shows = output.Split("> show").Skip(1).ToArray();
+            Assert.Contains("scene Race", shows[0]);
+            Assert.Matches(@"LapText  ""Lap 0/1""\n\s+AutoPlayText  ""AUTOPLAY""(\n.*){3}\n\s+StartLights\n\s+Lights_0", shows[0]);
+            Assert.Contains("LapText  \"Lap 1/1\"", shows[1]);
+            Assert.Contains("ResultText  \"YOU WIN!\"", shows[1]);
+            Assert.Matches(@"Trophy\n\s+VictoryParticles\n\s+ContinuePanel\n\s+Continue", shows[1]);
+            Assert.Contains("Race result sent to server", output);
+            Assert.Contains("scene Base", shows[2]);
+            Assert.Contains("Header  \"YOU WIN!\"", shows[2]);
+            Assert.Contains("Rating  \"<sprite name=\"trophy\"><color=#33CC33>+30</color> (220)\"", shows[2]);
+            Assert.Contains("League  \"Silver League\"", shows[2]);
+            Assert.Contains("Header  \"NEW LEAGUE!\"", shows[3]);
+            Assert.Contains("You got <sprite name=\"coin\">120 <sprite name=\"metal\">60", shows[4]);
+            Assert.Contains("Name  \"Wooden Box\"", shows[5]);
+            Assert.DoesNotContain("RaceResultScreen", shows[6]);
+
+            var player = new StandInServer(host.ServerState).Players.Values.Single();
+            Assert.Equal((220, 1, 620, 560), (player.Rating, player.League, player.Coins, player.Metal));
+            Assert.Equal("box", player.Lootboxes.Single().Id);
+            Assert.Equal(3, player.Cars.Single().Durability);
+            var duel = player.Duels.Single();
+            Assert.Equal(("Victory", "fast", "Rita", 1), (duel.Result, duel.Car, duel.OpponentName, duel.Track));
+            Assert.InRange(duel.FastestLap, 1f, 60f);
+        }
+
+        [Fact]
+        public void HoldingATurnSteersWithSkidMarksAndQuittingFromThePauseMenuSendsADefeatToTheOpponentsLog()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(s =>
+            {
+                Duelist(s);
+                s.Rating = 50;
+                s.Opponent.Id = "rival";
+            });
+            var prepared = new StandInServer(host.ServerState);
+            prepared.Players["rival"] = new PlayerState { Name = "Rita", Coins = 1000 };
+            prepared.Save();
+
+            string output = host.Run("wait 3", "click RaceButton", "wait 1", "click StartButton", "wait 3",
+                "call Game.TurnLeft true", "wait 0.5", "show PlayerCar(Clone)", "call Game.TurnLeft false",
+                "click PauseButton", "show Canvas/RaceUI", "click Quit", "wait 2", "show Canvas/Content/RaceResultScreen", "quit");
+
+            Assert.Matches(@"LeftRearTire\n\s+Skidmarks\(Clone\)\n\s+RightRearTire\n\s+Skidmarks\(Clone\)", output);
+            Assert.Matches(@"PauseMenu\n\s+Resume\n\s+Quit", output);
+            Assert.Contains("Header  \"YOU LOSE!\"", LastShow(output));
+            Assert.Contains("Rating  \"<sprite name=\"trophy\"><color=#E63333>-20</color> (30)\"", LastShow(output));
+
+            var server = new StandInServer(host.ServerState);
+            string playerId = server.Players.Keys.Single(id => id != "rival");
+            var duel = server.Players[playerId].Duels.Single();
+            Assert.Equal(("Defeat", "rival", 0, float.MaxValue), (duel.Result, duel.Opponent, duel.Loot.Coins, duel.FastestLap));
+            var defence = Call(server, "POST racelog/get", "rival")["races"].Single();
+            Assert.Equal("Loss", (string)defence["Result"]);
+            Assert.Equal(1000, server.Players["rival"].Coins);
+        }
+
+        [Fact]
+        public void FindEnemyTakesTheNearestRatedPlayerAndKeepsThemWithLootBeyondTheVaultScaledByBothRaceControls()
+        {
+            var server = new StandInServer(null);
+            server.Players["me"] = new PlayerState { Rating = 120 };
+            Seed.Building(server.Players["me"], "race-control", 2);
+            server.Players["near"] = new PlayerState { Name = "Near", Rating = 100, Coins = 1000, Metal = 500, DefendingCar = "b",
+                Cars = { new Car { Id = "a", Model = "roadster" }, new Car { Id = "b", Model = "hatchback" } } };
+            Seed.Building(server.Players["near"], "vault");
+            Seed.Building(server.Players["near"], "race-control", 1);
+            server.Players["far"] = new PlayerState { Rating = 400, Cars = { new Car { Id = "c", Model = "coupe" } } };
+            server.Players["carless"] = new PlayerState { Rating = 120 };
+
+            var info = Call(server, "POST duels/find-enemy", "me");
+
+            Assert.Equal(("Near", 100, "b"), ((string)info["enemyName"], (int)info["enemyRating"], (string)info["car"]["_id"]));
+            // 10% of the 80% the vault leaves, times 1.1² for the player's race control and 0.9 for the opponent's.
+            Assert.Equal((87, 43), ((int)info["reward"]["coins"], (int)info["reward"]["metal"]));
+            Assert.InRange((int)info["track"], 0, 4);
+            Assert.Equal(info.ToString(), Call(server, "POST duels/find-enemy", "me").ToString());
+        }
+
+        [Fact]
+        public void ADuelResultTakesNoMoreLootThanTheOpponentHasGivesTheBoxOnlyWithRoomAndNeverBreaksACarFurther()
+        {
+            var server = new StandInServer(null);
+            server.Players["me"] = new PlayerState { Rating = 10, Cars = { new Car { Id = "car", Model = "coupe" }, new Car { Id = "broken", Model = "coupe", Durability = 0 } } };
+            server.Players["rival"] = new PlayerState { Coins = 50, Metal = 500 };
+            var me = server.Players["me"];
+            for (int i = 0; i < 4; i++) me.Lootboxes.Add(new Lootbox { Id = "held" + i, TypeId = "wooden" });
+            Opponent Opponent() => new Opponent { Id = "rival", Name = "Rival", Car = new Car { Model = "coupe" }, Coins = 80, Metal = 40, Lootbox = new Lootbox { Id = "won", TypeId = "silver" } };
+
+            me.Opponent = Opponent();
+            var lost = Call(server, "POST duels/send-result", "me", new { Item1 = "Defeat", Item2 = "car", Item3 = new { fastestLap = float.MaxValue } });
+            me.Opponent = Opponent();
+            var won = Call(server, "POST duels/send-result", "me", new { Item1 = "Victory", Item2 = "car", Item3 = new { fastestLap = 20f } });
+            me.Opponent = Opponent();
+            var error = Assert.Throws<ServerError>(() => Call(server, "POST duels/send-result", "me", new { Item1 = "Victory", Item2 = "broken" }));
+
+            Assert.Equal((50, 40, JTokenType.Null), ((int)won["reward"]["coins"], (int)won["reward"]["metal"], won["reward"]["lootbox"].Type));
+            Assert.Equal((0, 460), (server.Players["rival"].Coins, server.Players["rival"].Metal));
+            Assert.Equal(4, me.Lootboxes.Count);
+            Assert.Equal((-10, 0, 30), ((int)lost["ratingChange"], (int)lost["rating"], (int)won["rating"]));
+            Assert.Equal(2, (int)won["car"]["Durability"]);
+            Assert.Equal(400, error.Status);
+        }
+    }
+}
