@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 namespace Shared.Logic
 {
@@ -7,9 +8,14 @@ namespace Shared.Logic
     /// </summary>
     public static class ServerTime
     {
-        private static TimeSpan s_offset;
+        private static DateTime s_syncedNow = DateTime.UtcNow;
+        private static float s_syncedAt = Time.realtimeSinceStartup;
 
-        public static DateTime Now => DateTime.UtcNow + s_offset;
+        /// <summary>
+        /// The server's time at the last synchronization, counted on by the game's own clock, so
+        /// neither a device clock that is off nor one set forward later moves it.
+        /// </summary>
+        public static DateTime Now => s_syncedNow.AddSeconds(Time.realtimeSinceStartup - s_syncedAt);
 
         /// <summary>
         /// Takes the server's time from an answer just received, so Now follows the server even
@@ -17,7 +23,8 @@ namespace Shared.Logic
         /// </summary>
         public static void Synchronize(DateTime serverNow)
         {
-            s_offset = serverNow.ToUniversalTime() - DateTime.UtcNow;
+            s_syncedNow = serverNow.ToUniversalTime();
+            s_syncedAt = Time.realtimeSinceStartup;
         }
     }
 }
