@@ -63,7 +63,11 @@ namespace Shared.Tutorial
 
         private void Start()
         {
-            SpawnTutorial();
+            // A copy that handed over or found the tutorial finished is on its way out.
+            if (I == this)
+            {
+                SpawnTutorial();
+            }
         }
 
         private void OnDestroy()
