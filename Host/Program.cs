@@ -17,6 +17,10 @@ namespace Host
             {
                 server = new StandInServer(Environment.GetEnvironmentVariable("GAME_SERVER_STATE_PATH")
                     ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-standin", "server.json"));
+                // The server's clock runs with the game's time, going on from where the last start left it, so what
+                // a `wait` finishes is finished on the server too.
+                var started = server.SavedTime > DateTime.UtcNow ? server.SavedTime : DateTime.UtcNow;
+                server.Clock = () => started.AddSeconds(Time.unscaledTime);
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Start());
             }
             try
@@ -36,6 +40,7 @@ namespace Host
             }
             finally
             {
+                server?.Save();
                 server?.Dispose();
             }
         }

@@ -86,7 +86,7 @@ namespace GameServer
         {
             var car = OwnCar(c.Player, c.Body["Item1"]);
             int diamonds = (int)c.Body["Item2"];
-            int cost = RushCost(RepairTimeRemaining(c.Player, car, DateTime.UtcNow));
+            int cost = RushCost(RepairTimeRemaining(c.Player, car, Now));
             if (diamonds < cost) throw new ServerError(400, "the repair costs " + cost + " diamonds");
             Charge(c.Player, 0, 0, diamonds);
             MakeWhole(car);
@@ -98,7 +98,7 @@ namespace GameServer
         object RepairAllCars(RequestContext c)
         {
             int payment = (int)c.Body["payment"];
-            var now = DateTime.UtcNow;
+            var now = Now;
             int cost = RushCost(c.Player.Cars.Sum(car => RepairTimeRemaining(c.Player, car, now)));
             if (payment < cost) throw new ServerError(400, "the repairs cost " + cost + " diamonds");
             Charge(c.Player, 0, 0, payment);
@@ -199,7 +199,7 @@ namespace GameServer
             var yard = BuildingOf(c.Player, (JObject)Data["Buildings"]["ConstructionYard"]);
             if (yard != null)
                 seconds /= 1 / (float)Math.Pow((float)Data["Buildings"]["ConstructionYard"]["BuildTimeMultiplier"], yard.Level);
-            car.UpgradeFinishTime = DateTime.UtcNow + TimeSpan.FromSeconds(seconds);
+            car.UpgradeFinishTime = Now + TimeSpan.FromSeconds(seconds);
             return new { upgradeTime = (double)seconds, finishTime = car.UpgradeFinishTime.Value };
         }
 
@@ -217,7 +217,7 @@ namespace GameServer
         {
             var car = UpgradingCar(c.Player, c.Body["CarID"]);
             int diamonds = (int)c.Body["Diamonds"];
-            int cost = RushCost((int)(car.UpgradeFinishTime.Value - DateTime.UtcNow).TotalSeconds);
+            int cost = RushCost((int)(car.UpgradeFinishTime.Value - Now).TotalSeconds);
             if (diamonds < cost) throw new ServerError(400, "the rush costs " + cost + " diamonds");
             Charge(c.Player, 0, 0, diamonds);
             car.Stars++;

@@ -31,8 +31,8 @@ namespace GameServer
         }
 
         /// <summary>The number of the event's next run, the first to start after now: the one cars can join.</summary>
-        static long NextMissionRun(PlayerState player, JObject ev) =>
-            (long)Math.Floor((DateTime.UtcNow - player.MissionEpoch).TotalSeconds / (double)ev["Period"]) + 1;
+        long NextMissionRun(PlayerState player, JObject ev) =>
+            (long)Math.Floor((Now - player.MissionEpoch).TotalSeconds / (double)ev["Period"]) + 1;
 
         /// <summary>
         /// The car's place in the mission: one more than the rivals with a higher power rating. The event's
@@ -130,7 +130,7 @@ namespace GameServer
         object CollectMissionReward(RequestContext c)
         {
             var mission = c.Player.ActiveMission ?? throw new ServerError(400, "no car in a mission");
-            if (DateTime.UtcNow < mission.EndTime) throw new ServerError(400, "the mission has not ended");
+            if (Now < mission.EndTime) throw new ServerError(400, "the mission has not ended");
             RefreshActiveMission(c.Player);
             int bracket = Math.Max(0, mission.Rewards.FindIndex(r => mission.Standing >= r.MinStanding && mission.Standing <= r.MaxStanding));
 

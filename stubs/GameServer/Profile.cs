@@ -16,7 +16,7 @@ namespace GameServer
         /// </summary>
         public void RecordDuel(RequestContext c, DuelRecord duel)
         {
-            if (duel.Time == default) duel.Time = DateTime.UtcNow;
+            if (duel.Time == default) duel.Time = Now;
             if (duel.Opponent != null && duel.Opponent != c.PlayerId && Players.TryGetValue(duel.Opponent, out var defender))
             {
                 duel.Loot.Coins = Math.Min(duel.Loot.Coins, defender.Coins);

@@ -61,8 +61,19 @@ namespace GameServer
 
         public string Url { get; private set; }
 
+        /// <summary>The server's clock (UTC); the Host program sets it to follow the game's time.</summary>
+        public Func<DateTime> Clock = () => DateTime.UtcNow;
+        /// <summary>The clock's time when the state was last saved, so a later start can go on from it.</summary>
+        public readonly DateTime SavedTime;
+
+        class SavedState
+        {
+            public DateTime Time;
+            public Dictionary<string, PlayerState> Players;
+        }
+        DateTime Now => Clock();
+
         readonly string statePath;
-        string savedJson;
         HttpListener listener;
 
         public StandInServer(string statePath)
@@ -72,9 +83,9 @@ namespace GameServer
             Data = JObject.Parse(File.ReadAllText(dataPath));
             if (statePath != null && File.Exists(statePath))
             {
-                savedJson = File.ReadAllText(statePath);
-                Players = JsonConvert.DeserializeObject<Dictionary<string, PlayerState>>(savedJson, JsonSettings)
-                          ?? new Dictionary<string, PlayerState>();
+                var saved = JsonConvert.DeserializeObject<SavedState>(File.ReadAllText(statePath), JsonSettings);
+                Players = saved.Players ?? new Dictionary<string, PlayerState>();
+                SavedTime = saved.Time;
             }
             Routes = new Dictionary<string, Func<RequestContext, object>>
             {
@@ -116,12 +127,9 @@ namespace GameServer
         {
             lock (Lock)
             {
-                string json = JsonConvert.SerializeObject(Players, Formatting.Indented, JsonSettings);
-                if (json == savedJson || statePath == null) return;
-                string dir = Path.GetDirectoryName(Path.GetFullPath(statePath));
-                Directory.CreateDirectory(dir);
-                File.WriteAllText(statePath, json);
-                savedJson = json;
+                if (statePath == null) return;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(statePath)));
+                File.WriteAllText(statePath, JsonConvert.SerializeObject(new SavedState { Time = Now, Players = Players }, Formatting.Indented, JsonSettings));
             }
         }
 
@@ -200,7 +208,7 @@ namespace GameServer
                 Players.TryGetValue(c.PlayerId, out c.Player);
                 if (c.Player == null && !OpenRoutes.Contains(route))
                     throw new ServerError(401, "unknown player " + c.PlayerId);
-                c.Player?.Settle(DateTime.UtcNow);
+                c.Player?.Settle(Now);
                 object answer = handler(c);
                 // Serialize inside the lock so the answer is a snapshot of the state.
                 JToken token = answer == null ? null : JToken.FromObject(answer, Json);
@@ -219,7 +227,7 @@ namespace GameServer
             var state = new PlayerState();
             if (Data["NewPlayer"] is JObject start)
                 using (var r = start.CreateReader()) Json.Populate(r, state);
-            state.Registered = DateTime.UtcNow;
+            state.Registered = Now;
             Players[c.PlayerId] = state;
             c.Player = state;
             return state;
@@ -238,7 +246,7 @@ namespace GameServer
         object Possessions(RequestContext c)
         {
             var possessions = JObject.FromObject(c.Player, Json);
-            possessions["serverTime"] = DateTime.UtcNow;
+            possessions["serverTime"] = Now;
             return possessions;
         }
 
@@ -315,7 +323,7 @@ namespace GameServer
                 Id = PlayerState.NewId(),
                 TypeId = (string)type["ID"],
                 Position = Read<Position>(c.Body["position"]) ?? new Position(),
-                FinishTime = DateTime.UtcNow.AddSeconds((int)type["BuildTime"]),
+                FinishTime = Now.AddSeconds((int)type["BuildTime"]),
             };
             c.Player.ConstructionSites.Add(site);
             return site;
@@ -348,7 +356,7 @@ namespace GameServer
             CheckNothingUnderWay(c.Player);
             var (coins, metal) = UpgradeCost(BuildingType(building.TypeId), building.Level);
             Charge(c.Player, coins, metal, 0);
-            building.UpgradeFinishTime = DateTime.UtcNow.AddSeconds(UpgradeTime(c.Player, coins + metal));
+            building.UpgradeFinishTime = Now.AddSeconds(UpgradeTime(c.Player, coins + metal));
             return building;
         }
 

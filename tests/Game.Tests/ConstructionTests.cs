@@ -42,10 +42,11 @@ namespace Game.Tests
             Assert.Equal((150, 75), (player.Coins, player.Metal));
             var vault = Of(player, "vault");
             Assert.Equal(1, vault.Level);
-            Assert.InRange(vault.UpgradeFinishTime.Value, DateTime.UtcNow.AddSeconds(60), DateTime.UtcNow.AddSeconds(128));
+            Assert.InRange(vault.UpgradeFinishTime.Value, DateTime.UtcNow.AddSeconds(60), DateTime.UtcNow.AddSeconds(140));
 
-            // A later start shows the same running upgrade.
-            Assert.Matches(@"Vault\(Clone\).*\n\s+UpgradePanel\(Clone\)\n\s+Time  ""[12]m", host.Run("wait 2", "show Vault(Clone)", "quit"));
+            // The server's clock went on with the game's: a later start finds the upgrade done.
+            Assert.Matches(@"Vault\(Clone\).*\n\s+LevelText\(Clone\)\n\s+Text  ""2""", host.Run("wait 2", "show Vault(Clone)", "quit"));
+            Assert.Equal(2, Of(Player(host), "vault").Level);
         }
 
         [Fact]
@@ -207,8 +208,8 @@ namespace Game.Tests
             var site = player.ConstructionSites.Single();
             Assert.Equal(("factory", -3.0, 2.0), (site.TypeId, site.Position.X, site.Position.Y));
 
-            // A later start shows the site, counting down.
-            Assert.Contains("ConstructionSite(Clone)", host.Run("wait 2", "show Lots", "quit"));
+            // The server's clock went on with the game's: a later start finds the factory built.
+            Assert.Matches(@"Factory\(Clone\).*\n\s+LevelText\(Clone\)\n\s+Text  ""1""", host.Run("wait 2", "show Lots", "quit"));
         }
 
         [Fact]

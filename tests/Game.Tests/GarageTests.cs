@@ -272,18 +272,17 @@ namespace Game.Tests
             Assert.Matches(@"Coins  ""1500""\n.*\n\s+Metal  ""750""", output);
             var player = Server(host);
             Assert.Equal((1500, 750), (player.Coins, player.Metal));
-            Assert.InRange((player.Cars[0].UpgradeFinishTime.Value - DateTime.UtcNow).TotalSeconds, 360, 375);
+            Assert.InRange((player.Cars[0].UpgradeFinishTime.Value - DateTime.UtcNow).TotalSeconds, 360, 385);
         }
 
         [Fact]
         public void ARunningUpgradeIsRestoredOnLoadAndAddsTheStarAtZero()
         {
             using var host = new HostRun();
-            DateTime finish = default;
             host.NewPlayer(s =>
             {
                 GarageTests.Base(s);
-                GarageTests.Car(s, "car-a", "hatchback", 1).UpgradeFinishTime = finish = DateTime.UtcNow.AddSeconds(15);
+                GarageTests.Car(s, "car-a", "hatchback", 1).UpgradeFinishTime = DateTime.UtcNow.AddSeconds(15);
             });
 
             string output = host.Run(Commands("wait 3", "show Workshop(Clone)", "wait 13", "show Workshop(Clone)",
@@ -294,8 +293,6 @@ namespace Game.Tests
             Assert.DoesNotContain("CarUpgradeCountdown", after);
             Assert.Matches(@"LevelText\(Clone\)\n\s+Text  ""2""", after);
             Assert.Contains(@"Stars  ""<sprite name=""star""><sprite name=""star"">""", after);
-            // The server settles the upgrade on its own clock, which `wait` outruns.
-            System.Threading.Thread.Sleep(Math.Max(0, (int)(finish - DateTime.UtcNow).TotalMilliseconds) + 500);
             host.Run("wait 3", "quit");
             var car = Server(host).Cars.Single();
             Assert.Equal((2, (DateTime?)null), (car.Stars, car.UpgradeFinishTime));

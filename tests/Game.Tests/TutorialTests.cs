@@ -1,11 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using GameServer;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -35,68 +32,12 @@ namespace Game.Tests
             s.Cars.Add(new Car { Id = "car", Model = "hatchback" });
         };
 
-        /// <summary>
-        /// Runs the Host program with the commands on its input, as HostRun.Run does; a "#server-wait TYPE" line holds
-        /// the rest back until the server's construction or upgrade of TYPE has finished by the real clock, as a
-        /// player waits for it (the commands' waits are game time, which runs ahead of the server's clock).
-        /// </summary>
-        private static string RunPaced(HostRun host, params string[] commands)
-        {
-            var start = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                WorkingDirectory = host.Dir,
-            };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            start.Environment.Remove("GAME_SERVER_URL");
-            start.Environment["GAME_SERVER_STATE_PATH"] = host.ServerState;
-            start.Environment["PLAYFAB_STATE_PATH"] = host.PlayFabState;
-            start.Environment["PLAYERPREFS_PATH"] = host.PlayerPrefs;
-            start.Environment["TZ"] = "UTC";
-            using var process = Process.Start(start);
-            var output = process.StandardOutput.ReadToEndAsync();
-            var errors = process.StandardError.ReadToEndAsync();
-            foreach (string command in commands)
-            {
-                if (command.StartsWith("#server-wait ")) WaitForServer(host, command.Substring("#server-wait ".Length));
-                else process.StandardInput.WriteLine(command);
-            }
-            process.StandardInput.Close();
-            if (!process.WaitForExit(240_000)) process.Kill();
-            return output.Result + errors.Result;
-        }
-
-        private static void WaitForServer(HostRun host, string typeId)
-        {
-            for (var until = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < until; Thread.Sleep(200))
-            {
-                DateTime? finish;
-                try
-                {
-                    var player = Player(host);
-                    var building = player.Buildings.Find(b => b.TypeId == typeId);
-                    finish = player.ConstructionSites.Find(s => s.TypeId == typeId)?.FinishTime
-                        ?? (building == null ? null : building.UpgradeFinishTime ?? DateTime.UtcNow);
-                }
-                catch (Exception e) when (e is IOException || e is JsonException || e is InvalidOperationException)
-                {
-                    continue; // the file is being written, or holds no player yet
-                }
-                if (finish == null) continue;
-                var left = finish.Value - DateTime.UtcNow + TimeSpan.FromSeconds(0.5);
-                if (left > TimeSpan.Zero) Thread.Sleep(left);
-                return;
-            }
-        }
-
         [Fact]
         public void ANewAccountIsLedThroughThreeRacesTheBoxesBuildingsDefenderAndNameToTheRewardThenBaseReloadsAsANormalBase()
         {
             using var host = new HostRun();
 
-            string output = RunPaced(host,
+            string output = host.Run(
                 "click Canvas/TermsOfServicePrompt/Accept", "wait 3", "show Tutorial(Clone)",
                 // Welcome, then the first race: the race button, Go, the race tutorial's two texts, an autoplay race.
                 "click Tutorial(Clone)/Dialog", "click Tutorial(Clone)/Dialog", "wait 1", "show Buttons",
@@ -112,10 +53,10 @@ namespace Game.Tests
                 "click ResultPanel", "wait 1", "click LootDialog", "wait 1", "click LootboxDialog", "wait 1",
                 "click WarehouseButton", "wait 1", "click Box(Clone)", "wait 8", "click LootboxCar/Close", "wait 1",
                 // The garage, its empty slots, and the headquarters' upgrade.
-                "click BaseButton", "wait 3", "#server-wait headquarters", "click Lot_2", "wait 1", "click BuildWindow/Content/BuildingCard(Clone)",
+                "click BaseButton", "wait 3", "click Lot_2", "wait 1", "click BuildWindow/Content/BuildingCard(Clone)",
                 "wait 25", "click GarageButton", "wait 3", "show EmptyGarageSlotsText(Clone)", "click EmptyGarageSlotsText(Clone)", "wait 1",
                 "click BaseButton", "wait 3", "click Headquarters(Clone)", "wait 1", "click Headquarters(Clone)/BuildingMenu(Clone)/Upgrade", "wait 1",
-                "#server-wait garage", "click UpgradeWindow/Upgrade", "wait 35",
+                "click UpgradeWindow/Upgrade", "wait 35",
                 // The third race, a plain one.
                 "click RaceButton", "wait 2", "click StartButton", "wait 40", "click Continue", "wait 3",
                 "click ResultPanel", "wait 1", "click LootDialog", "wait 1", "show Tutorial(Clone)",
