@@ -119,19 +119,7 @@ namespace Host
             // The box pictures of the mission brackets, as the box opening screen has them.
             Wiring.Set(gain, "m_lootboxSprites", typeof(LootboxCurrencyGain).GetField("m_lootboxSprites",
                 System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(boxScreen));
-            Wiring.Set(gain, "m_animationTime", 1f);
-            Wiring.Set(gain, "m_delayBeforeCurrency", 0.3f);
-            Wiring.Set(gain, "m_rewardBoxSize", new Vector2(300, 80));
-            Wiring.Set(gain, "m_initialRewardAngle", 30f);
-            Wiring.Set(gain, "m_rewardShowPosition", new Vector2(0, 200));
-            Wiring.Set(gain, "m_stage1Duration", 0.4f);
-            Wiring.Set(gain, "m_rewardShowDelay", 0.3f);
-            Wiring.Set(gain, "m_coinTextX", -300);
-            Wiring.Set(gain, "m_metalTextX", 0);
-            Wiring.Set(gain, "m_diamondTextX", 300);
-            Wiring.Set(gain, "m_currencyTextYOffset", 20f);
-            Wiring.Set(gain, "m_stage2Duration", 0.4f);
-            Wiring.Set(gain, "m_delayAfterFlow", 0.5f);
+            RewardTimings(gain);
             Wiring.Set(gain, "m_nextScreen", Overlay.transform.Find("LootboxCar").GetComponent<LootboxCar>());
             var close = Button(gain.gameObject, "Close", gain.Close);
             Wiring.Set(gain, "m_closeButton", close.gameObject);

@@ -91,6 +91,14 @@ namespace Host
             model.AddComponent<BoxCollider2D>();
             model.AddComponent<global::Animation>();
             Wiring.Set(gain, "m_lootboxSprites", sprites);
+            RewardTimings(gain);
+            Wiring.Set(gain, "m_nextScreen", next);
+            return gain;
+        }
+
+        /// <summary>The layout and pace of the rewards flying in, the same on both reward screens.</summary>
+        internal static void RewardTimings(Component gain)
+        {
             Wiring.Set(gain, "m_animationTime", 1f);
             Wiring.Set(gain, "m_delayBeforeCurrency", 0.3f);
             Wiring.Set(gain, "m_rewardBoxSize", new Vector2(300, 80));
@@ -104,8 +112,6 @@ namespace Host
             Wiring.Set(gain, "m_currencyTextYOffset", 20f);
             Wiring.Set(gain, "m_stage2Duration", 0.4f);
             Wiring.Set(gain, "m_delayAfterFlow", 0.5f);
-            Wiring.Set(gain, "m_nextScreen", next);
-            return gain;
         }
 
         /// <summary>
