@@ -19,7 +19,7 @@ public class DuelCard : MonoBehaviour
         // Result is from the player's side here, so Win shows the win sprite.
         m_resultImage.sprite = attack.Result == AttackResult.Win ? m_winSprite : m_lossSprite;
         m_resultText.text = attack.Result == AttackResult.Win ? Localizations.I.Translate("RACE_YOU_WIN") : Localizations.I.Translate("RACE_YOU_LOSE");
-        m_dateText.text = TimeUtils.TimeSpanToString(DateTime.Now - attack.createdAt);
+        m_dateText.text = TimeUtils.TimeSpanToString(Shared.Logic.ServerTime.Now - attack.createdAt);
         m_rewardsText.text = TextUtils.GetRatingChangeText(attack.Result) + "   " + TextUtils.Coin + TextUtils.IntToCurrency(attack.Loot.coins, true, 75) + "   " + TextUtils.Metal + TextUtils.IntToCurrency(attack.Loot.metal, true, 75);
 
         // The car image is set only when the car is present; otherwise the sprite the card already
@@ -37,7 +37,7 @@ public class DuelCard : MonoBehaviour
         // as a loss.
         m_resultImage.sprite = duel.Result == AttackResult.Win ? m_lossSprite : m_winSprite;
         m_resultText.text = duel.Result == AttackResult.Win ? Localizations.I.Translate("RACE_YOU_LOSE") : Localizations.I.Translate("RACE_YOU_WIN");
-        m_dateText.text = TimeUtils.TimeSpanToString(DateTime.Now - duel.createdAt);
+        m_dateText.text = TimeUtils.TimeSpanToString(Shared.Logic.ServerTime.Now - duel.createdAt);
         // Loss amounts are negated so resources the player lost display as negative values; the
         // trophy change is always shown as zero.
         m_rewardsText.text = TextUtils.Trophy + TextUtils.GetRewardText(0, 75) + "   " + TextUtils.Coin + TextUtils.IntToCurrency(-duel.Loss.coins, true, 75) + "   " + TextUtils.Metal + TextUtils.IntToCurrency(-duel.Loss.metal, true, 75);

@@ -213,6 +213,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACountdownRestoredByALaterStartAfterAWaitAgreesWithTheServersFinishTime()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(s =>
+            {
+                Seed.Base(s);
+                s.Buildings[0].Level = 2;
+            });
+            host.Run("wait 300", "click Lot_3", "click BuildWindow/Content/BuildingCard(Clone)", "wait 1", "quit");
+            var server = new StandInServer(host.ServerState);
+            double left = (server.Players.Values.Single().ConstructionSites.Single().FinishTime - server.SavedTime).TotalSeconds;
+
+            string output = host.Run("wait 3", "show ConstructionSite(Clone)", "quit");
+
+            var shown = Regex.Match(output, @"ConstructionSite\(Clone\)\n.*\n\s+Time  ""(\d+)s""");
+            Assert.True(shown.Success, output);
+            Assert.InRange(int.Parse(shown.Groups[1].Value), left - 5, left - 2);
+        }
+
+        [Fact]
         public void AConstructionSiteCountsDownItsRushPriceIsRushedIntoABuildingOrCancelledBackToALot()
         {
             using var host = new HostRun();

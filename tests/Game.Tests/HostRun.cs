@@ -20,6 +20,9 @@ namespace Game.Tests
         public string PlayFabState => Path.Combine(Dir, "playfab.json");
         public string PlayerPrefs => Path.Combine(Dir, "playerprefs.json");
 
+        /// <summary>The server stand-in's clock where the last run left it; its clock may run ahead of this machine's, so tests seed times from it.</summary>
+        public DateTime ServerNow => new StandInServer(ServerState).SavedTime;
+
         /// <summary>Runs the commands (one per line) and answers all that the program printed.</summary>
         public string Run(params string[] commands)
         {

@@ -30,9 +30,9 @@ namespace Game.Tests
         }
 
         /// <summary>A defence the Rival wins against the player, recorded a while after the game starts (as if while playing).</summary>
-        private static DuelRecord LaterDefence() => new DuelRecord
+        private static DuelRecord LaterDefence(HostRun host) => new DuelRecord
         {
-            Result = "Victory", Loot = new DuelLoot { Coins = 40, Metal = 25 }, Time = DateTime.UtcNow.AddMinutes(2),
+            Result = "Victory", Loot = new DuelLoot { Coins = 40, Metal = 25 }, Time = host.ServerNow.AddSeconds(40),
         };
 
         [Fact]
@@ -96,9 +96,9 @@ namespace Game.Tests
             {
                 Seed.Base(s);
                 s.Duels.Add(new DuelRecord { OpponentName = "Rookie Ray", Result = "Victory", Loot = new DuelLoot { Coins = 50, Metal = 20 },
-                    OpponentCar = new Car { Model = "coupe" }, Time = DateTime.UtcNow.AddHours(-3) });
+                    OpponentCar = new Car { Model = "coupe" }, Time = host.ServerNow.AddHours(-3) });
             });
-            AddRival(host, LaterDefence());
+            AddRival(host, LaterDefence(host));
 
             string output = host.Run("wait 3", "wait 60", "show BattleLogButton", "click BattleLogButton", "wait 1", "show BattleLogButton",
                 "show BattleLogWindow", "click AttacksTab", "show BattleLogWindow", "quit");
@@ -111,7 +111,7 @@ namespace Game.Tests
             Assert.Contains(@"<sprite name=""coin""><size=75%>-40</size>   <sprite name=""metal""><size=75%>-25</size>", defences);
             string attacks = After(output, "show BattleLogWindow", 1);
             Assert.DoesNotMatch(@"\n\s+Defences\n", attacks);
-            Assert.Matches(@"DuelCard\(Clone\)\n\s+EnemyCar .*sprite=Coupe\n.*\n\s+EnemyName  ""Rookie Ray""\n\s+Result  ""You win!""\n\s+Date  ""3h 0m""", attacks);
+            Assert.Matches(@"DuelCard\(Clone\)\n\s+EnemyCar .*sprite=Coupe\n.*\n\s+EnemyName  ""Rookie Ray""\n\s+Result  ""You win!""\n\s+Date  ""3h 1m""", attacks);
             Assert.Contains(@"<color=#33CC33><size=75%>+30</size></color>   <sprite name=""coin""><size=75%>+50</size>", attacks);
         }
 
@@ -120,13 +120,16 @@ namespace Game.Tests
         {
             using var host = new HostRun();
             host.NewPlayer(Seed.Base);
-            AddRival(host, LaterDefence(), LaterDefence());
+            AddRival(host, LaterDefence(host), LaterDefence(host));
 
-            string output = host.Run("wait 3", "wait 56", "show CurrencyBar(Clone)", "wait 3", "show CurrencyBar(Clone)", "show BattleLogButton", "quit");
+            string output = host.Run("wait 3", "wait 56", "show CurrencyBar(Clone)", "wait 3", "show CurrencyBar(Clone)", "show BattleLogButton",
+                "wait 60", "show CurrencyBar(Clone)", "quit");
 
             Assert.Matches(@"Coins  ""500""\n.*\n\s+Metal  ""500""", After(output, "show CurrencyBar"));
             Assert.Matches(@"Coins  ""420""\n.*\n\s+Metal  ""450""", After(output, "show CurrencyBar", 1));
             Assert.Contains(@"Label  ""2""", After(output, "show BattleLogButton"));
+            // The next poll asks only after the last one, on the server's clock: nothing is taken twice.
+            Assert.Matches(@"Coins  ""420""\n.*\n\s+Metal  ""450""", After(output, "show CurrencyBar", 2));
 
             var server = new StandInServer(host.ServerState);
             server.Players.Values.First(p => p.Name != "Rival").Permissions["PushNotifications"] = true;

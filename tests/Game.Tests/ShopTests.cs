@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using GameServer;
 using StandIn;
 using Xunit;
@@ -137,6 +136,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheStarterBundleOfferExpiresWhileTheShopIsOpen()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(s => { Seed.Base(s); s.Registered = host.ServerNow.AddSeconds(-259200 + 60); });
+
+            string output = host.Run("wait 3", OpenShop, "wait 0.1", "show IAPShop/Tabs/Offers/Items/StarterBundle(Clone)/Countdown",
+                "wait 60", "show IAPShop/Tabs/Offers/Items/StarterBundle(Clone)", "quit");
+
+            Assert.Matches(@"Countdown  ""0:00:[1-5]\d""", output);
+            Assert.Matches(@"Countdown  ""0:00:00""\n(.*\n)*\s+OfferUnavailable  ""Offer expired""", output);
+        }
+
+        [Fact]
         public void ALootboxIsBoughtForDiamondsAndRefusedWithTooFewDiamondsOrFourBoxes()
         {
             using var host = new HostRun();
@@ -258,22 +270,6 @@ namespace Game.Tests
             Assert.Equal(550, game.Player.Diamonds);
             Assert.Equal(1, game.Player.UsedOffers);
             Assert.Equal("golden", Assert.Single(game.Player.Lootboxes).TypeId);
-        }
-
-        [Fact]
-        public void TheStarterBundleOfferExpiresWhileTheShopIsOpen()
-        {
-            using var host = new HostRun();
-            host.NewPlayer(s => { Base(s); s.Registered = DateTime.UtcNow.AddSeconds(-259200 + 4); });
-            using var game = new InProcessGame(host);
-
-            string output = game.Run("click OverlayCanvas/CurrencyBar(Clone)/BuyButton", "wait 0.1", "show IAPShop/Tabs/Offers/Items/StarterBundle(Clone)/Countdown");
-            var left = game.Player.Registered.AddSeconds(259200) - DateTime.UtcNow + TimeSpan.FromMilliseconds(100);
-            if (left > TimeSpan.Zero) Thread.Sleep(left);
-            output += game.Run("wait 1.1", "show IAPShop/Tabs/Offers/Items/StarterBundle(Clone)");
-
-            Assert.Matches(@"Countdown  ""0:00:0[0-4]""", output);
-            Assert.Matches(@"Countdown  ""0:00:00""\n(.*\n)*\s+OfferUnavailable  ""Offer expired""", output);
         }
     }
 }

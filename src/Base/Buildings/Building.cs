@@ -77,7 +77,7 @@ namespace Base.Buildings
 
 			if (UpgradeFinishTime != null)
 			{
-				m_upgradeCountdown.Initialize((DateTime)UpgradeFinishTime - DateTime.Now, this);
+				m_upgradeCountdown.Initialize((DateTime)UpgradeFinishTime - ServerTime.Now, this);
 				
 				ShowLevelText(false);
 

@@ -103,7 +103,7 @@ namespace Base.Buildings
 			
 			// A finish time already in the past gives a negative span; the countdown loop then
 			// skips straight to Build.
-			m_remainingTime = site.FinishTime - DateTime.Now ;
+			m_remainingTime = site.FinishTime - ServerTime.Now ;
 
 			transform.localPosition = site.Position;
 			
@@ -251,7 +251,7 @@ namespace Base.Buildings
 				_id = SiteId,
 				TypeId = BuildingDataContainer.GetIdByType(Type),
 				Position = transform.localPosition,
-				FinishTime = DateTime.Now + m_remainingTime
+				FinishTime = ServerTime.Now + m_remainingTime
 			};
 		}
 

@@ -126,7 +126,7 @@ namespace Base.Buildings
                 workshopWindow.SetActive(false);
             }
             // A finish time already in the past gives a negative remaining span.
-            TimeSpan timeRemaining = (TimeSpan)(car.UpgradeFinishTime - DateTime.UtcNow);
+            TimeSpan timeRemaining = (TimeSpan)(car.UpgradeFinishTime - ServerTime.Now);
             m_carUpgradeCountdown.Initialize(timeRemaining, car);
             GetComponent<Image>().sprite = m_workingSprite;
             m_workingSparks.SetActive(true);

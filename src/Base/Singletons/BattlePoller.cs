@@ -31,12 +31,12 @@ namespace Base.Singletons
         private IEnumerator ICheckLoop()
         {
             if (s_lastChecked.Ticks == 0)
-                s_lastChecked = DateTime.UtcNow;
+                s_lastChecked = ServerTime.Now;
 
             int interval = TitleData.Get<int>("Performance", "Defence poll interval");
             // Waits only for what is left of the interval since the last check; e.g. interval 60
             // and last check 20 s ago gives 40 s. A negative value ends the wait at once.
-            float firstWait = (float) (s_lastChecked - DateTime.UtcNow).TotalSeconds + interval;
+            float firstWait = (float) (s_lastChecked - ServerTime.Now).TotalSeconds + interval;
             yield return new WaitForSecondsRealtime(firstWait);
 
             while (true)
@@ -44,7 +44,7 @@ namespace Base.Singletons
                 DateTime previousCheck = s_lastChecked;
                 // Stamped before the request so battles logged while it is in flight come in on
                 // the next poll.
-                s_lastChecked = DateTime.UtcNow;
+                s_lastChecked = ServerTime.Now;
                 UnityWebRequest request = Server.Server.Post("racelog/get-after", new {time = previousCheck.ToString("o")});
                 yield return request.SendWebRequest();
 

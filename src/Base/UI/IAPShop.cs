@@ -442,9 +442,9 @@ namespace Base.UI
         {
             int bundleDuration = TitleData.Get<int>("Shop", "Starter bundle offer duration");
             // The offer ends bundleDuration seconds after registration. For example, 86400 gives
-            // one day. Player.Registered must be in UTC to compare against UtcNow.
+            // one day. Player.Registered must be in UTC to compare against ServerTime.Now.
             var endTime = Player.Registered.AddSeconds(bundleDuration);
-            var timeLeft = endTime - DateTime.UtcNow;
+            var timeLeft = endTime - ServerTime.Now;
 
             // At the exact end time, Ticks is 0 and the offer is already hidden.
             return !Player.UsedOffers.HasFlag(Offer.StarterBundle) && timeLeft.Ticks > 0;

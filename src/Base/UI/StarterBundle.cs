@@ -72,7 +72,7 @@ public class StarterBundle : IAPItem
 		System.DateTime offerEnd = Player.Registered.AddSeconds(offerDuration);
 		while (true)
 		{
-			System.TimeSpan remainingTime = offerEnd - System.DateTime.UtcNow;
+			System.TimeSpan remainingTime = offerEnd - ServerTime.Now;
 			// Clamped to zero so an expired offer shows 0:00:00 rather than negative values.
 			if (remainingTime.Ticks <= 0)
 			{
