@@ -1,4 +1,4 @@
-// The typed commands that stand for a player's taps: wait, click, call, drag, show, quit.
+// The typed commands that stand for a player's taps: wait, click, call, drag, pinch, show, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,9 +33,11 @@ namespace Host
                 switch (words[0])
                 {
                     case "wait": Runtime.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture), Frame); break;
-                    case "click": Click(Resolve(words[1])); break;
-                    case "call": Call(words[1], words.Skip(2).ToArray()); break;
-                    case "drag": Drag(Resolve(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)); break;
+                    // A finger can't tap twice within a frame: each tap, call, drag and pinch ends by running one.
+                    case "click": Click(Resolve(words[1])); Runtime.Step(Frame); break;
+                    case "call": Call(words[1], words.Skip(2).ToArray()); Runtime.Step(Frame); break;
+                    case "drag": Drag(Resolve(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)); Runtime.Step(Frame); break;
+                    case "pinch": Pinch(Resolve(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)); Runtime.Step(Frame); break;
                     case "show": Show(words.Length > 1 ? Resolve(words[1]) : null); break;
                     case "quit": return false;
                     default: m_out.WriteLine("unknown command: " + words[0]); break;
@@ -48,7 +50,8 @@ namespace Host
             return !Runtime.QuitRequested;
         }
 
-        /// <summary>An active object by name, or by a path of names from a root (inactive children are not found).</summary>
+        /// <summary>An active object by name, or by a path of names from a root (inactive children are not found);
+        /// NAME[N] is the Nth active one of that name.</summary>
         public static GameObject Resolve(string path)
         {
             var go = GameObject.Find(path);
@@ -112,6 +115,27 @@ namespace Host
             if (data.eligibleForClick && !data.dragging) ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
             if (data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
             data.dragging = false;
+            Input.SetTouches();
+        }
+
+        /// <summary>
+        /// Two fingers on target, level about the screen's centre, `from` pixels apart, then moving to `to` apart over
+        /// the drag's frames: begin drag, a drag each frame and end drag, with both fingers in Input's touches.
+        /// </summary>
+        private static void Pinch(GameObject target, float from, float to)
+        {
+            var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            var data = new PointerEventData(EventSystem.current) { position = centre };
+            var handler = ExecuteEvents.GetEventHandler<IDragHandler>(target) ?? throw new ArgumentException(target.name + " takes no drag");
+            for (int i = 0; i <= DragFrames; i++)
+            {
+                var half = new Vector2(Mathf.Lerp(from, to, (float)i / DragFrames) / 2, 0);
+                Input.SetTouches(new Touch { position = centre - half }, new Touch { fingerId = 1, position = centre + half });
+                if (i == 0) ExecuteEvents.Execute(handler, data, ExecuteEvents.beginDragHandler);
+                ExecuteEvents.Execute(handler, data, ExecuteEvents.dragHandler);
+                Runtime.Step(Frame);
+            }
+            ExecuteEvents.Execute(handler, data, ExecuteEvents.endDragHandler);
             Input.SetTouches();
         }
 

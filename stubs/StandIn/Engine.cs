@@ -62,18 +62,25 @@ namespace StandIn
             }
         }
 
+        /// <summary>
+        /// The first active object at the path, through active objects only. A segment NAME[N] takes only the Nth
+        /// (from 1) active one of that name among its siblings; on the first segment, among all active objects.
+        /// </summary>
         internal static GameObject FindGameObject(string path)
         {
             bool rootOnly = path.StartsWith("/");
-            var parts = path.Trim('/').Split('/');
-            foreach (var go in AllGameObjects())
+            var groups = new List<IEnumerable<GameObject>> { AllGameObjects().Where(go => !rootOnly || go.transform.parent == null) };
+            List<GameObject> found = null;
+            foreach (var part in path.Trim('/').Split('/'))
             {
-                if (!go.activeInHierarchy || go.name != parts[0]) continue;
-                if (rootOnly && go.transform.parent != null) continue;
-                var t = parts.Length == 1 ? go.transform : go.transform.Find(string.Join("/", parts.Skip(1)));
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                int open = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
+                string name = open > 0 ? part.Substring(0, open) : part;
+                var named = groups.Select(g => g.Where(go => go.activeInHierarchy && go.name == name).ToList());
+                found = open > 0 ? named.Select(g => g.ElementAtOrDefault(int.Parse(part.Substring(open + 1, part.Length - open - 2)) - 1)).Where(go => go != null).ToList()
+                    : named.SelectMany(g => g).ToList();
+                groups = found.Select(go => go.transform.Cast<Transform>().Select(t => t.gameObject)).ToList();
             }
-            return null;
+            return found.FirstOrDefault();
         }
 
         // ---- lifecycle -------------------------------------------------------------------------

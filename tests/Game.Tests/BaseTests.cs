@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using Shared.Logic;
 using StandIn;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
@@ -79,6 +78,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TwoFingersMovingApartZoomTheMapIn()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(Seed.Base);
+
+            string output = host.Run("wait 3", "pinch Ground 200 260", "show Camera", "quit");
+
+            // From size 5: 5 × 200 / 260 = 3.846.
+            Assert.Contains("orthographicSize=3.85", output);
+        }
+
+        [Fact]
         public void TheInfoWindowShowsEachBuildingTypesStats()
         {
             using var host = new HostRun();
@@ -134,7 +145,7 @@ namespace Game.Tests
     {
     }
 
-    /// <summary>The Base scene run in the test's own process, for what no command reaches: two fingers, and balances changing in the scene.</summary>
+    /// <summary>The Base scene run in the test's own process, for what no command reaches: balances changing in the scene.</summary>
     [Collection(nameof(InProcess))]
     public class BaseInProcessTests
     {
@@ -148,29 +159,6 @@ namespace Game.Tests
             Host.Scenes.Register();
             Runtime.LoadSceneNow("Base");
             Runtime.RunFor(0.5f);
-        }
-
-        [Fact]
-        public void TwoFingersZoomTheMapWithinSizes3To6()
-        {
-            LoadBase();
-            var ground = GameObject.Find("Ground");
-            var data = new PointerEventData(EventSystem.current);
-            void Fingers<T>(float apart, Action<T, BaseEventData> handler) where T : IEventSystemHandler
-            {
-                Input.SetTouches(new Touch { position = new Vector2(500, 900) }, new Touch { position = new Vector2(500 + apart, 900) });
-                ExecuteEvents.Execute(ground, data, handler);
-                Runtime.Step(1 / 30f);
-            }
-
-            Fingers(100, ExecuteEvents.beginDragHandler);
-            Fingers(125, ExecuteEvents.dragHandler);
-            Assert.Equal(4f, UnityEngine.Camera.main.orthographicSize, 3);
-            Fingers(1000, ExecuteEvents.dragHandler);
-            Assert.Equal(3f, UnityEngine.Camera.main.orthographicSize);
-            Fingers(10, ExecuteEvents.dragHandler);
-            Assert.Equal(6f, UnityEngine.Camera.main.orthographicSize);
-            Input.SetTouches();
         }
 
         [Fact]

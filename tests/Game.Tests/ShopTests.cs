@@ -68,6 +68,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheSecondOfTwoBoxesOpensByItsPlaceAmongThem()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(s => { Seed.Base(s); Boxes(s, "wooden", "silver"); });
+
+            host.Run("wait 3", OpenWarehouse, "wait 0.1", "click WarehouseWindow/Box(Clone)[2]", "wait 1", "quit");
+
+            Assert.Equal(new[] { "wooden" }, Server(host).Lootboxes.Select(b => b.TypeId));
+        }
+
+        [Fact]
         public void ACarWithNoRoomIsDiscardedOrMovesIntoTheGarageUpgradedAtOnce()
         {
             using var host = new HostRun();
