@@ -285,12 +285,15 @@ namespace GameServer
                 throw new ServerError(400, "another construction or upgrade is under way");
         }
 
-        /// <summary>The coins and metal of upgrading a building from its level: both grow by CostMultiplier per level, metal only from MetalStartLevel.</summary>
+        /// <summary>
+        /// The coins and metal of upgrading a building from its level: both grow by CostMultiplier per level, metal only
+        /// from MetalStartLevel. In float and rounded half away from zero, as the game computes them (Building.UpgradeCoinCost).
+        /// </summary>
         static (int coins, int metal) UpgradeCost(JObject type, int level)
         {
-            double multiplier = Math.Pow((double)type["CostMultiplier"], level);
-            int coins = (int)Math.Round((int)type["BaseCoinCost"] * multiplier);
-            int metal = level + 1 < (int)type["MetalStartLevel"] ? 0 : (int)Math.Round((int)type["BaseMetalCost"] * multiplier);
+            float multiplier = (float)Math.Pow((float)type["CostMultiplier"], level);
+            int coins = (int)Math.Round((int)type["BaseCoinCost"] * multiplier, MidpointRounding.AwayFromZero);
+            int metal = level + 1 < (int)type["MetalStartLevel"] ? 0 : (int)Math.Round((int)type["BaseMetalCost"] * multiplier, MidpointRounding.AwayFromZero);
             return (coins, metal);
         }
 

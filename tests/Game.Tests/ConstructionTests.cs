@@ -50,6 +50,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnUpgradeCostEndingInAHalfTakesWhatTheWindowShows()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(s =>
+            {
+                Seed.Base(s);
+                Of(s, "garage").Level = 2;
+                s.Coins = 2000;
+                s.Metal = 1000;
+            });
+
+            string output = host.Run("wait 3", "click Garage(Clone)", "click Garage(Clone)/BuildingMenu(Clone)/Upgrade", "show UpgradeWindow",
+                "click UpgradeWindow/Upgrade", "wait 1", "show CurrencyBar(Clone)", "quit");
+
+            // Level 2 → 3: 150 × 1.7² metal is 433.5 in float, rounded up.
+            Assert.Matches(@"CoinCost  ""867""\n\s+MetalCost  ""434""", output);
+            Assert.Matches(@"Coins  ""1133""\n.*\n\s+Metal  ""566""", output);
+            Assert.Equal((1133, 566), (Player(host).Coins, Player(host).Metal));
+        }
+
+        [Fact]
         public void ACancelledUpgradeStopsWithoutRefundAndTheRunningOneCanBeRushedFromAnotherBuildingsUpgrade()
         {
             using var host = new HostRun();

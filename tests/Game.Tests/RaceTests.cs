@@ -99,6 +99,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACarWhoseMissionStartsMidRaceFinishesTheDuelAndContinueShowsTheResultInTheBase()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(Duelist);
+            var server = new StandInServer(host.ServerState);
+            // Saved ahead of the wall clock, so the next start's clock begins there: the mission starts 10 s in, mid-race.
+            var start = server.SavedTime.AddMinutes(1);
+            server.Clock = () => start;
+            var player = server.Players.Values.Single();
+            player.ActiveMission = new Mission { Id = "Sprint-test", Name = "Sprint", Car = player.Cars.Single(), StartTime = start.AddSeconds(10), EndTime = start.AddHours(1) };
+            server.Save();
+
+            string output = host.Run("wait 3", "click RaceButton", "wait 1", "click Canvas/Content/PreraceScreen/AutoPlay", "click StartButton",
+                "wait 25", "click Continue", "wait 2", "show Canvas/Content/RaceResultScreen", "quit");
+
+            Assert.Matches(@"scene Base\n(.*\n)*\s+Header  ""YOU WIN!""", LastShow(output));
+            Assert.Equal("fast", new StandInServer(host.ServerState).Players.Values.Single().Duels.Single().Car);
+        }
+
+        [Fact]
         public void HoldingATurnSteersWithSkidMarksAndQuittingFromThePauseMenuSendsADefeatToTheOpponentsLog()
         {
             using var host = new HostRun();

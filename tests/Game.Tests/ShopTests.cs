@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using GameServer;
+using Newtonsoft.Json;
 using StandIn;
 using Xunit;
 
@@ -269,6 +270,13 @@ namespace Game.Tests
             host.NewPlayer(s => { Base(s); s.Diamonds = 50; });
             using var game = new InProcessGame(host);
 
+            // A made-up receipt in the store's form is refused.
+            string json = JsonConvert.SerializeObject(new { productId = "starterbundle", purchaseState = 0, purchaseToken = "t" });
+            var madeUp = global::Server.Server.Post("shop/validate-starter-bundle",
+                new { receipt = JsonConvert.SerializeObject(new { Store = "GooglePlay", TransactionID = "t", Payload = JsonConvert.SerializeObject(new { json, signature = "x" }) }) });
+            madeUp.SendWebRequest();
+            game.Run("wait 0.5");
+            Assert.Equal(400, madeUp.responseCode);
             Billing.SetNextPurchasePaid("starterbundle");
             string output = game.Run("click OverlayCanvas/CurrencyBar(Clone)/BuyButton", "wait 0.1", "click IAPShop/Tabs/Offers/Items/StarterBundle(Clone)",
                 "wait 4", "show IAPShop/Tabs/Offers", "show OverlayCanvas/CurrencyBar(Clone)/Diamonds",
