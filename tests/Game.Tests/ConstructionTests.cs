@@ -315,5 +315,23 @@ namespace Game.Tests
             Assert.Matches(@"LevelText\(Clone\)\n\s+Text  ""3""", output);
             Assert.DoesNotContain("HEADQUARTERS LEVEL", output);
         }
+
+        [Fact]
+        public void ALevelReachedWhileAwayShowsItsPopupOnceAtTheNextStart()
+        {
+            using var host = new HostRun();
+            host.NewPlayer(s =>
+            {
+                Seed.Base(s);
+                var hq = Of(s, "headquarters");
+                (hq.Level, hq.SeenLevel, hq.UpgradeFinishTime) = (4, 4, host.ServerNow.AddMinutes(-1));
+            });
+
+            string output = host.Run("wait 3", "show HeadquartersUpgradedWindow", "click HeadquartersUpgradedWindow/UpgradeWindow/OK", "wait 1", "quit");
+
+            Assert.Contains(@"Level  ""HEADQUARTERS LEVEL 5""", output);
+            Assert.Equal(5, Of(Player(host), "headquarters").SeenLevel);
+            Assert.DoesNotContain("HEADQUARTERS LEVEL", host.Run("wait 3", "show HeadquartersUpgradedWindow", "quit"));
+        }
     }
 }

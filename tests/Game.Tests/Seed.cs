@@ -23,10 +23,10 @@ namespace Game.Tests
             Building(s, "vault");
         }
 
-        /// <summary>Adds a building of the type on the type's lot.</summary>
+        /// <summary>Adds a building of the type on the type's lot, its level's popup seen.</summary>
         public static GameServer.Building Building(PlayerState s, string typeId, int level = 1)
         {
-            var building = new GameServer.Building { Id = PlayerState.NewId(), TypeId = typeId, Level = level, Position = Lot(typeId) };
+            var building = new GameServer.Building { Id = PlayerState.NewId(), TypeId = typeId, Level = level, Position = Lot(typeId), SeenLevel = level };
             s.Buildings.Add(building);
             return building;
         }

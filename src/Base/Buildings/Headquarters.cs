@@ -64,6 +64,8 @@ namespace Base.Buildings
             base.SetBuildingProperties(data);
 
             SeenLevel = data.SeenLevel;
+            // A level reached while the game was closed asks for its popup too; the window decides whether it shows.
+            if (UpgradeFinishTime == null) OnHeadquartersUpgraded?.Invoke();
         }
 
         public override void FinishUpgrade()
