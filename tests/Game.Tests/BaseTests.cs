@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Base.Buildings;
-using Newtonsoft.Json.Linq;
 using Shared.Logic;
-using StandIn;
 using UnityEngine;
 using Xunit;
 
@@ -29,9 +25,9 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                s.Buildings.Single(b => b.TypeId == "garage").UpgradeFinishTime = DateTime.UtcNow.AddHours(-1);
-                s.Buildings.Single(b => b.TypeId == "vault").UpgradeFinishTime = DateTime.UtcNow.AddHours(1);
-                Seed.Site(s, "factory", TimeSpan.FromHours(1));
+                s.Buildings.Single(b => b.TypeId == "garage").UpgradeFinishTime = host.ServerNow.AddHours(-1);
+                s.Buildings.Single(b => b.TypeId == "vault").UpgradeFinishTime = host.ServerNow.AddHours(1);
+                Seed.Site(s, "factory", host.ServerNow.AddHours(1));
             });
 
             string output = host.Run("wait 3", "show Lots", "quit");
@@ -145,26 +141,20 @@ namespace Game.Tests
     {
     }
 
-    /// <summary>The Base scene run in the test's own process, for what no command reaches: balances changing in the scene.</summary>
+    /// <summary>The game run in the test's own process, for what no command reaches: balances changing in the scene.</summary>
     [Collection(nameof(InProcess))]
     public class BaseInProcessTests
     {
-        private static void LoadBase()
-        {
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameData.json")));
-            BuildingDataContainer.Load((JObject)data["Buildings"]);
-            Buildings.BuildingData = new List<Base.Communication.Structs.Building>();
-            Buildings.ConstructionSiteData = new List<Base.Communication.Structs.ConstructionSite>();
-            Player.TutorialProgress = new Player.Progress { Finished = true };
-            Host.Scenes.Register();
-            Runtime.LoadSceneNow("Base");
-            Runtime.RunFor(0.5f);
-        }
-
         [Fact]
         public void ExceedingACapShowsTheReminderOnce()
         {
-            LoadBase();
+            using var host = new HostRun();
+            host.NewPlayer(s =>
+            {
+                Seed.Base(s);
+                s.Buildings.RemoveAll(b => b.TypeId == "vault");
+            });
+            using var game = new InProcessGame(host);
             var box = GameObject.FindWithTag("OverlayCanvas").transform.Find("MessageBox").gameObject;
 
             Currencies.I.Coins.SetBalance(2500);

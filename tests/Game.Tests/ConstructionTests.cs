@@ -42,7 +42,8 @@ namespace Game.Tests
             Assert.Equal((150, 75), (player.Coins, player.Metal));
             var vault = Of(player, "vault");
             Assert.Equal(1, vault.Level);
-            Assert.InRange(vault.UpgradeFinishTime.Value, DateTime.UtcNow.AddSeconds(60), DateTime.UtcNow.AddSeconds(140));
+            // Tapped about 3 s after the start: 128 s later.
+            Assert.InRange(vault.UpgradeFinishTime.Value, host.ServerNow.AddSeconds(130), host.ServerNow.AddSeconds(133));
 
             // The server's clock went on with the game's: a later start finds the upgrade done.
             Assert.Matches(@"Vault\(Clone\).*\n\s+LevelText\(Clone\)\n\s+Text  ""2""", host.Run("wait 2", "show Vault(Clone)", "quit"));
@@ -165,11 +166,12 @@ namespace Game.Tests
             Assert.Equal((400, 0, 43), (player.Coins, player.Metal, player.Diamonds));
             Assert.Equal("pit-stop", player.ConstructionSites.Single().TypeId);
 
-            var server = new StandInServer(host.ServerState);
-            player = server.Players.Values.Single();
-            player.ConstructionSites.Clear();
-            Of(player, "headquarters").Level = 6;
-            server.Save();
+            host.Edit(server =>
+            {
+                player = server.Players.Values.Single();
+                player.ConstructionSites.Clear();
+                Of(player, "headquarters").Level = 6;
+            });
             // Level 6 → 7 costs 5101 coins and 3401 metal; a level 1 vault holds 3200.
             output = host.Run("wait 3", "click Headquarters(Clone)", "click Headquarters(Clone)/BuildingMenu(Clone)/Upgrade",
                 "click UpgradeWindow/Upgrade", "wait 1", "show NotEnoughCurrencyWindow", "quit");
@@ -260,7 +262,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                Seed.Site(s, "factory", TimeSpan.FromSeconds(60));
+                Seed.Site(s, "factory", host.ServerNow.AddSeconds(60));
             });
 
             string output = host.Run("wait 3", "click ConstructionSite(Clone)/SwitchButton", "show ConstructionSite(Clone)",
@@ -279,9 +281,7 @@ namespace Game.Tests
             Assert.Equal((49, 1), (player.Diamonds, Of(player, "factory").Level));
             Assert.Empty(player.ConstructionSites);
 
-            var server = new StandInServer(host.ServerState);
-            Seed.Site(server.Players.Values.Single(), "pit-stop", TimeSpan.FromHours(1));
-            server.Save();
+            host.Edit(server => Seed.Site(server.Players.Values.Single(), "pit-stop", host.ServerNow.AddHours(1)));
             output = host.Run("wait 3", "click ConstructionSite(Clone)/SwitchButton", "click ConstructionSite(Clone)/Buttons/Cancel", "wait 1", "show Lots", "quit");
 
             Assert.DoesNotContain("ConstructionSite", After(output, "show Lots"));
@@ -305,11 +305,11 @@ namespace Game.Tests
             Assert.Equal(2, Of(Player(host), "headquarters").SeenLevel);
 
             // Level 3 reached when its popup counts as seen: none shows.
-            var server = new StandInServer(host.ServerState);
-            var hq = Of(server.Players.Values.Single(), "headquarters");
-            hq.SeenLevel = 3;
-            hq.UpgradeFinishTime = DateTime.UtcNow.AddSeconds(30);
-            server.Save();
+            host.Edit(server =>
+            {
+                var hq = Of(server.Players.Values.Single(), "headquarters");
+                (hq.SeenLevel, hq.UpgradeFinishTime) = (3, host.ServerNow.AddSeconds(30));
+            });
             output = host.Run("wait 35", "show Headquarters(Clone)", "show HeadquartersUpgradedWindow", "quit");
 
             Assert.Matches(@"LevelText\(Clone\)\n\s+Text  ""3""", output);

@@ -22,11 +22,13 @@ namespace Game.Tests
             s.Diamonds = 50;
         }
 
-        /// <summary>Power ratings: coupe Uncommon 27, hatchback Uncommon 2 stars 23, 1 star 21, pickup Common 18.</summary>
+        /// <summary>
+        /// Power ratings: coupe Uncommon 27, hatchback Uncommon 2 stars 23, 1 star 21, pickup Common 18. A damaged car's repair
+        /// time has not begun to count.
+        /// </summary>
         internal static Car Car(PlayerState s, string id, string model, int rarity, int stars = 1, int durability = 4)
         {
             var car = new Car { Id = id, Model = model, Rarity = rarity, Stars = stars, Durability = durability };
-            if (durability < 4) car.RepairStarted = DateTime.UtcNow;
             s.Cars.Add(car);
             return car;
         }
@@ -69,7 +71,7 @@ namespace Game.Tests
                 Car(s, "strong", "coupe", 1);
                 Car(s, "weak", "pickup", 0);
                 foreach (var result in new[] { "Victory", "Defeat", "Defeat" })
-                    s.Duels.Add(new DuelRecord { Car = "strong", Result = result, Time = DateTime.UtcNow });
+                    s.Duels.Add(new DuelRecord { Car = "strong", Result = result, Time = host.ServerNow });
             });
 
             string output = host.Run("wait 3", Open, "wait 1", "click " + TopCar, "wait 1", "show CarInfoPanel", "quit");
@@ -272,7 +274,8 @@ namespace Game.Tests
             Assert.Matches(@"Coins  ""1500""\n.*\n\s+Metal  ""750""", output);
             var player = Server(host);
             Assert.Equal((1500, 750), (player.Coins, player.Metal));
-            Assert.InRange((player.Cars[0].UpgradeFinishTime.Value - DateTime.UtcNow).TotalSeconds, 360, 385);
+            // Tapped about 5 s after the start: 375 s later.
+            Assert.InRange((player.Cars[0].UpgradeFinishTime.Value - host.ServerNow).TotalSeconds, 378, 383);
         }
 
         [Fact]
@@ -282,7 +285,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 GarageTests.Base(s);
-                GarageTests.Car(s, "car-a", "hatchback", 1).UpgradeFinishTime = DateTime.UtcNow.AddSeconds(15);
+                GarageTests.Car(s, "car-a", "hatchback", 1).UpgradeFinishTime = host.ServerNow.AddSeconds(15);
             });
 
             string output = host.Run(Commands("wait 3", "show Workshop(Clone)", "wait 13", "show Workshop(Clone)",
@@ -305,7 +308,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 GarageTests.Base(s);
-                GarageTests.Car(s, "car-a", "hatchback", 1).UpgradeFinishTime = DateTime.UtcNow.AddMinutes(10);
+                GarageTests.Car(s, "car-a", "hatchback", 1).UpgradeFinishTime = host.ServerNow.AddMinutes(10);
             });
 
             string output = host.Run(Commands("wait 3", "click Workshop(Clone)", "show Workshop(Clone)/CarUpgradeCountdown",
@@ -336,11 +339,8 @@ namespace Game.Tests
 
             string upgrade = host.Run(Commands("wait 3", Visit("Workshop"), "wait 1", "click " + FirstCar, "wait 1",
                 "click WorkshopCarInfoPanel/Upgrade", "wait 1", "show NotEnoughCurrencyWindow/Header", "show Workshop(Clone)", "quit"));
-            var server = new StandInServer(host.ServerState);
-            var player = server.Players.Values.Single();
-            Assert.Equal(100, player.Coins);
-            player.Cars[0].UpgradeFinishTime = DateTime.UtcNow.AddMinutes(10);
-            server.Save();
+            Assert.Equal(100, Server(host).Coins);
+            host.Edit(server => server.Players.Values.Single().Cars[0].UpgradeFinishTime = host.ServerNow.AddMinutes(10));
             string rush = host.Run("wait 3", "click Workshop(Clone)", "click Workshop(Clone)/CarUpgradeCountdown/Rush", "wait 1",
                 "show OverlayCanvas/NotEnoughDiamondsWindow/Text", "show Workshop(Clone)/CarUpgradeCountdown/Time", "quit");
 
@@ -348,7 +348,7 @@ namespace Game.Tests
             Assert.DoesNotContain("CarUpgradeCountdown", upgrade);
             Assert.Contains("You don't have enough diamonds.", rush);
             Assert.Contains("Time  \"9m", rush);
-            player = Server(host);
+            var player = Server(host);
             Assert.Equal((100, 3), (player.Coins, player.Diamonds));
             Assert.Equal(1, player.Cars[0].Stars);
             Assert.NotNull(player.Cars[0].UpgradeFinishTime);

@@ -20,8 +20,11 @@ namespace Game.Tests
         public string PlayFabState => Path.Combine(Dir, "playfab.json");
         public string PlayerPrefs => Path.Combine(Dir, "playerprefs.json");
 
-        /// <summary>The server stand-in's clock where the last run left it; its clock may run ahead of this machine's, so tests seed times from it.</summary>
-        public DateTime ServerNow => new StandInServer(ServerState).SavedTime;
+        /// <summary>
+        /// Where the server's clock starts at the next run, once Edit has saved the state: a minute past where the last run left
+        /// it, ahead of this machine's clock, so the run starts there however long the program takes to start. Tests seed times from it.
+        /// </summary>
+        public DateTime ServerNow { get; private set; }
 
         /// <summary>Runs the commands (one per line) and answers all that the program printed.</summary>
         public string Run(params string[] commands)
@@ -43,9 +46,13 @@ namespace Game.Tests
             start.Environment["TZ"] = "UTC";
             using var process = Process.Start(start);
             var errors = process.StandardError.ReadToEndAsync();
-            string output = process.StandardOutput.ReadToEnd();
-            if (!process.WaitForExit(120_000)) process.Kill();
-            return output + errors.Result;
+            var output = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(120_000))
+            {
+                process.Kill(true);
+                throw new TimeoutException("the program did not end within 120 s:\n" + output.Result + errors.Result);
+            }
+            return output.Result + errors.Result;
         }
 
         /// <summary>Makes a signed-in, registered player (EULA accepted) and lets the test shape its server state.</summary>
@@ -53,8 +60,17 @@ namespace Game.Tests
         {
             File.WriteAllText(PlayerPrefs, "{\"EulaAccepted\": 1}");
             Run("wait 2", "quit");
+            Edit(server => edit(server.Players.Values.Single()));
+        }
+
+        /// <summary>Lets the test shape the server's state before the next run, which starts at ServerNow.</summary>
+        public void Edit(Action<StandInServer> edit)
+        {
             var server = new StandInServer(ServerState);
-            edit(server.Players.Values.Single());
+            // An edit right after another keeps the time.
+            if (server.SavedTime != ServerNow) ServerNow = server.SavedTime.AddMinutes(1);
+            server.Clock = () => ServerNow;
+            edit(server);
             server.Save();
         }
 

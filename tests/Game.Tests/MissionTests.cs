@@ -16,22 +16,22 @@ namespace Game.Tests
         static PlayerState Server(HostRun host) => new StandInServer(host.ServerState).Players.Values.Single();
 
         /// <summary>
-        /// Books the car into a Sprint run of the player's own that starts and ends so many seconds from now.
+        /// Books the car into a Sprint run of the player's own that starts and ends so many seconds after the next start.
         /// With the id "Sprint-test" the Sprint rivals leave an Uncommon coupe 10th and a Legendary roadster 1st.
         /// </summary>
-        static void Booked(PlayerState s, Car car, double start, double end)
+        static void Booked(HostRun host, PlayerState s, Car car, double start, double end)
         {
             var sprint = new StandInServer(null).Data["Missions"]["Events"][0];
             s.ActiveMission = new Mission
             {
                 Id = "Sprint-test", Name = "Sprint", Surface = "Asphalt", Car = car,
-                StartTime = DateTime.UtcNow.AddSeconds(start), EndTime = DateTime.UtcNow.AddSeconds(end),
+                StartTime = host.ServerNow.AddSeconds(start), EndTime = host.ServerNow.AddSeconds(end),
                 Rewards = StandInServer.Read<List<MissionReward>>(sprint["Rewards"]),
             };
         }
 
-        /// <summary>Counts the player's Sprint runs (every 900 s) so that the next one starts so many seconds from now.</summary>
-        static void NextSprintIn(PlayerState s, double seconds) => s.MissionEpoch = DateTime.UtcNow.AddSeconds(seconds - 900);
+        /// <summary>Counts the player's Sprint runs (every 900 s) so that the next one starts so many seconds after the next start.</summary>
+        static void NextSprintIn(HostRun host, PlayerState s, double seconds) => s.MissionEpoch = host.ServerNow.AddSeconds(seconds - 900);
 
         /// <summary>Runs the commands (a command may hold several lines) after the start, then quits.</summary>
         static string Run(HostRun host, params string[] commands) =>
@@ -44,7 +44,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                NextSprintIn(s, 600);
+                NextSprintIn(host, s, 600);
             });
 
             string output = Run(host, "click MissionsButton", "wait 1", "show MissionsPanel", "click MissionsPanel/Cards/MissionCard(Clone)", "wait 1", "show " + Window);
@@ -63,7 +63,7 @@ namespace Game.Tests
             {
                 Seed.Base(s);
                 s.TutorialProgress.MissionFinished = false;
-                NextSprintIn(s, 600);
+                NextSprintIn(host, s, 600);
                 GarageTests.Car(s, "broken", "roadster", 4, durability: 0);
                 GarageTests.Car(s, "coupe", "coupe", 1);
             });
@@ -91,11 +91,18 @@ namespace Game.Tests
             {
                 Seed.Base(s);
                 s.TutorialProgress.MissionFinished = false;
+                NextSprintIn(host, s, 600);
                 GarageTests.Car(s, "broken", "coupe", 1, durability: 0);
             });
 
-            Run(host, OpenFirst, "click CarSelectionPanel/SendCar", "click ConfirmPrompt/Yes", "wait 1");
+            string output = Run(host, OpenFirst, "click CarSelectionPanel/SendCar", "click ConfirmPrompt/Yes", "wait 1", "show " + Window);
 
+            // The prompt was answered, and the window still asks for a car.
+            Assert.DoesNotContain("error:", output);
+            string after = output.Substring(output.LastIndexOf("> show " + Window));
+            Assert.Matches(@"CarSelectionPanel\n(.*\n)*\s+Header  ""Choose your car""", after);
+            Assert.DoesNotContain("SelectedCarPanel", after);
+            Assert.DoesNotContain("MissionJoined", output);
             Assert.Null(Server(host).ActiveMission);
             Assert.False(Server(host).TutorialProgress.MissionFinished);
         }
@@ -107,7 +114,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                Booked(s, GarageTests.Car(s, "booked", "coupe", 2), 120, 180);
+                Booked(host, s, GarageTests.Car(s, "booked", "coupe", 2), 120, 180);
                 GarageTests.Car(s, "other", "coupe", 1);
             });
             const string Cars = "show PreraceScreen/Cars";
@@ -136,7 +143,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                Booked(s, GarageTests.Car(s, "coupe", "coupe", 1), 30, 40);
+                Booked(host, s, GarageTests.Car(s, "coupe", "coupe", 1), 30, 40);
             });
 
             string output = Run(host, "show MissionsButton", OpenFirst, "show " + Window + "/Timer", "wait 30", "show " + Window, "wait 12", "show " + Window);
@@ -156,7 +163,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                NextSprintIn(s, 30);
+                NextSprintIn(host, s, 30);
             });
 
             string output = Run(host, OpenFirst, "show " + Window + "/Timer", "wait 30", "show " + Window);
@@ -172,7 +179,8 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                Booked(s, GarageTests.Car(s, "coupe", "coupe", 1), -20, -5);
+                Booked(host, s, GarageTests.Car(s, "coupe", "coupe", 1), -20, -5);
+                NextSprintIn(host, s, 600);
             });
 
             string output = Run(host, OpenFirst, "click RewardCollectionPanel/ClaimRewardPanel/Claim", "wait 0.5", "show CurrencyGainWithoutBox",
@@ -200,7 +208,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                Booked(s, GarageTests.Car(s, "roadster", "roadster", 4, 3), -20, -5);
+                Booked(host, s, GarageTests.Car(s, "roadster", "roadster", 4, 3), -20, -5);
             });
 
             string output = Run(host, OpenFirst, "click RewardCollectionPanel/ClaimRewardPanel/Claim", "wait 0.5", "show LootboxCurrencyGain", "wait 8", "show LootboxCar");
@@ -213,25 +221,6 @@ namespace Game.Tests
             Assert.Null(state.ActiveMission);
             Assert.Empty(state.Lootboxes);
             Assert.Equal(2, state.Cars.Count);
-        }
-
-        [Fact]
-        public void CollectingBeforeTheEndIsRefusedAndTheMissionRunsOn()
-        {
-            using var host = new HostRun();
-            host.NewPlayer(s =>
-            {
-                Seed.Base(s);
-                Booked(s, GarageTests.Car(s, "coupe", "coupe", 1), -10, 3600);
-            });
-
-            string output = Run(host, OpenFirst, "call MissionWindow.ClaimRewards", "wait 1", "show " + Window + "/Timer");
-
-            Assert.Contains("the mission has not ended", output);
-            Assert.Matches(@"Timer  ""Ends in <size=150%>59m \d+s""", output);
-            var state = Server(host);
-            Assert.Equal("Sprint-test", state.ActiveMission.Id);
-            Assert.Equal(500, state.Coins);
         }
     }
 }

@@ -21,11 +21,13 @@ namespace Game.Tests
         /// <summary>Adds another player, named Rival, whose races against the test's player are that player's defences.</summary>
         private static string AddRival(HostRun host, params DuelRecord[] duels)
         {
-            var server = new StandInServer(host.ServerState);
-            string me = server.Players.Keys.Single();
-            foreach (var duel in duels) duel.Opponent = me;
-            server.Players["rival"] = new PlayerState { Name = "Rival", Duels = duels.ToList() };
-            server.Save();
+            string me = null;
+            host.Edit(server =>
+            {
+                me = server.Players.Keys.Single();
+                foreach (var duel in duels) duel.Opponent = me;
+                server.Players["rival"] = new PlayerState { Name = "Rival", Duels = duels.ToList() };
+            });
             return me;
         }
 
@@ -69,7 +71,7 @@ namespace Game.Tests
                 s.League = 1;
                 s.Cars.Add(new Car { Id = "c1", Model = "hatchback" });
                 s.Cars.Add(new Car { Id = "c2", Model = "pickup" });
-                DuelRecord Race(string car, string result, int track, float lap) => new DuelRecord { Car = car, Result = result, Track = track, FastestLap = lap, Time = DateTime.UtcNow };
+                DuelRecord Race(string car, string result, int track, float lap) => new DuelRecord { Car = car, Result = result, Track = track, FastestLap = lap, Time = host.ServerNow };
                 s.Duels.Add(Race("c1", "Victory", 0, 85.25f));
                 s.Duels.Add(Race("c1", "Victory", 0, 83.5f));
                 s.Duels.Add(Race("c2", "Defeat", 2, 90.125f));
@@ -131,9 +133,7 @@ namespace Game.Tests
             // The next poll asks only after the last one, on the server's clock: nothing is taken twice.
             Assert.Matches(@"Coins  ""420""\n.*\n\s+Metal  ""450""", After(output, "show CurrencyBar", 2));
 
-            var server = new StandInServer(host.ServerState);
-            server.Players.Values.First(p => p.Name != "Rival").Permissions["PushNotifications"] = true;
-            server.Save();
+            host.Edit(server => server.Players.Values.First(p => p.Name != "Rival").Permissions["PushNotifications"] = true);
             output = host.Run("wait 1", "show BattlePoller", "wait 61", "show CurrencyBar(Clone)", "show BattleLogButton", "quit");
 
             Assert.Contains("no active object at BattlePoller", output);
@@ -167,11 +167,9 @@ namespace Game.Tests
             ((JArray)playFab["Accounts"]).Add(new JObject { ["PlayFabId"] = "FACEBOOKSAVE", ["CustomId"] = "another-device", ["FacebookUserId"] = "10555" });
             playFab["FacebookUserId"] = "10555";
             File.WriteAllText(host.PlayFabState, playFab.ToString());
-            var server = new StandInServer(host.ServerState);
             var save = new PlayerState { Name = "FbAce", Coins = 999, TutorialProgress = new TutorialProgress { Finished = true } };
             Seed.Building(save, "headquarters");
-            server.Players["FACEBOOKSAVE"] = save;
-            server.Save();
+            host.Edit(server => server.Players["FACEBOOKSAVE"] = save);
 
             string output = host.Run("wait 3", "click OptionsButton", "click OptionsMenu/LinkFacebook", "click LinkAccount/Link", "wait 1",
                 "show ForceLinkAccount", "click ForceLinkAccount/ForceLink", "wait 3", "quit");

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using GameServer;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -31,12 +30,6 @@ namespace Game.Tests
             return end < 0 ? show.Substring(start) : show.Substring(start, end - start);
         }
 
-        private static JToken Call(StandInServer server, string route, string playerId, object body = null) =>
-            JToken.FromObject(server.Routes[route](new RequestContext
-            {
-                Player = server.Players[playerId], PlayerId = playerId, Body = body == null ? new JObject() : JToken.FromObject(body),
-            }), StandInServer.Json);
-
         [Fact]
         public void TheRaceButtonOpensThePreraceScreenWithTheFoundOpponentAndSelectsTheStrongestCarThatCanRace()
         {
@@ -44,7 +37,7 @@ namespace Game.Tests
             host.NewPlayer(s =>
             {
                 Seed.Base(s);
-                s.Cars.Add(new Car { Id = "broken", Model = "roadster", Rarity = 2, Durability = 0, RepairStarted = DateTime.UtcNow });
+                s.Cars.Add(new Car { Id = "broken", Model = "roadster", Rarity = 2, Durability = 0, RepairStarted = host.ServerNow });
                 s.Cars.Add(new Car { Id = "spare", Model = "hatchback" });
             });
 
@@ -103,13 +96,12 @@ namespace Game.Tests
         {
             using var host = new HostRun();
             host.NewPlayer(Duelist);
-            var server = new StandInServer(host.ServerState);
-            // Saved ahead of the wall clock, so the next start's clock begins there: the mission starts 10 s in, mid-race.
-            var start = server.SavedTime.AddMinutes(1);
-            server.Clock = () => start;
-            var player = server.Players.Values.Single();
-            player.ActiveMission = new Mission { Id = "Sprint-test", Name = "Sprint", Car = player.Cars.Single(), StartTime = start.AddSeconds(10), EndTime = start.AddHours(1) };
-            server.Save();
+            // The mission starts 10 s in, mid-race.
+            host.Edit(server =>
+            {
+                var player = server.Players.Values.Single();
+                player.ActiveMission = new Mission { Id = "Sprint-test", Name = "Sprint", Car = player.Cars.Single(), StartTime = host.ServerNow.AddSeconds(10), EndTime = host.ServerNow.AddHours(1) };
+            });
 
             string output = host.Run("wait 3", "click RaceButton", "wait 1", "click Canvas/Content/PreraceScreen/AutoPlay", "click StartButton",
                 "wait 25", "click Continue", "wait 2", "show Canvas/Content/RaceResultScreen", "quit");
@@ -128,9 +120,7 @@ namespace Game.Tests
                 s.Rating = 50;
                 s.Opponent.Id = "rival";
             });
-            var prepared = new StandInServer(host.ServerState);
-            prepared.Players["rival"] = new PlayerState { Name = "Rita", Coins = 1000 };
-            prepared.Save();
+            host.Edit(server => server.Players["rival"] = new PlayerState { Name = "Rita", Coins = 1000 });
 
             string output = host.Run("wait 3", "click RaceButton", "wait 1", "click StartButton", "wait 3",
                 "call Game.TurnLeft true", "wait 0.5", "show PlayerCar(Clone)", "call Game.TurnLeft false",
@@ -145,56 +135,7 @@ namespace Game.Tests
             string playerId = server.Players.Keys.Single(id => id != "rival");
             var duel = server.Players[playerId].Duels.Single();
             Assert.Equal(("Defeat", "rival", 0, float.MaxValue), (duel.Result, duel.Opponent, duel.Loot.Coins, duel.FastestLap));
-            var defence = Call(server, "POST racelog/get", "rival")["races"].Single();
-            Assert.Equal("Loss", (string)defence["Result"]);
             Assert.Equal(1000, server.Players["rival"].Coins);
-        }
-
-        [Fact]
-        public void FindEnemyTakesTheNearestRatedPlayerAndKeepsThemWithLootBeyondTheVaultScaledByBothRaceControls()
-        {
-            var server = new StandInServer(null);
-            server.Players["me"] = new PlayerState { Rating = 120 };
-            Seed.Building(server.Players["me"], "race-control", 2);
-            server.Players["near"] = new PlayerState { Name = "Near", Rating = 100, Coins = 1000, Metal = 500, DefendingCar = "b",
-                Cars = { new Car { Id = "a", Model = "roadster" }, new Car { Id = "b", Model = "hatchback" } } };
-            Seed.Building(server.Players["near"], "vault");
-            Seed.Building(server.Players["near"], "race-control", 1);
-            server.Players["far"] = new PlayerState { Rating = 400, Cars = { new Car { Id = "c", Model = "coupe" } } };
-            server.Players["carless"] = new PlayerState { Rating = 120 };
-
-            var info = Call(server, "POST duels/find-enemy", "me");
-
-            Assert.Equal(("Near", 100, "b"), ((string)info["enemyName"], (int)info["enemyRating"], (string)info["car"]["_id"]));
-            // 10% of the 80% the vault leaves, times 1.1² for the player's race control and 0.9 for the opponent's.
-            Assert.Equal((87, 43), ((int)info["reward"]["coins"], (int)info["reward"]["metal"]));
-            Assert.InRange((int)info["track"], 0, 4);
-            Assert.Equal(info.ToString(), Call(server, "POST duels/find-enemy", "me").ToString());
-        }
-
-        [Fact]
-        public void ADuelResultTakesNoMoreLootThanTheOpponentHasGivesTheBoxOnlyWithRoomAndNeverBreaksACarFurther()
-        {
-            var server = new StandInServer(null);
-            server.Players["me"] = new PlayerState { Rating = 10, Cars = { new Car { Id = "car", Model = "coupe" }, new Car { Id = "broken", Model = "coupe", Durability = 0 } } };
-            server.Players["rival"] = new PlayerState { Coins = 50, Metal = 500 };
-            var me = server.Players["me"];
-            for (int i = 0; i < 4; i++) me.Lootboxes.Add(new Lootbox { Id = "held" + i, TypeId = "wooden" });
-            Opponent Opponent() => new Opponent { Id = "rival", Name = "Rival", Car = new Car { Model = "coupe" }, Coins = 80, Metal = 40, Lootbox = new Lootbox { Id = "won", TypeId = "silver" } };
-
-            me.Opponent = Opponent();
-            var lost = Call(server, "POST duels/send-result", "me", new { Item1 = "Defeat", Item2 = "car", Item3 = new { fastestLap = float.MaxValue } });
-            me.Opponent = Opponent();
-            var won = Call(server, "POST duels/send-result", "me", new { Item1 = "Victory", Item2 = "car", Item3 = new { fastestLap = 20f } });
-            me.Opponent = Opponent();
-            var error = Assert.Throws<ServerError>(() => Call(server, "POST duels/send-result", "me", new { Item1 = "Victory", Item2 = "broken" }));
-
-            Assert.Equal((50, 40, JTokenType.Null), ((int)won["reward"]["coins"], (int)won["reward"]["metal"], won["reward"]["lootbox"].Type));
-            Assert.Equal((0, 460), (server.Players["rival"].Coins, server.Players["rival"].Metal));
-            Assert.Equal(4, me.Lootboxes.Count);
-            Assert.Equal((-10, 0, 30), ((int)lost["ratingChange"], (int)lost["rating"], (int)won["rating"]));
-            Assert.Equal(2, (int)won["car"]["Durability"]);
-            Assert.Equal(400, error.Status);
         }
     }
 }

@@ -31,10 +31,10 @@ namespace Game.Tests
             return building;
         }
 
-        /// <summary>Places the player's construction site of the type on the type's lot, finishing in the given time.</summary>
-        public static ConstructionSite Site(PlayerState s, string typeId, TimeSpan left)
+        /// <summary>Places the player's construction site of the type on the type's lot, finishing at the given time.</summary>
+        public static ConstructionSite Site(PlayerState s, string typeId, DateTime finish)
         {
-            var site = new ConstructionSite { Id = PlayerState.NewId(), TypeId = typeId, Position = Lot(typeId), FinishTime = DateTime.UtcNow + left };
+            var site = new ConstructionSite { Id = PlayerState.NewId(), TypeId = typeId, Position = Lot(typeId), FinishTime = finish };
             s.ConstructionSites.Add(site);
             return site;
         }

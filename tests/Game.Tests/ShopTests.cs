@@ -21,7 +21,7 @@ namespace Game.Tests
         }
 
         /// <summary>Registered so long ago that the starter bundle offer (3 days) has ended.</summary>
-        internal static void OfferEnded(PlayerState s) => s.Registered = DateTime.UtcNow.AddDays(-4);
+        internal static void OfferEnded(PlayerState s) => s.Registered = s.Registered.AddDays(-4);
 
         private static PlayerState Server(HostRun host) => new StandInServer(host.ServerState).Players.Values.Single();
 
@@ -177,11 +177,12 @@ namespace Game.Tests
             Assert.Equal(10, state.Diamonds);
             Assert.Equal(new[] { "golden", "golden", "wooden" }, state.Lootboxes.Select(b => b.TypeId));
 
-            var server = new StandInServer(host.ServerState);
-            var player = server.Players.Values.Single();
-            Boxes(player, "wooden");
-            player.Diamonds = 100;
-            server.Save();
+            host.Edit(server =>
+            {
+                var player = server.Players.Values.Single();
+                Boxes(player, "wooden");
+                player.Diamonds = 100;
+            });
             output = host.Run(open.Concat(buy).Concat(new[] { "show OverlayCanvas/MessageBox", "quit" }).ToArray());
 
             Assert.Matches(@"MessageBox\n\s+Text  ""Your warehouse is full. Open a box first.""", output);
@@ -209,8 +210,6 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_SERVER_STATE_PATH", host.ServerState);
             Environment.SetEnvironmentVariable("PLAYFAB_STATE_PATH", host.PlayFabState);
             Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", host.PlayerPrefs);
-            // Another test in this process may have left the PlayFab stand-in unreachable.
-            PlayFabService.Unreachable = false;
             m_commands = new Host.Commands(m_output);
             Host.Scenes.Register();
             Runtime.LoadSceneNow("LoadingScreen");

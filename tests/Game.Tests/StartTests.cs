@@ -10,6 +10,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>In the process's collection, as the sign-in error runs the game in the test's own process.</summary>
+    [Collection(nameof(InProcess))]
     public class StartTests
     {
         [Fact]
@@ -36,9 +38,7 @@ namespace Game.Tests
         {
             using var host = new HostRun();
             host.Run("click Canvas/TermsOfServicePrompt/Accept", "wait 3", "quit");
-            var before = new StandInServer(host.ServerState);
-            before.Players.Values.Single().Coins = 1234;
-            before.Save();
+            host.Edit(server => server.Players.Values.Single().Coins = 1234);
 
             string output = host.Run("wait 3", "show", "quit");
 
@@ -53,20 +53,32 @@ namespace Game.Tests
         public void ASignInErrorRaisesOnNetworkErrorAndTheGameStaysOnTheLoadingScreen()
         {
             using var host = new HostRun();
-            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", host.PlayerPrefs);
-            Environment.SetEnvironmentVariable("PLAYFAB_STATE_PATH", host.PlayFabState);
-            PlayerPrefs.SetInt("EulaAccepted", 1);
-            PlayFabService.Unreachable = true;
+            string[] settings = { "PLAYERPREFS_PATH", "PLAYFAB_STATE_PATH" };
+            var saved = settings.Select(Environment.GetEnvironmentVariable).ToArray();
             bool raised = false;
-            PlayFabManager.OnNetworkError += () => raised = true;
+            PlayFabManager.NetworkError onError = () => raised = true;
+            try
+            {
+                Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", host.PlayerPrefs);
+                Environment.SetEnvironmentVariable("PLAYFAB_STATE_PATH", host.PlayFabState);
+                PlayerPrefs.SetInt("EulaAccepted", 1);
+                PlayFabService.Unreachable = true;
+                PlayFabManager.OnNetworkError += onError;
 
-            Host.Scenes.Register();
-            Runtime.LoadSceneNow("LoadingScreen");
-            Runtime.RunFor(3);
+                Host.Scenes.Register();
+                Runtime.LoadSceneNow("LoadingScreen");
+                Runtime.RunFor(3);
 
-            Assert.True(raised);
-            Assert.Equal("LoadingScreen", Runtime.ActiveScene);
-            Assert.False(PlayFabManager.ReadyToPlay);
+                Assert.True(raised);
+                Assert.Equal("LoadingScreen", Runtime.ActiveScene);
+                Assert.False(PlayFabManager.ReadyToPlay);
+            }
+            finally
+            {
+                PlayFabManager.OnNetworkError -= onError;
+                PlayFabService.Unreachable = false;
+                for (int i = 0; i < settings.Length; i++) Environment.SetEnvironmentVariable(settings[i], saved[i]);
+            }
         }
     }
 }

@@ -145,9 +145,7 @@ namespace Game.Tests
             Assert.Matches(@"Buttons\n\s+BaseButton.*\n\s+Icon.*\n\s+TutorialFinger", After(output, "show Buttons"));
             Assert.Equal(20, Player(host).TutorialProgress.Step);
 
-            var server = new StandInServer(host.ServerState);
-            server.Players.Values.Single().Buildings.Clear();
-            server.Save();
+            host.Edit(server => server.Players.Values.Single().Buildings.Clear());
             output = host.Run("wait 3", "show Tutorial(Clone)", "quit");
             Assert.Contains("Every base needs headquarters. Let's build them.", After(output, "show Tutorial(Clone)"));
         }
