@@ -1,3 +1,4 @@
+// Stand-in for Google Play Games sign-in, which is not here: UserName is this machine's user name.
 using System;
 using UnityEngine;
 

@@ -737,9 +737,8 @@ namespace Shared.Tutorial
         private void SendDisplayName()
         {
             var name = m_nameField.text;
-            // An empty name is ignored, so the field simply stays open. Hiding the field after the name
-            // was taken ends its edit, which must not send the name a second time.
-            if (string.IsNullOrEmpty(name) || !m_nameField.gameObject.activeInHierarchy) return;
+            // An empty name is ignored, so the field simply stays open.
+            if (string.IsNullOrEmpty(name)) return;
 
             m_loadingSpinner.SetActive(true);
             PlayFabManager.SendDisplayName(name, SendNameToOurServer, DisplayNameRejected);

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.EventSystems: UIBehaviour, the event data (BaseEventData, PointerEventData),
-// EventSystem (current, selection), the pointer and drag handler interfaces, and ExecuteEvents, with which
-// the Host program delivers pointer events to the handlers of an object and its parents, as Unity's input
-// module does. There is no input module or raycaster: the Host names the object it taps or drags.
+// EventSystem (current, selection: the object that loses it is sent OnDeselect), the pointer and drag handler
+// interfaces, and ExecuteEvents, with which the Host program delivers pointer events to the handlers of an
+// object and its parents, as Unity's input module does. There is no input module or raycaster: the Host
+// names the object it taps or drags.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,7 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
     public abstract class AbstractEventData
     {
@@ -97,8 +99,9 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
-            if (alreadySelecting) return;
+            if (alreadySelecting || selected == m_CurrentSelected) return;
             alreadySelecting = true;
+            ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
             m_CurrentSelected = selected;
             alreadySelecting = false;
         }
@@ -121,6 +124,7 @@ namespace UnityEngine.EventSystems
         public static Action<IBeginDragHandler, BaseEventData> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
         public static Action<IDragHandler, BaseEventData> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
         public static Action<IEndDragHandler, BaseEventData> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
+        public static Action<IDeselectHandler, BaseEventData> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
 
         public static T ValidateEventData<T>(BaseEventData data) where T : class
             => data as T ?? throw new ArgumentException($"Invalid type: {data?.GetType()} passed to event expecting {typeof(T)}");

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.UI's selectables: Selectable (interactable, target graphic, CanvasGroup rule),
 // Button (onClick on a pointer click), Toggle and ToggleGroup (isOn, onValueChanged, one-on groups),
 // Slider (value clamped to minValue..maxValue, onValueChanged on change) and InputField (text, onValueChanged,
-// onEndEdit when editing ends). Nothing is drawn; the transitions of colours and sprites are not modelled.
+// onEndEdit when editing ends: on losing the selection or on disable). Nothing is drawn; the transitions of
+// colours and sprites are not modelled.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -220,7 +221,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class InputField : Selectable
+    public class InputField : Selectable, IDeselectHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
@@ -270,6 +271,8 @@ namespace UnityEngine.UI
             isFocused = false;
             onEndEdit.Invoke(m_Text);
         }
+
+        public virtual void OnDeselect(BaseEventData eventData) => DeactivateInputField();
 
         protected virtual void OnDisable() => DeactivateInputField();
     }

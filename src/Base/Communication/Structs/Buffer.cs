@@ -8,7 +8,5 @@ namespace Base.Communication.Structs
     [Serializable]
     public struct Buffer
     {
-        public string type;
-        public byte[] data;
     }
 }

@@ -3,8 +3,8 @@ using System;
 namespace Base.Communication.Structs
 {
     /// <summary>
-    /// A kind of lootbox from the static game data: its shop price in diamonds and the ranges of
-    /// currencies it holds.
+    /// A kind of lootbox from the static game data: its shop price in diamonds and the least
+    /// diamonds it holds.
     /// </summary>
     public class LootboxType
     {
@@ -12,13 +12,10 @@ namespace Base.Communication.Structs
         public struct Range
         {
             public int Min;
-            public int Max;
         }
 
         public string _id;
         public int PurchasePrice;
-        public Range NumCoins;
-        public Range NumMetal;
         public Range NumDiamonds;
     }
 }
