@@ -16,8 +16,6 @@ namespace Facebook.Unity
     {
         string Error { get; }
         bool Cancelled { get; }
-        string RawResult { get; }
-        IDictionary<string, object> ResultDictionary { get; }
     }
 
     public interface ILoginResult : IResult
@@ -57,7 +55,6 @@ namespace Facebook.Unity
         public string Error { get; set; }
         public bool Cancelled { get; set; }
         public string RawResult { get; set; }
-        public IDictionary<string, object> ResultDictionary { get; set; } = new Dictionary<string, object>();
     }
 
     public static class FB
@@ -76,8 +73,6 @@ namespace Facebook.Unity
                 onInitComplete?.Invoke();
             });
         }
-
-        public static void ActivateApp() { }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {

@@ -26,7 +26,6 @@ namespace PlayFab
         public PlayFabErrorCode Error;
         public string ErrorMessage;
         public Dictionary<string, List<string>> ErrorDetails;
-        public object CustomData;
 
         public string GenerateErrorReport()
         {
@@ -53,8 +52,6 @@ namespace PlayFab
             }
         }
 
-        public static bool IsClientLoggedIn() => s_playFabId != null;
-
         // Answers on the main thread at the next frame: the result, or the error.
         private static void Call<T>(string api, Action<T> ok, Action<PlayFabError> fail, Func<T> body, bool needsLogin = true)
         {
@@ -75,7 +72,6 @@ namespace PlayFab
         }
 
         private static T Change<T>(Func<PlayFabService.State, T> work) => PlayFabService.Use(work, true);
-        private static T Read<T>(Func<PlayFabService.State, T> work) => PlayFabService.Use(work, false);
 
         private static Account Me(PlayFabService.State state) =>
             state.Accounts.FirstOrDefault(a => a.PlayFabId == s_playFabId)
@@ -234,25 +230,25 @@ namespace PlayFab
 
 namespace PlayFab.ClientModels
 {
-    public class LoginWithCustomIDRequest { public string CustomId; public bool? CreateAccount; public string TitleId; }
-    public class LoginWithFacebookRequest { public string AccessToken; public bool? CreateAccount; public string TitleId; }
+    public class LoginWithCustomIDRequest { public string CustomId; public bool? CreateAccount; }
+    public class LoginWithFacebookRequest { public string AccessToken; public bool? CreateAccount; }
     public class LoginResult { public string SessionTicket; public string PlayFabId; public bool NewlyCreated; public DateTime? LastLoginTime; }
 
     public class UpdateUserTitleDisplayNameRequest { public string DisplayName; }
     public class UpdateUserTitleDisplayNameResult { public string DisplayName; }
 
-    public class GetStoreItemsRequest { public string StoreId; public string CatalogVersion; }
-    public class GetStoreItemsResult { public string StoreId; public string CatalogVersion; public List<StoreItem> Store; }
-    public class StoreItem { public string ItemId; public Dictionary<string, uint> VirtualCurrencyPrices; public Dictionary<string, uint> RealCurrencyPrices; }
+    public class GetStoreItemsRequest { public string StoreId; }
+    public class GetStoreItemsResult { public string StoreId; public List<StoreItem> Store; }
+    public class StoreItem { public string ItemId; public Dictionary<string, uint> RealCurrencyPrices; }
 
-    public class GetCatalogItemsRequest { public string CatalogVersion; }
+    public class GetCatalogItemsRequest { }
     public class GetCatalogItemsResult { public List<CatalogItem> Catalog; }
     public class CatalogItem { public string ItemId; public string DisplayName; public CatalogItemBundleInfo Bundle; }
-    public class CatalogItemBundleInfo { public Dictionary<string, uint> BundledVirtualCurrencies; public List<string> BundledItems; }
+    public class CatalogItemBundleInfo { public Dictionary<string, uint> BundledVirtualCurrencies; }
 
-    public class ValidateGooglePlayPurchaseRequest { public string ReceiptJson; public string Signature; public string CurrencyCode; public uint? PurchasePrice; public string CatalogVersion; }
+    public class ValidateGooglePlayPurchaseRequest { public string ReceiptJson; public string Signature; }
     public class ValidateGooglePlayPurchaseResult { }
-    public class ValidateIOSReceiptRequest { public string ReceiptData; public int PurchasePrice; public string CurrencyCode; public string CatalogVersion; }
+    public class ValidateIOSReceiptRequest { public string ReceiptData; public int PurchasePrice; public string CurrencyCode; }
     public class ValidateIOSReceiptResult { }
 
     public class LinkFacebookAccountRequest { public string AccessToken; public bool? ForceLink; }

@@ -31,7 +31,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(string productId);
-        void InitiatePurchase(Product product);
         void ConfirmPendingPurchase(Product product);
     }
 
@@ -82,7 +81,6 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; }
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
         internal Product(ProductDefinition definition, ProductMetadata metadata, bool available)
         {
             this.definition = definition; this.metadata = metadata; availableToPurchase = available;
@@ -93,7 +91,6 @@ namespace UnityEngine.Purchasing
     {
         private readonly Product[] m_products;
         internal ProductCollection(Product[] products) { m_products = products; }
-        public Product[] all => m_products.ToArray();
         public Product WithID(string id) => m_products.FirstOrDefault(p => p.definition.id == id);
     }
 
@@ -197,9 +194,5 @@ namespace UnityEngine.Purchasing
 
 namespace UnityEngine.Purchasing.Security
 {
-    public class IAPSecurityException : Exception
-    {
-        public IAPSecurityException() { }
-        public IAPSecurityException(string message) : base(message) { }
-    }
+    public class IAPSecurityException : Exception { }
 }

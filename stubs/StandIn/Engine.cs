@@ -386,9 +386,6 @@ namespace StandIn
         internal static void CancelInvoke(MonoBehaviour owner, string method)
             => s_invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-            => s_invokes.Any(i => i.owner == (object)owner && i.method == method);
-
         // ---- scenes ----------------------------------------------------------------------------
 
         internal static AsyncOperation RequestScene(string name)

@@ -1,7 +1,6 @@
 // Stand-in for TextMesh Pro (namespace TMPro): TMP_Text and its two components, TextMeshProUGUI (UI text
 // under a canvas) and TextMeshPro (text in the world). As in TextMesh Pro, TMP_Text is a MaskableGraphic, so
 // both have a RectTransform and a Graphic colour. They hold the values set on them; nothing is drawn.
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,38 +16,16 @@ namespace TMPro
         CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196,
     }
 
-    [Flags]
-    public enum FontStyles
-    {
-        Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16,
-        SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512,
-    }
-
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
-
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
 
         public float fontSize = 36f;
-        public float fontSizeMin = 18f;
         public float fontSizeMax = 72f;
         public bool enableAutoSizing;
         public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
-        public FontStyles fontStyle = FontStyles.Normal;
-        public TextOverflowModes overflowMode = TextOverflowModes.Overflow;
-        public bool richText = true;
-        public bool enableWordWrapping = true;
-        public int maxVisibleCharacters = 99999;
 
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
-        public void SetText(string sourceText) => text = sourceText;
-
-        public float alpha
-        {
-            get => color.a;
-            set { Color c = color; c.a = value; color = c; }
-        }
     }
 
     public class TextMeshProUGUI : TMP_Text { }

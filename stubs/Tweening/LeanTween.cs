@@ -82,15 +82,6 @@ public static class LeanTween
     public static LTDescr value(GameObject gameObject, Action<Vector3> callOnUpdate, Vector3 from, Vector3 to, float time)
         => value(gameObject, from, to, time).setOnUpdate(callOnUpdate);
 
-    // ---- transform tweens (start values are read when the tween starts) -----------------------
-
-    public static LTDescr move(GameObject gameObject, Vector3 to, float time)
-    {
-        var tr = gameObject.transform;
-        Vector3 from = default;
-        return Run(gameObject, time, () => from = tr.position, (d, t) => tr.position = Vector3.LerpUnclamped(from, to, t));
-    }
-
     /// <summary>Moves a UI element's anchoredPosition3D.</summary>
     public static LTDescr move(RectTransform rectTrans, Vector3 to, float time)
     {

@@ -1,5 +1,5 @@
-// Stand-in for the update loop shared by the tween plug-ins (LeanTween, DOTween): every running tween is
-// advanced once a frame, after LateUpdate (StandIn.Runtime.FrameDone), by Time.deltaTime. Not a Unity API.
+// Stand-in for the update loop of the LeanTween plug-in: every running tween is advanced once a frame, after
+// LateUpdate (StandIn.Runtime.FrameDone), by Time.deltaTime. Not a Unity API.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -17,10 +17,9 @@ namespace StandIn.Tweening
         internal Func<float, float> m_ease = Easing.Linear;
         internal LoopMode m_loop;
         internal int m_passesLeft;        // further passes after this one; -1 = forever
-        internal bool m_forward = true, m_ignoreTimeScale, m_started, m_finished;
+        internal bool m_forward = true, m_started, m_finished;
         internal Action m_begin;          // reads the start values when the tween starts
         internal Action<float> m_apply;   // applies an eased ratio (0..1, may overshoot)
-        internal Action m_onComplete;
 
         internal void Start(GameObject owner, float duration)
         {
@@ -35,14 +34,11 @@ namespace StandIn.Tweening
             m_passesLeft = loops < 0 ? -1 : Math.Max(0, (mode == LoopMode.PingPong ? 2 * loops : loops) - 1);
         }
 
-        public bool IsRunning => !m_finished;
-        internal void Stop() => m_finished = true;
-
         internal void Tick()
         {
             if (m_finished) return;
             if (!ReferenceEquals(m_owner, null) && !m_owner) { m_finished = true; return; }
-            float dt = m_ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
+            float dt = Time.deltaTime;
             if (m_delay > 0)
             {
                 m_delay -= dt;
@@ -64,7 +60,6 @@ namespace StandIn.Tweening
                 if (m_loop == LoopMode.None || m_passesLeft == 0)
                 {
                     m_finished = true;
-                    m_onComplete?.Invoke();
                     return;
                 }
                 if (m_passesLeft > 0) m_passesLeft--;
@@ -91,8 +86,6 @@ namespace StandIn.Tweening
                 if (!t.m_finished && which(t)) { t.m_finished = true; n++; }
             return n;
         }
-
-        internal static bool Any(Func<TweenCore, bool> which) => s_tweens.Exists(t => !t.m_finished && which(t));
 
         private static void TickAll()
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's canvas types: Canvas (render mode, scale factor, sorting), CanvasGroup and
+// Stand-in for UnityEngine's canvas types: Canvas (render mode, scale factor), CanvasGroup and
 // RenderMode. A root canvas that is not in world space keeps its RectTransform the size of the screen in
 // its own units (screen size / scaleFactor, scaled by scaleFactor and centred on the screen's pixels), as
 // Unity's overlay canvas does; a screen-space-camera canvas is placed the same way. Nothing is drawn.
@@ -11,14 +11,7 @@ namespace UnityEngine
     {
         private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         private float m_ScaleFactor = 1f;
-
-        public int sortingOrder;
-        public bool overrideSorting;
-        public bool pixelPerfect;
-        public float planeDistance = 100f;
-        public string sortingLayerName = "Default";
         public float referencePixelsPerUnit = 100f;
-        public Camera worldCamera;
 
         public RenderMode renderMode
         {
@@ -33,17 +26,6 @@ namespace UnityEngine
         }
 
         public bool isRootCanvas => transform == null || transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (var t = transform?.parent; t != null; t = t.parent)
-                    if (t.gameObject.GetComponent<Canvas>() is Canvas c) root = c;
-                return root;
-            }
-        }
 
         /// <summary>Sizes a root screen-space canvas to the screen, as Unity does every frame.</summary>
         internal void UpdateRect()
@@ -63,9 +45,7 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
-        public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
     }
 }

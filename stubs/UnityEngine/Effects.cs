@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's effects and animation: ParticleSystem (Play/Stop/isPlaying over game time; the
 // main and colorOverLifetime modules write through to the system, as Unity's do), MinMaxGradient, Gradient,
-// GradientColorKey, GradientAlphaKey, and Animator (holds the state last played and its parameters). Nothing
+// GradientColorKey, GradientAlphaKey, and Animator (holds the state last played). Nothing
 // is shown.
 using System;
 using System.Collections.Generic;
@@ -29,7 +29,6 @@ namespace UnityEngine
         private GradientAlphaKey[] m_alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
         public GradientColorKey[] colorKeys { get => (GradientColorKey[])m_colorKeys.Clone(); set => m_colorKeys = (GradientColorKey[])value.Clone(); }
-        public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])m_alphaKeys.Clone(); set => m_alphaKeys = (GradientAlphaKey[])value.Clone(); }
 
         internal Gradient Copy() => new Gradient { m_colorKeys = m_colorKeys, m_alphaKeys = m_alphaKeys };
     }
@@ -39,7 +38,6 @@ namespace UnityEngine
         private float m_duration = 5f;
         private bool m_loop = true;
         private MinMaxGradient m_startColor = new MinMaxGradient(Color.white);
-        private bool m_colorOverLifetimeEnabled;
         private MinMaxGradient m_colorOverLifetime = new MinMaxGradient(new Gradient());
         private bool m_playing, m_paused;
         private float m_startedAt;
@@ -49,7 +47,6 @@ namespace UnityEngine
 
         /// <summary>Playing from Play until Stop, or until the duration has passed when not looping.</summary>
         public bool isPlaying => m_playing && !m_paused && (m_loop || Time.time - m_startedAt < m_duration);
-        public bool isPaused => m_paused;
 
         public void Play(bool withChildren = true)
         {
@@ -65,12 +62,6 @@ namespace UnityEngine
             if (withChildren) foreach (var ps in Children()) ps.Stop(false);
         }
 
-        public void Pause(bool withChildren = true)
-        {
-            m_paused = m_playing;
-            if (withChildren) foreach (var ps in Children()) ps.Pause(false);
-        }
-
         private IEnumerable<ParticleSystem> Children()
         {
             foreach (var ps in GetComponentsInChildren<ParticleSystem>(true))
@@ -83,7 +74,6 @@ namespace UnityEngine
             internal MainModule(ParticleSystem system) { m_system = system; }
 
             public float duration { get => m_system.m_duration; set => m_system.m_duration = value; }
-            public bool loop { get => m_system.m_loop; set => m_system.m_loop = value; }
             public MinMaxGradient startColor { get => m_system.m_startColor.Copy(); set => m_system.m_startColor = value.Copy(); }
         }
 
@@ -91,8 +81,6 @@ namespace UnityEngine
         {
             private readonly ParticleSystem m_system;
             internal ColorOverLifetimeModule(ParticleSystem system) { m_system = system; }
-
-            public bool enabled { get => m_system.m_colorOverLifetimeEnabled; set => m_system.m_colorOverLifetimeEnabled = value; }
 
             /// <summary>Reading gives a copy (its gradient too) and writing stores a copy, as Unity's native modules do.</summary>
             public MinMaxGradient color { get => m_system.m_colorOverLifetime.Copy(); set => m_system.m_colorOverLifetime = value.Copy(); }
@@ -115,31 +103,9 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        /// <summary>Parameters by name; Instantiate gives the clone its own table.</summary>
-        private sealed class Parameters : Dictionary<string, object>, ICloneForInstantiate
-        {
-            public Parameters() { }
-            private Parameters(Parameters from) : base(from) { }
-            public object CloneFor(Func<object, object> remap) => new Parameters(this);
-        }
-
-        private readonly Parameters m_parameters = new Parameters();
-
-        public float speed { get; set; } = 1f;
-
         /// <summary>Stand-in (not a Unity API): the state last passed to Play, or null.</summary>
         public string playedState { get; private set; }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => playedState = stateName;
-
-        private T Get<T>(string name) => m_parameters.TryGetValue(name, out var v) && v is T t ? t : default;
-        public void SetTrigger(string name) => m_parameters[name] = true;
-        public void ResetTrigger(string name) => m_parameters[name] = false;
-        public bool GetBool(string name) => Get<bool>(name);
-        public void SetBool(string name, bool value) => m_parameters[name] = value;
-        public int GetInteger(string name) => Get<int>(name);
-        public void SetInteger(string name, int value) => m_parameters[name] = value;
-        public float GetFloat(string name) => Get<float>(name);
-        public void SetFloat(string name, float value) => m_parameters[name] = value;
     }
 }

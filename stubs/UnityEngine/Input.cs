@@ -1,21 +1,14 @@
-// Stand-in for UnityEngine's device input and screen: Screen (1080x1920 unless Host calls SetResolution),
+// Stand-in for UnityEngine's device input and screen: Screen (1080x1920),
 // Input (the touches that Host sets with the stand-in hook Input.SetTouches), Touch and TouchPhase.
 namespace UnityEngine
 {
     public static class Screen
     {
-        public static int width { get; private set; } = 1080;
-        public static int height { get; private set; } = 1920;
-        public static float dpi => 440f;
+        public static int width { get; } = 1080;
+        public static int height { get; } = 1920;
 
         /// <summary>The whole screen: the stand-in has no notch or cutout.</summary>
         public static Rect safeArea => new Rect(0, 0, width, height);
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -34,7 +27,6 @@ namespace UnityEngine
 
         public static int touchCount => s_touches.Length;
         public static Touch[] touches => (Touch[])s_touches.Clone();
-        public static Touch GetTouch(int index) => s_touches[index];
 
         /// <summary>Stand-in hook (not a Unity API): the touches reported from now on, until the next call;
         /// no arguments means no finger is down.</summary>

@@ -49,8 +49,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Runtime.Clone(original, null, false, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Runtime.Clone(original, parent, false, null);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-            => (T)Runtime.Clone(original, parent, instantiateInWorldSpace, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Runtime.Clone(original, null, false, (position, rotation));
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
@@ -58,7 +56,6 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Runtime.FindObjects(typeof(T), false).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => Runtime.FindObjects(type, false).FirstOrDefault();
         public static Object[] FindObjectsOfType(Type type) => Runtime.FindObjects(type, false).ToArray();
     }
 
@@ -117,8 +114,6 @@ namespace UnityEngine
             Runtime.Refresh(this);
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
@@ -126,8 +121,7 @@ namespace UnityEngine
             if (type == typeof(Transform)) return m_transform;
             if (type == typeof(RectTransform)) return MakeRect();
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
             Runtime.ComponentAdded(c);
@@ -144,7 +138,6 @@ namespace UnityEngine
         public static GameObject Find(string name) => Runtime.FindGameObject(name);
 
         public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag)
             => Runtime.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
@@ -155,7 +148,6 @@ namespace UnityEngine
 
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject?.transform;
-        public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
 
         public override string name
         {
@@ -165,8 +157,6 @@ namespace UnityEngine
 
         public bool CompareTag(string t) => m_gameObject.tag == t;
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
@@ -203,19 +193,11 @@ namespace UnityEngine
             var routine = (IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
             return Runtime.StartCoroutine(this, routine, methodName);
         }
-
-        public void StopCoroutine(Coroutine routine) => Runtime.StopCoroutines(this, c => c == routine);
-        public void StopCoroutine(IEnumerator routine) => Runtime.StopCoroutines(this, c => c.m_root == routine);
         public void StopCoroutine(string methodName) => Runtime.StopCoroutines(this, c => c.m_methodName == methodName);
         public void StopAllCoroutines() => Runtime.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => Runtime.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Runtime.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Runtime.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Runtime.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Runtime.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -226,9 +208,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }

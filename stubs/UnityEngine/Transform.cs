@@ -84,12 +84,8 @@ namespace UnityEngine
             get => m_parent == null ? localRotation : m_parent.rotation * localRotation;
             set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
         }
-
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.Euler(0, 0, Vector2.SignedAngle(Vector2.up, value)); }
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
@@ -98,21 +94,6 @@ namespace UnityEngine
             Vector3 local = Quaternion.Inverse(rotation) * (p - position);
             Vector3 s = lossyScale;
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
-        }
-
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-        public void Translate(Vector3 translation) => localPosition += translation;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
 
         /// <summary>Finds a child by name or by a path of names; inactive children are found too.</summary>
@@ -127,14 +108,6 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.m_parent) if (t == p) return true;
-            return false;
-        }
-
-        public int GetSiblingIndex() => m_parent?.m_children.IndexOf(this) ?? 0;
-
         public void SetSiblingIndex(int index)
         {
             if (m_parent == null) return;
@@ -144,11 +117,6 @@ namespace UnityEngine
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (var child in m_children.ToList()) child.SetParent(null);
-        }
 
         /// <summary>This transform and every descendant, depth first.</summary>
         internal IEnumerable<Transform> SelfAndDescendants()
@@ -182,7 +150,6 @@ namespace UnityEngine
     public partial class RectTransform : Transform
     {
         public enum Edge { Left, Right, Top, Bottom }
-        public enum Axis { Horizontal, Vertical }
 
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
@@ -239,15 +206,6 @@ namespace UnityEngine
             corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
             corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
             corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 ps = ParentSize;
-            int i = (int)axis;
-            Vector2 d = sizeDelta;
-            d[i] = size - (anchorMax[i] - anchorMin[i]) * ps[i];
-            sizeDelta = d;
         }
 
         /// <summary>Anchors the rectangle to one edge of its parent, inset from it, with the given size along that axis.</summary>

@@ -12,7 +12,6 @@ namespace UnityEngine.EventSystems
     public abstract class UIBehaviour : MonoBehaviour
     {
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => !this;
     }
 
     public interface IEventSystemHandler { }
@@ -24,25 +23,9 @@ namespace UnityEngine.EventSystems
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
-    public abstract class AbstractEventData
+    public class BaseEventData
     {
-        protected bool m_Used;
-        public virtual bool used => m_Used;
-        public virtual void Use() => m_Used = true;
-        public virtual void Reset() => m_Used = false;
-    }
-
-    public class BaseEventData : AbstractEventData
-    {
-        private readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-        public GameObject selectedObject
-        {
-            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
@@ -56,18 +39,10 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public Vector2 scrollDelta { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
         public bool eligibleForClick { get; set; }
         public bool dragging { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
-
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
 
         public override string ToString() => $"pointer {pointerId} {button} at {position} delta {delta} press {pointerPress?.name} drag {pointerDrag?.name}";
     }
@@ -78,7 +53,6 @@ namespace UnityEngine.EventSystems
         private GameObject m_CurrentSelected;
 
         public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
         public int pixelDragThreshold = 10;
 
         /// <summary>The first enabled event system, as in Unity.</summary>
@@ -91,8 +65,6 @@ namespace UnityEngine.EventSystems
                 s_Systems.Insert(0, value);
             }
         }
-
-        public GameObject currentSelectedGameObject => m_CurrentSelected;
         public bool alreadySelecting { get; private set; }
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, null);

@@ -21,12 +21,6 @@ namespace UnityEngine.Events
             if (call != null) m_Calls.Add(call);
         }
 
-        protected void RemoveCall(Delegate call)
-        {
-            if (call == null) return;
-            m_Calls.RemoveAll(c => ReferenceEquals(c.Target, call.Target) && c.Method == call.Method);
-        }
-
         public void RemoveAllListeners() => m_Calls.Clear();
 
         /// <summary>The listeners to call now: a snapshot, without those whose target object was destroyed.</summary>
@@ -52,7 +46,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
 
         public void Invoke()
         {
@@ -64,7 +57,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
 
         public void Invoke(T0 arg0)
         {

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's 2D colliders (Collider2D, BoxCollider2D, CircleCollider2D, EdgeCollider2D,
-// PolygonCollider2D): the shape values a scene sets, turned into world-space shapes for StandIn.PhysicsWorld2D.
+// Stand-in for UnityEngine's 2D colliders (Collider2D, BoxCollider2D, EdgeCollider2D, PolygonCollider2D): the
+// shape values a scene sets, turned into world-space shapes for StandIn.PhysicsWorld2D.
 using System;
 using System.Collections.Generic;
 using StandIn;
@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         public bool isTrigger;
         public Vector2 offset;
-        public float density = 1f;
 
         public Collider2D() { PhysicsWorld2D.Register(this); }
 
@@ -32,21 +31,6 @@ namespace UnityEngine
                 return null;
             }
         }
-
-        public Bounds bounds
-        {
-            get
-            {
-                var s = new Shape2D(this, attachedRigidbody);
-                if (!s.HasGeometry) return new Bounds(transform.position, Vector3.zero);
-                Vector2 c = (s.min + s.max) * 0.5f, size = s.max - s.min;
-                return new Bounds(new Vector3(c.x, c.y, transform.position.z), new Vector3(size.x, size.y, 0f));
-            }
-        }
-
-        public bool OverlapPoint(Vector2 point) => Geometry2D.Touch(new Shape2D(this, attachedRigidbody), Shape2D.Point(point)).separation < 0f;
-
-        public bool IsTouching(Collider2D collider) => PhysicsWorld2D.AreTouching(this, collider);
     }
 
     public class BoxCollider2D : Collider2D
@@ -65,13 +49,6 @@ namespace UnityEngine
         }
     }
 
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius = 0.5f;
-
-        internal override void Fill(Shape2D s) => s.AddPiece(new[] { s.World(offset) }, radius * s.ScaleMax);
-    }
-
     /// <summary>A polyline, thickened by edgeRadius on every side.</summary>
     public class EdgeCollider2D : Collider2D
     {
@@ -83,12 +60,6 @@ namespace UnityEngine
             get => (Vector2[])m_points.Clone();
             set => m_points = value == null ? Array.Empty<Vector2>() : (Vector2[])value.Clone();
         }
-
-        public int pointCount => m_points.Length;
-        public int edgeCount => Math.Max(0, m_points.Length - 1);
-
-        public bool SetPoints(List<Vector2> points) { this.points = points.ToArray(); return true; }
-        public int GetPoints(List<Vector2> points) { points.Clear(); points.AddRange(m_points); return m_points.Length; }
 
         internal override void Fill(Shape2D s)
         {
@@ -129,32 +100,6 @@ namespace UnityEngine
                 if (m_paths.Length == 0) m_paths = new Vector2[1][];
                 m_paths[0] = value == null ? Array.Empty<Vector2>() : (Vector2[])value.Clone();
             }
-        }
-
-        public int pathCount
-        {
-            get => m_paths.Length;
-            set
-            {
-                var paths = new Vector2[Math.Max(0, value)][];
-                for (int i = 0; i < paths.Length; i++) paths[i] = i < m_paths.Length ? m_paths[i] : Array.Empty<Vector2>();
-                m_paths = paths;
-            }
-        }
-
-        public Vector2[] GetPath(int index) => (Vector2[])m_paths[index].Clone();
-
-        public void SetPath(int index, Vector2[] points)
-        {
-            if (index >= m_paths.Length) pathCount = index + 1;
-            m_paths[index] = points == null ? Array.Empty<Vector2>() : (Vector2[])points.Clone();
-        }
-
-        public int GetTotalPointCount()
-        {
-            int n = 0;
-            foreach (var p in m_paths) n += p.Length;
-            return n;
         }
 
         internal override void Fill(Shape2D s)

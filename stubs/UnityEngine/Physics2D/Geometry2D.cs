@@ -77,16 +77,7 @@ namespace StandIn
             if (collider != null) Build();
         }
 
-        public static Shape2D Point(Vector2 p)
-        {
-            var s = new Shape2D(null, null);
-            s.AddPiece(new[] { p }, 0f);
-            s.Bound();
-            return s;
-        }
-
         public bool HasGeometry => pieces.Count > 0 || rings != null;
-        public float ScaleMax => Math.Max(Math.Abs(m_scale.x), Math.Abs(m_scale.y));
 
         /// <summary>Reads the transform again and rebuilds the world-space geometry.</summary>
         public void Build()

@@ -12,17 +12,6 @@ namespace UnityEngine
     {
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
         public static float defaultContactOffset { get; set; } = 0.01f;
-        public static bool queriesHitTriggers { get; set; } = true;
-
-        public static Collider2D OverlapPoint(Vector2 point) => OverlapPointAll(point).FirstOrDefault();
-
-        public static Collider2D[] OverlapPointAll(Vector2 point)
-        {
-            var p = Shape2D.Point(point);
-            return PhysicsWorld2D.LiveColliders()
-                .Where(c => (queriesHitTriggers || !c.isTrigger) && Geometry2D.Touch(new Shape2D(c, c.attachedRigidbody), p).separation < 0f)
-                .ToArray();
-        }
     }
 }
 
@@ -57,15 +46,6 @@ namespace StandIn
 
         internal static void Register(Collider2D c) { Hook(); s_colliders.Add(c); }
         internal static void Register(Rigidbody2D b) { Hook(); s_bodies.Add(b); }
-
-        internal static IEnumerable<Collider2D> LiveColliders()
-            => s_colliders.Where(c => c.Live && (c.attachedRigidbody is var b && (b == null || b.simulated))).ToList();
-
-        internal static bool AreTouching(Collider2D a, Collider2D b)
-        {
-            long key = PairKey(a, b);
-            return s_pairs.Any(p => p.Key == key);
-        }
 
         /// <summary>Inertia of a uniform box spanning the body's colliders along its own axes (a unit box without colliders).</summary>
         internal static float InertiaOf(Rigidbody2D body)

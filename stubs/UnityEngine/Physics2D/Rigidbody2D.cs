@@ -15,9 +15,6 @@ namespace UnityEngine
         private float m_inertia;                    // 0: worked out from the attached colliders
         private Vector2 m_force;
         private float m_torque;
-        private bool m_hasMovePosition, m_hasMoveRotation;
-        private Vector2 m_movePosition;
-        private float m_moveRotation;
 
         public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
         public bool simulated = true;
@@ -31,12 +28,6 @@ namespace UnityEngine
         internal bool Live => !m_destroyed && m_gameObject != null && m_gameObject.activeInHierarchy && simulated;
         internal bool IsDynamic => bodyType == RigidbodyType2D.Dynamic;
         internal float InverseMass => IsDynamic ? 1f / m_mass : 0f;
-
-        public bool isKinematic
-        {
-            get => bodyType == RigidbodyType2D.Kinematic;
-            set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic;
-        }
 
         public Vector2 velocity
         {
@@ -69,13 +60,6 @@ namespace UnityEngine
             set { Vector3 p = transform.position; transform.position = new Vector3(value.x, value.y, p.z); }
         }
 
-        /// <summary>Rotation about z in degrees.</summary>
-        public float rotation
-        {
-            get => transform.eulerAngles.z;
-            set => transform.rotation = Quaternion.Euler(0f, 0f, value);
-        }
-
         public Vector2 worldCenterOfMass => position;
 
         public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
@@ -86,11 +70,6 @@ namespace UnityEngine
             if (mode == ForceMode2D.Impulse) m_velocity += force / m_mass;
             else m_force += force;
         }
-
-        public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force)
-            => AddForce(transform.TransformDirection(relativeForce), mode);
-
-        public void AddForceAtPosition(Vector2 force, Vector2 position) => AddForceAtPosition(force, position, ForceMode2D.Force);
 
         public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode)
         {
@@ -108,9 +87,6 @@ namespace UnityEngine
             else m_torque += torque;
         }
 
-        public void MovePosition(Vector2 position) { m_movePosition = position; m_hasMovePosition = true; }
-        public void MoveRotation(float angle) { m_moveRotation = angle; m_hasMoveRotation = true; }
-
         /// <summary>One fixed step: forces and gravity, then drag as Box2D applies it (v *= 1/(1+dt·drag)), then the move.</summary>
         internal void Integrate(float dt)
         {
@@ -118,7 +94,7 @@ namespace UnityEngine
             float torque = m_torque;
             m_force = Vector2.zero;
             m_torque = 0f;
-            if (bodyType == RigidbodyType2D.Static) { m_hasMovePosition = m_hasMoveRotation = false; return; }
+            if (bodyType == RigidbodyType2D.Static) return;
             if (IsDynamic)
             {
                 m_velocity += (Physics2D.gravity * gravityScale + force / m_mass) * dt;
@@ -130,11 +106,9 @@ namespace UnityEngine
 
             var t = transform;
             Vector3 p = t.position;
-            Vector2 next = m_hasMovePosition ? m_movePosition : new Vector2(p.x + m_velocity.x * dt, p.y + m_velocity.y * dt);
+            var next = new Vector2(p.x + m_velocity.x * dt, p.y + m_velocity.y * dt);
             if (next.x != p.x || next.y != p.y) t.position = new Vector3(next.x, next.y, p.z);
-            if (m_hasMoveRotation) t.rotation = Quaternion.Euler(0f, 0f, m_moveRotation);
-            else if (m_angularVelocity != 0f) t.rotation = Quaternion.AngleAxis(m_angularVelocity * dt, Vector3.forward) * t.rotation;
-            m_hasMovePosition = m_hasMoveRotation = false;
+            if (m_angularVelocity != 0f) t.rotation = Quaternion.AngleAxis(m_angularVelocity * dt, Vector3.forward) * t.rotation;
         }
 
         /// <summary>Moves the body (and its colliders) by delta, as a contact pushes it out.</summary>

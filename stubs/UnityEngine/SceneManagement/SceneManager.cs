@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement: a scene is built by the builder Host registered under its name.
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
-
     public struct Scene
     {
         public Scene(string name) { this.name = name; }

@@ -1,11 +1,9 @@
 // Stand-in for UnityEngine.UI's selectables: Selectable (interactable, target graphic, CanvasGroup rule),
-// Button (onClick on a pointer click), Toggle and ToggleGroup (isOn, onValueChanged, one-on groups),
-// Slider (value clamped to minValue..maxValue, onValueChanged on change) and InputField (text, onValueChanged,
+// Button (onClick on a pointer click), Toggle (isOn, onValueChanged),
+// Slider (value clamped to 0..1, onValueChanged on change) and InputField (text, onValueChanged,
 // onEndEdit when editing ends: on losing the selection or on disable). Nothing is drawn; the transitions of
 // colours and sprites are not modelled.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -18,8 +16,6 @@ namespace UnityEngine.UI
         [SerializeField] private Graphic m_TargetGraphic;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
         protected bool isPointerDown { get; private set; }
 
         /// <summary>Interactable, and no CanvasGroup above (up to one that ignores its parents) forbids it.</summary>
@@ -52,11 +48,6 @@ namespace UnityEngine.UI
         {
             if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false;
         }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
-        }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -78,55 +69,20 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler
     {
-        public enum ToggleTransition { None, Fade }
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] private bool m_IsOn;
-        [SerializeField] private ToggleGroup m_Group;
-
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
-        public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         public bool isOn { get => m_IsOn; set => Set(value, true); }
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set
-            {
-                SetToggleGroup(value, true);
-            }
-        }
-
-        private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
-        {
-            if (m_Group != null) m_Group.UnregisterToggle(this);
-            if (setMemberValue) m_Group = newGroup;
-            if (newGroup != null && IsActive())
-            {
-                newGroup.RegisterToggle(this);
-                if (m_IsOn) newGroup.NotifyToggleOn(this);
-            }
-        }
-
         private void Set(bool value, bool sendCallback)
         {
             if (m_IsOn == value) return;
             m_IsOn = value;
-            // In an active group one toggle stays on unless the group allows all off.
-            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive()
-                && (m_IsOn || !m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
-            {
-                m_IsOn = true;
-                m_Group.NotifyToggleOn(this, sendCallback);
-            }
             if (sendCallback) onValueChanged.Invoke(m_IsOn);
         }
-
-        protected virtual void OnEnable() => SetToggleGroup(m_Group, false);
-        protected virtual void OnDisable() => SetToggleGroup(null, false);
 
         /// <summary>A left click on an active, interactable toggle flips it.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -137,84 +93,24 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ToggleGroup : UIBehaviour
-    {
-        [SerializeField] private bool m_AllowSwitchOff;
-        private List<Toggle> m_Toggles = new List<Toggle>();
-
-        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
-
-        public void RegisterToggle(Toggle toggle)
-        {
-            if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle);
-        }
-
-        public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
-
-        /// <summary>Turns off every other toggle of the group.</summary>
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            foreach (var other in m_Toggles.ToList())
-            {
-                if (other == toggle || !other) continue;
-                if (sendCallback) other.isOn = false;
-                else other.SetIsOnWithoutNotify(false);
-            }
-        }
-
-        public bool AnyTogglesOn() => m_Toggles.Any(t => t && t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t && t.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool allow = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToList())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = allow;
-        }
-    }
-
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] private float m_MinValue;
-        [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
-
-        public Direction direction = Direction.LeftToRight;
         public RectTransform fillRect;
         public RectTransform handleRect;
         public SliderEvent onValueChanged = new SliderEvent();
 
-        public float minValue { get => m_MinValue; set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value, true); } } }
-        public float maxValue { get => m_MaxValue; set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value, true); } } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value, true); } } }
-
         public virtual float value
         {
-            get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
+            get => m_Value;
             set => Set(value, true);
         }
 
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
         protected virtual void Set(float input, bool sendCallback)
         {
-            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers) v = Mathf.Round(v);
+            float v = Mathf.Clamp(input, 0f, 1f);
             if (m_Value == v) return;
             m_Value = v;
             if (sendCallback) onValueChanged.Invoke(v);
@@ -228,27 +124,20 @@ namespace UnityEngine.UI
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         [SerializeField] protected string m_Text = "";
-        [SerializeField] private int m_CharacterLimit;
 
         public Text textComponent;
         public Graphic placeholder;
         public ContentType contentType = ContentType.Standard;
-        public bool readOnly;
         public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
 
         public bool isFocused { get; private set; }
 
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        /// <summary>Longest text the field takes (0: no limit); applies to the text set afterwards.</summary>
-        public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Math.Max(0, value); }
 
         private void SetText(string value, bool sendCallback)
         {
             value ??= "";
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
             if (m_Text == value) return;
             m_Text = value;
             if (textComponent != null) textComponent.text = contentType == ContentType.Password || contentType == ContentType.Pin ? new string('*', value.Length) : value;
