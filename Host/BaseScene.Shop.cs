@@ -198,7 +198,7 @@ namespace Host
             Wiring.Set(shop, "m_lootboxArea", (RectTransform)Child(pages[1], "Items").transform);
             Wiring.Set(shop, "m_offersArea", (RectTransform)Child(pages[2], "Items").transform);
             Button(go, "Close", shop.Close);
-            Wiring.Set(shop, "m_loadingSpinner", Child(go, "LoadingSpinner", false));
+            Wiring.Set(shop, "m_loadingSpinner", Spinner(go));
 
             Wiring.Set(shop, "m_itemPrefab", IAPItemPrefab());
             Wiring.Set(shop, "m_starterBundlePrefab", StarterBundlePrefab());

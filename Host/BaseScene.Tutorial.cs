@@ -1,8 +1,9 @@
 // The Base scene's tutorial pieces: the TutorialManager (a root object; it stays across scenes while the tutorial
 // runs) with its Tutorial prefab (the background, the dialog that is tapped to go on, the name field, the reward
 // amounts), the finger prefab and the empty garage slots' note, and the overlay's loading spinner that the name
-// step shows. The same prefab is put into the race scene by TutorialManager.SpawnRaceTutorial, so, as a prefab
-// asset of Unity's, it outlives the scene: it is made once, under a holder of its own kept by DontDestroyOnLoad.
+// step shows, drawn over all the overlay. The same prefab is put into the race scene by
+// TutorialManager.SpawnRaceTutorial, so, as a prefab asset of Unity's, it outlives the scene: it is made once, under a
+// holder of its own kept by DontDestroyOnLoad.
 using Shared.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,7 +17,10 @@ namespace Host
 
         static partial void Tutorial()
         {
-            Child(Overlay, "LoadingSpinner", false);
+            // Drawn over the whole overlay, the tutorial's dialog too, by a canvas of its own that sorts above it.
+            var spinner = Spinner(Overlay).AddComponent<Canvas>();
+            spinner.overrideSorting = true;
+            spinner.sortingOrder = 1;
 
             if (!s_tutorialAssets)
             {

@@ -92,6 +92,17 @@ namespace Host
             return button;
         }
 
+        /// <summary>A loading spinner, saved hidden: a graphic stretched over its parent, so that, shown, it catches the taps on what it lies over.</summary>
+        public static GameObject Spinner(GameObject parent)
+        {
+            var rect = Wiring.Add<Image>(parent, "LoadingSpinner").rectTransform;
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
+            rect.sizeDelta = Vector2.zero;
+            rect.gameObject.SetActive(false);
+            return rect.gameObject;
+        }
+
         /// <summary>Missing art: a blank sprite.</summary>
         public static Sprite Blank() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
 

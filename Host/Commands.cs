@@ -59,13 +59,100 @@ namespace Host
             return go;
         }
 
+        /// <summary>
+        /// A tap as Unity's input module plays it: the press, then a frame, then the release, whose click goes to the
+        /// target only when nothing that catches taps has come over it meanwhile. An object with a collider and no UI
+        /// handler is sent Unity's OnMouseDown instead.
+        /// </summary>
         private static void Click(GameObject target)
         {
-            var data = new PointerEventData(EventSystem.current) { position = target.transform.position };
-            if (ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler) != null) return;
-            // Off the UI, Unity sends OnMouseDown to the scripts of an object with a collider.
-            if (target.GetComponent<Collider2D>() == null) throw new ArgumentException(target.name + " takes no click");
-            foreach (var script in target.GetComponents<MonoBehaviour>()) Runtime.Send(script, "OnMouseDown");
+            if (ExecuteEvents.GetEventHandler<IPointerClickHandler>(target) == null)
+            {
+                if (target.GetComponent<Collider2D>() == null) throw new ArgumentException(target.name + " takes no click");
+                foreach (var script in target.GetComponents<MonoBehaviour>()) Runtime.Send(script, "OnMouseDown");
+                return;
+            }
+            var data = Press(target, target.transform.position);
+            Runtime.Step(Frame);
+            Release(target, data);
+        }
+
+        /// <summary>
+        /// A finger's press on what is under it at target: the selection moves (what is selected is deselected unless the
+        /// press is on it; a pressed Selectable selects itself), then pointer down.
+        /// </summary>
+        private static PointerEventData Press(GameObject target, Vector2 position)
+        {
+            var over = Over(target);
+            var data = new PointerEventData(EventSystem.current) { position = position, pressPosition = position, eligibleForClick = true };
+            var system = EventSystem.current;
+            if (system != null && ExecuteEvents.GetEventHandler<ISelectHandler>(over) != system.currentSelectedGameObject) system.SetSelectedGameObject(null, data);
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler)
+                ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+            data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
+            return data;
+        }
+
+        /// <summary>The finger's release: pointer up on what was pressed, and a click when what is under the finger by now takes
+        /// it and is what was pressed (a drag that moved takes no click).</summary>
+        private static void Release(GameObject target, PointerEventData data)
+        {
+            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+            var clicked = ExecuteEvents.GetEventHandler<IPointerClickHandler>(Over(target));
+            if (data.eligibleForClick && !data.dragging && clicked != null && clicked == data.pointerPress)
+                ExecuteEvents.Execute(clicked, data, ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>
+        /// What a finger on target is over: target, or a cover drawn over it that catches taps, such as a loading spinner: an
+        /// active graphic stretched over its parent, lying over what its parent holds, or over the whole screen when that
+        /// parent is a root canvas.
+        /// </summary>
+        private static GameObject Over(GameObject target)
+        {
+            var place = Place(target.transform);
+            foreach (var cover in Object.FindObjectsOfType<UnityEngine.UI.Graphic>())
+            {
+                var rect = cover.rectTransform;
+                if (!cover.isActiveAndEnabled || rect.parent == null || rect.anchorMin != Vector2.zero || rect.anchorMax != Vector2.one) continue;
+                var parentCanvas = rect.parent.GetComponent<Canvas>();
+                bool wholeScreen = parentCanvas != null && parentCanvas.isRootCanvas;
+                if (!wholeScreen && !IsPrefix(Place(rect.parent), place)) continue;
+                int bySorting = SortingOrder(rect).CompareTo(SortingOrder(target.transform));
+                if (bySorting > 0 || bySorting == 0 && Compare(Place(rect), place) > 0) return cover.gameObject;
+            }
+            return target;
+        }
+
+        /// <summary>Unity draws canvases by the sorting order of a root canvas, or of a nested one that overrides sorting;
+        /// what is under no canvas is in the world, drawn before them.</summary>
+        private static int SortingOrder(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                var canvas = t.GetComponent<Canvas>();
+                if (canvas != null && (canvas.isRootCanvas || canvas.overrideSorting)) return canvas.sortingOrder;
+            }
+            return int.MinValue;
+        }
+
+        /// <summary>An object's place in the hierarchy: its root's index among the roots, then the sibling index at each
+        /// level down. Within a canvas, a later place is drawn over an earlier one.</summary>
+        private static List<int> Place(Transform t)
+        {
+            var place = new List<int>();
+            for (; t.parent != null; t = t.parent) place.Insert(0, t.parent.Cast<Transform>().ToList().IndexOf(t));
+            place.Insert(0, Runtime.Roots().ToList().IndexOf(t.gameObject));
+            return place;
+        }
+
+        private static bool IsPrefix(List<int> prefix, List<int> place) => prefix.Count <= place.Count && prefix.SequenceEqual(place.Take(prefix.Count));
+
+        private static int Compare(List<int> a, List<int> b)
+        {
+            for (int i = 0; i < Math.Min(a.Count, b.Count); i++)
+                if (a[i] != b[i]) return a[i].CompareTo(b[i]);
+            return a.Count.CompareTo(b.Count);
         }
 
         /// <summary>Frames a drag takes, one pointer move a frame.</summary>
@@ -80,11 +167,8 @@ namespace Host
         private static void Drag(GameObject target, float dx, float dy)
         {
             var position = new Vector2(Screen.width / 2f, Screen.height / 2f);
-            var data = new PointerEventData(EventSystem.current) { position = position, pressPosition = position, eligibleForClick = true };
             Input.SetTouches(new Touch { position = position, phase = TouchPhase.Began });
-            data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler)
-                ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
-            data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(target);
+            var data = Press(target, position);
             Runtime.Step(Frame);
 
             var delta = new Vector2(dx, dy);
@@ -111,8 +195,7 @@ namespace Host
 
             data.delta = Vector2.zero;
             Input.SetTouches(new Touch { position = data.position, phase = TouchPhase.Ended });
-            ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-            if (data.eligibleForClick && !data.dragging) ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+            Release(target, data);
             if (data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
             data.dragging = false;
             Input.SetTouches();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's canvas types: Canvas (render mode, scale factor), CanvasGroup and
+// Stand-in for UnityEngine's canvas types: Canvas (render mode, scale factor, sorting), CanvasGroup and
 // RenderMode. A root canvas that is not in world space keeps its RectTransform the size of the screen in
 // its own units (screen size / scaleFactor, scaled by scaleFactor and centred on the screen's pixels), as
 // Unity's overlay canvas does; a screen-space-camera canvas is placed the same way. Nothing is drawn.
@@ -12,6 +12,9 @@ namespace UnityEngine
         private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         private float m_ScaleFactor = 1f;
         public float referencePixelsPerUnit = 100f;
+        /// <summary>A nested canvas that overrides sorting is drawn by its own sortingOrder, as a root canvas is.</summary>
+        public bool overrideSorting;
+        public int sortingOrder;
 
         public RenderMode renderMode
         {

@@ -60,11 +60,11 @@ namespace Game.Tests
                 // The third race, a plain one.
                 "click RaceButton", "wait 2", "click StartButton", "wait 40", "click Continue", "wait 3",
                 "click ResultPanel", "wait 1", "click LootDialog", "wait 1", "show Tutorial(Clone)",
-                // The defending car (a tap where the finger points: on the strongest car's button), the name (typed, the keyboard's
-                // Done ends its edit), the profile and the reward.
+                // The defending car (a tap where the finger points: on the strongest car's button), the name (typed, sent by tapping
+                // the dialog: the press ends the field's edit and the spinner catches the release), the profile and the reward.
                 "click Tutorial(Clone)/Dialog", "wait 1", "click GarageButton", "wait 2", "click Tutorial(Clone)/Dialog", "wait 1",
                 "show GarageWindow", "click TutorialFinger(Clone)", "wait 2",
-                "click Tutorial(Clone)/Dialog", "wait 1", "call InputField.set_text Speedy", "call InputField.DeactivateInputField", "wait 2", "show OverlayCanvas",
+                "click Tutorial(Clone)/Dialog", "wait 1", "call InputField.set_text Speedy", "click Tutorial(Clone)/Dialog", "wait 2", "show OverlayCanvas",
                 "click ProfileButton", "wait 5", "show CurrencyBar(Clone)", "click Tutorial(Clone)/Dialog", "wait 0.5", "show Tutorial(Clone)", "wait 6", "show", "quit");
 
             Assert.Contains("Welcome to your racing base!", After(output, "show Tutorial(Clone)"));

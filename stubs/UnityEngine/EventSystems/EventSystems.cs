@@ -21,6 +21,7 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
     public class BaseEventData
@@ -66,6 +67,7 @@ namespace UnityEngine.EventSystems
             }
         }
         public bool alreadySelecting { get; private set; }
+        public GameObject currentSelectedGameObject => m_CurrentSelected;
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, null);
 

@@ -10,7 +10,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler
     {
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
@@ -48,6 +48,9 @@ namespace UnityEngine.UI
         {
             if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false;
         }
+
+        /// <summary>A selectable takes the selection; the input module keeps it when the press is on it.</summary>
+        public virtual void OnSelect(BaseEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler
