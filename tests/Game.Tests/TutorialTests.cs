@@ -112,7 +112,9 @@ namespace Game.Tests
                 "call InputField.set_text ab", "call InputField.DeactivateInputField", "wait 1", "show Tutorial(Clone)/Dialog",
                 "call InputField.set_text shithead", "click Tutorial(Clone)/Dialog", "wait 1", "show Tutorial(Clone)/Dialog",
                 "call InputField.set_text speedy", "click Tutorial(Clone)/Dialog", "wait 1", "show Tutorial(Clone)/Dialog",
-                "call InputField.set_text Slick", "click Tutorial(Clone)/Dialog", "wait 2", "show OverlayCanvas", "quit");
+                // A refusal ends the edit: the field is tapped to edit again, and Done sends.
+                "click Tutorial(Clone)/Dialog/NameField", "call InputField.set_text Slick", "call InputField.DeactivateInputField", "wait 2",
+                "show OverlayCanvas", "quit");
 
             Assert.Matches($@"What should other racers call you\?""\n\s+NameField  ""{Environment.UserName}""", After(output, "show Tutorial(Clone)/Dialog"));
             Assert.Matches(@"That name is not valid\. Try another one\.""\n\s+NameField  ""ab""", After(output, "show Tutorial(Clone)/Dialog", 1));

@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.EventSystems: UIBehaviour, the event data (BaseEventData, PointerEventData),
-// EventSystem (current, selection: the object that loses it is sent OnDeselect), the pointer and drag handler
-// interfaces, and ExecuteEvents, with which the Host program delivers pointer events to the handlers of an
-// object and its parents, as Unity's input module does. There is no input module or raycaster: the Host
-// names the object it taps or drags.
+// EventSystem (current, selection: the object that loses it is sent OnDeselect, the one that takes it
+// OnSelect), the pointer and drag handler interfaces, and ExecuteEvents, with which the Host program delivers
+// pointer events to the handlers of an object and its parents, as Unity's input module does. There is no
+// input module or raycaster: the Host names the object it taps or drags.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,6 +77,7 @@ namespace UnityEngine.EventSystems
             alreadySelecting = true;
             ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
             m_CurrentSelected = selected;
+            ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
             alreadySelecting = false;
         }
 
@@ -98,6 +99,7 @@ namespace UnityEngine.EventSystems
         public static Action<IBeginDragHandler, BaseEventData> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
         public static Action<IDragHandler, BaseEventData> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
         public static Action<IEndDragHandler, BaseEventData> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
+        public static Action<ISelectHandler, BaseEventData> selectHandler { get; } = (h, d) => h.OnSelect(d);
         public static Action<IDeselectHandler, BaseEventData> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
 
         public static T ValidateEventData<T>(BaseEventData data) where T : class

@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.UI's selectables: Selectable (interactable, target graphic, CanvasGroup rule),
 // Button (onClick on a pointer click), Toggle (isOn, onValueChanged),
-// Slider (value clamped to 0..1, onValueChanged on change) and InputField (text, onValueChanged,
-// onEndEdit when editing ends: on losing the selection or on disable). Nothing is drawn; the transitions of
-// colours and sprites are not modelled.
+// Slider (value clamped to 0..1, onValueChanged on change) and InputField (text, onValueChanged; editing
+// starts when it takes the selection or a click, and onEndEdit is sent when it ends: on losing the selection
+// or on disable). Nothing is drawn; the transitions of colours and sprites are not modelled.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -120,7 +120,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class InputField : Selectable, IDeselectHandler
+    public class InputField : Selectable, IPointerClickHandler, IDeselectHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
@@ -162,6 +162,14 @@ namespace UnityEngine.UI
             if (!isFocused) return;
             isFocused = false;
             onEndEdit.Invoke(m_Text);
+        }
+
+        public override void OnSelect(BaseEventData eventData) => ActivateInputField();
+
+        /// <summary>A tap on the field is its own: editing starts again, and the tap reaches no button it sits in.</summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
         }
 
         public virtual void OnDeselect(BaseEventData eventData) => DeactivateInputField();
