@@ -73,7 +73,7 @@ namespace Base.UI
         // and a base of 100 coins, the cost is 2^3 * 100 = 800.
         var rarity = (Rarity) Mathf.Max((int) OriginalCar.Rarity, (int) Victim.Rarity);
 
-        var multiplier = Mathf.Pow(TitleData.Get<float>("Car", "Merge cost", "Multiplier"), (float) (int) rarity);
+        var multiplier = Mathf.Pow(TitleData.Get<float>("Car", "Merge cost", "Multiplier"), (int) rarity);
         var baseCost = multiplier * TitleData.Get<float>("Car", "Merge cost", "Base", "Coins");
         return baseCost.Round();
       }
@@ -86,7 +86,7 @@ namespace Base.UI
         // Same formula as MergeCoinCost, with the metal base in place of the coin base.
         var rarity = (Rarity) Mathf.Max((int) OriginalCar.Rarity, (int) Victim.Rarity);
 
-        var multiplier = Mathf.Pow(TitleData.Get<float>("Car", "Merge cost", "Multiplier"), (float) (int) rarity);
+        var multiplier = Mathf.Pow(TitleData.Get<float>("Car", "Merge cost", "Multiplier"), (int) rarity);
         var baseCost = multiplier * TitleData.Get<float>("Car", "Merge cost", "Base", "Metal");
         return baseCost.Round();
       }

@@ -25,8 +25,8 @@ public class IAPItem : MonoBehaviour
 		}
 		set
 		{
-			((TMP_Text)m_sizeLabel).text = $"{value.Size} {"\n <size=100%>" + Shared.Utilities.TextUtils.Diamond}";
-			((TMP_Text)m_priceLabel).text = value.PriceString;
+			m_sizeLabel.text = $"{value.Size} {"\n <size=100%>" + Shared.Utilities.TextUtils.Diamond}";
+			m_priceLabel.text = value.PriceString;
 			m_item = value;
 		}
 	}

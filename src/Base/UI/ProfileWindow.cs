@@ -105,7 +105,7 @@ namespace Base.UI
 			m_leagueProgressionText.text = Shared.Logic.Player.RatingToString + "/" + Shared.Logic.Player.NextLeagueRequirementToString;
 			// Float division gives a fill fraction for the slider. It relies on
 			// NextLeagueRequirement being nonzero.
-			m_leagueProgressionSlider.value = (float)Shared.Logic.Player.Rating / (float)Shared.Logic.Player.NextLeagueRequirement;
+			m_leagueProgressionSlider.value = (float)Shared.Logic.Player.Rating / Shared.Logic.Player.NextLeagueRequirement;
 			m_ratingHeaderText.text = Localizations.I.Translate("RATING_HEADER");
 
 			m_statsText.text = Localizations.I.Translate("PROFILE_STATS");

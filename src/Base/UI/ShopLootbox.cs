@@ -37,8 +37,8 @@ public class ShopLootbox : MonoBehaviour
 			// changes which name is shown.
 			int index = LootboxTypes.GetIndex(value);
 			string key = $"LOOTBOX_NAME_{index}";
-			((TMP_Text)m_nameLabel).text = Localizations.I.Translate(key);
-			((TMP_Text)m_priceLabel).text = $"{value.PurchasePrice} {TextUtils.Diamond}";
+			m_nameLabel.text = Localizations.I.Translate(key);
+			m_priceLabel.text = $"{value.PurchasePrice} {TextUtils.Diamond}";
 			m_image.sprite = m_lootboxSprites.Get(value);
 			m_type = value;
 		}

@@ -72,7 +72,7 @@ namespace Base.UI.CarList
 			get
 			{
 				RectTransform rectTransform = (RectTransform)FindObjectOfType<CanvasScaler>().transform;
-				return (rectTransform.rect.width - m_carDistance.x * (float)(m_carsPerRow + 1)) / (float)m_carsPerRow;
+				return (rectTransform.rect.width - m_carDistance.x * (m_carsPerRow + 1)) / m_carsPerRow;
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace Base.UI.CarList
 		/// </summary>
 		private static float OffsetFromSizeAndDistance(float size, float distance, int index)
 		{
-			return (float)index * size + (float)(index + 1) * distance;
+			return index * size + (index + 1) * distance;
 		}
 
 		private void PlaceSlot(RectTransform slot, int index)
@@ -235,7 +235,7 @@ namespace Base.UI.CarList
 			// Content height counts whole rows of cells plus the top and bottom offsets; e.g. 7
 			// cars at 3 per row make 3 rows.
 			int num = (ShowEmptySlots ? Capacity : cars.Count);
-			float y = m_topOffset + m_bottomOffset + Mathf.Ceil((float)num / (float)m_carsPerRow) * (m_carSize.y + m_carDistance.y);
+			float y = m_topOffset + m_bottomOffset + Mathf.Ceil((float)num / m_carsPerRow) * (m_carSize.y + m_carDistance.y);
 			m_content.sizeDelta = new Vector2(0f, y);
 		}
 
@@ -254,7 +254,7 @@ namespace Base.UI.CarList
 					num++;
 				}
 			}
-			float y = m_topOffset + m_bottomOffset + Mathf.Ceil((float)num / (float)m_carsPerRow) * (m_carSize.y + m_carDistance.y);
+			float y = m_topOffset + m_bottomOffset + Mathf.Ceil((float)num / m_carsPerRow) * (m_carSize.y + m_carDistance.y);
 			m_content.sizeDelta = new Vector2(0f, y);
 		}
 

@@ -79,7 +79,7 @@ namespace Base.UI.CarList
 
 		private static float OffsetFromSizeAndDistance(float size, float distance, int index)
 		{
-			return (float)index * size + (float)(index + 1) * distance;
+			return index * size + (index + 1) * distance;
 		}
 
 		private void PlaceSlot(RectTransform slot, int index)
@@ -116,7 +116,7 @@ namespace Base.UI.CarList
 					num++;
 				}
 			}
-			float y = Mathf.Ceil((float)num / 3f) * (m_carSize.y + m_carDistance.y);
+			float y = Mathf.Ceil(num / 3f) * (m_carSize.y + m_carDistance.y);
 			m_content.sizeDelta = new Vector2(0f, y);
 		}
 
