@@ -106,10 +106,10 @@ namespace Base.UI
 			while (m_remainingTime.TotalSeconds > 0.0)
 			{
 				m_upgradeTimeText.text = TimeUtils.TimeSpanToString(m_remainingTime);
-				int num = MathUtils.RushCost((int)m_remainingTime.TotalSeconds);
-				if (num != m_rushCost)
+				int newRushCost = MathUtils.RushCost((int)m_remainingTime.TotalSeconds);
+				if (newRushCost != m_rushCost)
 				{
-					m_rushCost = num;
+					m_rushCost = newRushCost;
 					m_rushCostText.text = TextUtils.Diamond + m_rushCost;
 					this.OnRushCostChanged?.Invoke();
 				}
@@ -128,8 +128,7 @@ namespace Base.UI
 			m_cancelButton.gameObject.SetActive(!m_cancelButton.gameObject.activeSelf);
 			m_rushButton.gameObject.SetActive(!m_rushButton.gameObject.activeSelf);
 			Base.Buildings.Building.Deselect();
-			BuildingCountdown[] array = UnityEngine.Object.FindObjectsOfType<BuildingCountdown>();
-			foreach (BuildingCountdown buildingCountdown in array)
+			foreach (BuildingCountdown buildingCountdown in UnityEngine.Object.FindObjectsOfType<BuildingCountdown>())
 			{
 				if (!(buildingCountdown == this))
 				{

@@ -106,16 +106,16 @@ namespace Base.UI.CarList
 		{
 			get
 			{
-				List<Car> list = new List<Car>();
-				foreach (Transform item in m_content)
+				List<Car> cars = new List<Car>();
+				foreach (Transform child in m_content)
 				{
-					Car component = item.GetComponent<Car>();
-					if (component != null)
+					Car car = child.GetComponent<Car>();
+					if (car != null)
 					{
-						list.Add(component);
+						cars.Add(car);
 					}
 				}
-				return list;
+				return cars;
 			}
 		}
 
@@ -123,15 +123,15 @@ namespace Base.UI.CarList
 		{
 			get
 			{
-				List<GameObject> list = new List<GameObject>();
-				foreach (Transform item in m_content)
+				List<GameObject> slots = new List<GameObject>();
+				foreach (Transform child in m_content)
 				{
-					if (item.GetComponent<Car>() == null)
+					if (child.GetComponent<Car>() == null)
 					{
-						list.Add(item.gameObject);
+						slots.Add(child.gameObject);
 					}
 				}
-				return list;
+				return slots;
 			}
 		}
 
@@ -208,10 +208,10 @@ namespace Base.UI.CarList
 
 		private void PlaceEmptySlot(int index)
 		{
-			GameObject gameObject = Instantiate(m_emptySlotPrefab, m_content);
-			RectTransform slot = (RectTransform)gameObject.transform;
+			GameObject emptySlot = Instantiate(m_emptySlotPrefab, m_content);
+			RectTransform slot = (RectTransform)emptySlot.transform;
 			PlaceSlot(slot, index);
-			m_carObjects.Add(gameObject);
+			m_carObjects.Add(emptySlot);
 		}
 
 		/// <summary>
@@ -234,8 +234,8 @@ namespace Base.UI.CarList
 			}
 			// Content height counts whole rows of cells plus the top and bottom offsets; e.g. 7
 			// cars at 3 per row make 3 rows.
-			int num = (ShowEmptySlots ? Capacity : cars.Count);
-			float y = m_topOffset + m_bottomOffset + Mathf.Ceil((float)num / m_carsPerRow) * (m_carSize.y + m_carDistance.y);
+			int slotCount = (ShowEmptySlots ? Capacity : cars.Count);
+			float y = m_topOffset + m_bottomOffset + Mathf.Ceil((float)slotCount / m_carsPerRow) * (m_carSize.y + m_carDistance.y);
 			m_content.sizeDelta = new Vector2(0f, y);
 		}
 
@@ -243,18 +243,18 @@ namespace Base.UI.CarList
 		{
 			ClearCarList();
 			m_cars = cars.OrderByDescending((Shared.Cars.Car c) => c.PowerRating).ToList();
-			int num = 0;
+			int placedCount = 0;
 			for (int i = 0; i < m_cars.Count; i++)
 			{
 				// Only cars with at most 4 stars and a rarity below the workshop level are listed;
-				// num packs them into consecutive slots.
+				// placedCount packs them into consecutive slots.
 				if (m_cars[i].Stars <= 4 && (int)m_cars[i].Rarity < Base.Buildings.Workshop.I.Level)
 				{
-					PlaceWorkshopCar(num, m_cars[i]);
-					num++;
+					PlaceWorkshopCar(placedCount, m_cars[i]);
+					placedCount++;
 				}
 			}
-			float y = m_topOffset + m_bottomOffset + Mathf.Ceil((float)num / m_carsPerRow) * (m_carSize.y + m_carDistance.y);
+			float y = m_topOffset + m_bottomOffset + Mathf.Ceil((float)placedCount / m_carsPerRow) * (m_carSize.y + m_carDistance.y);
 			m_content.sizeDelta = new Vector2(0f, y);
 		}
 
@@ -277,10 +277,10 @@ namespace Base.UI.CarList
 		{
 			for (int i = 0; i < m_content.childCount; i++)
 			{
-				Car component = m_content.GetChild(i).GetComponent<Car>();
-				if (component != null && component.IsUsable)
+				Car car = m_content.GetChild(i).GetComponent<Car>();
+				if (car != null && car.IsUsable)
 				{
-					return component;
+					return car;
 				}
 			}
 			return null;

@@ -52,16 +52,16 @@ namespace Base.UI.CarList
 		{
 			get
 			{
-				List<Car> list = new List<Car>();
-				foreach (Transform item in m_content)
+				List<Car> cars = new List<Car>();
+				foreach (Transform child in m_content)
 				{
-					Car component = item.GetComponent<Car>();
-					if (component != null)
+					Car car = child.GetComponent<Car>();
+					if (car != null)
 					{
-						list.Add(component);
+						cars.Add(car);
 					}
 				}
-				return list;
+				return cars;
 			}
 		}
 
@@ -102,21 +102,21 @@ namespace Base.UI.CarList
 
 		/// <summary>
 		/// Unlike CarList, this keeps the given order and sizes the content by the placed count
-		/// num; e.g. 4 eligible cars give 2 rows.
+		/// placedCount; e.g. 4 eligible cars give 2 rows.
 		/// </summary>
 		private void CreateCarList()
 		{
 			ClearCarList();
-			int num = 0;
+			int placedCount = 0;
 			for (int i = 0; i < m_cars.Count; i++)
 			{
 				if (m_cars[i].Stars <= 4 && (int)m_cars[i].Rarity < Buildings.Workshop.I.Level)
 				{
-					PlaceCar(num, m_cars[i]);
-					num++;
+					PlaceCar(placedCount, m_cars[i]);
+					placedCount++;
 				}
 			}
-			float y = Mathf.Ceil(num / 3f) * (m_carSize.y + m_carDistance.y);
+			float y = Mathf.Ceil(placedCount / 3f) * (m_carSize.y + m_carDistance.y);
 			m_content.sizeDelta = new Vector2(0f, y);
 		}
 
