@@ -10,9 +10,9 @@ namespace Base.UI
     {
         private void Start()
         {
-            var offsetMin = (transform as RectTransform).anchoredPosition;
-            offsetMin.y = -OverlayCanvas.ScaledCurrencyBarHeight;
-            (transform as RectTransform).anchoredPosition = offsetMin;
+            var anchoredPosition = (transform as RectTransform).anchoredPosition;
+            anchoredPosition.y = -OverlayCanvas.ScaledCurrencyBarHeight;
+            (transform as RectTransform).anchoredPosition = anchoredPosition;
         }
     }
 }

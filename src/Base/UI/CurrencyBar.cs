@@ -162,11 +162,11 @@ namespace Base.UI
 				var data = BuildingDataContainer.Vault;
 				// The smaller of the two protected fractions is shown so the message does not
 				// overstate the protection for either currency; e.g. 0.2 and 0.3 are shown as 20.
-				var protectionPer100 = Mathf.Min(
+				var protectedFraction = Mathf.Min(
 					data.ProtectedCoinsFraction,
 					data.ProtectedMetalFraction
 				);
-				MessageBox.Show("MESSAGE_MAX_CURRENCY_NO_VAULT", localized, 100f * protectionPer100);
+				MessageBox.Show("MESSAGE_MAX_CURRENCY_NO_VAULT", localized, 100f * protectedFraction);
 			}
 
 			// Set after either message, so exceeding the limit of the other currency does not show

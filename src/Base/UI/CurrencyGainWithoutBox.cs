@@ -188,8 +188,8 @@ namespace Base.UI
         {
             // y = 1920 / 2 - box height - offset. With a box height of 100 and an offset of 20,
             // that is 960 - 100 - 20 = 840 above centre.
-            float spriteHeight = REFERENCE_SCREEN_HEIGHT / 2f - m_rewardBoxSize.y - m_currencyTextYOffset;
-            return new Vector2(x, spriteHeight);
+            float y = REFERENCE_SCREEN_HEIGHT / 2f - m_rewardBoxSize.y - m_currencyTextYOffset;
+            return new Vector2(x, y);
         }
 
         Vector2 GetRewardStartPosition()
@@ -198,8 +198,8 @@ namespace Base.UI
             Vector2 lootboxCenter = ((RectTransform) m_lootboxImage.transform).anchoredPosition;
             // Shifts y by the pivot's distance from centre times the reference height. With
             // pivot.y 1: 0.5 - 1 = -0.5, so y rises by 960. With pivot.y 0.5 it is unchanged.
-            float targetPosY = 0.5f - ((RectTransform) m_lootboxImage.transform).pivot.y;
-            lootboxCenter.y -= targetPosY * REFERENCE_SCREEN_HEIGHT;
+            float pivotDelta = 0.5f - ((RectTransform) m_lootboxImage.transform).pivot.y;
+            lootboxCenter.y -= pivotDelta * REFERENCE_SCREEN_HEIGHT;
             return lootboxCenter;
         }
 
