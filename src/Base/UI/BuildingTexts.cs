@@ -321,17 +321,17 @@ namespace Base.UI
 				HeaderString = Translate("HEADQUARTERS_HEADER")
 			};
 
-			string builingsString = string.Empty;
+			string buildingsString = string.Empty;
 
 			// Newly unlocked buildings are listed only when the dictionary has an entry for the
 			// next level. Otherwise the income line stands alone.
 			if (headquarters.NewBuildings.ContainsKey(headquarters.Level + 1))
 			{
-				builingsString += Translate("HEADQUARTERS_UPGRADE_BUILDINGS",
+				buildingsString += Translate("HEADQUARTERS_UPGRADE_BUILDINGS",
 					headquarters.NewBuildings[headquarters.Level+1].Name) + "\n\n";
 			}
 
-			headquartersUpgrade.StatsString = builingsString + Translate("HEADQUARTERS_UPGRADE_INCOME",
+			headquartersUpgrade.StatsString = buildingsString + Translate("HEADQUARTERS_UPGRADE_INCOME",
 				headquarters.NextLevelIncome + TextUtils.Coin, "(<color=green>+" + (headquarters.NextLevelIncome - headquarters.Income) + "</color>)");
 
 			return headquartersUpgrade;

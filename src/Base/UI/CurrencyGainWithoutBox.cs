@@ -161,27 +161,27 @@ namespace Base.UI
 
         IEnumerator ISpawnReward(string rewardString)
         {
-            var o = new GameObject("Reward");
-            var text = o.AddComponent<TMPro.TextMeshProUGUI>();
+            var rewardObject = new GameObject("Reward");
+            var text = rewardObject.AddComponent<TMPro.TextMeshProUGUI>();
             text.fontSize = 60;
             text.text = rewardString;
-            o.transform.SetParent(transform);
-            ((RectTransform) o.transform).anchoredPosition = GetRewardStartPosition();
-            ((RectTransform) o.transform).sizeDelta = m_rewardBoxSize;
-            o.transform.rotation = Quaternion.Euler(0, 0, m_initialRewardAngle);
+            rewardObject.transform.SetParent(transform);
+            ((RectTransform) rewardObject.transform).anchoredPosition = GetRewardStartPosition();
+            ((RectTransform) rewardObject.transform).sizeDelta = m_rewardBoxSize;
+            rewardObject.transform.rotation = Quaternion.Euler(0, 0, m_initialRewardAngle);
             // SetParent keeps world scale by default, so local scale is reset after parenting.
-            o.transform.localScale = Vector3.one;
+            rewardObject.transform.localScale = Vector3.one;
 
-            LeanTween.move((RectTransform) o.transform, m_rewardShowPosition, m_stage1Duration)
+            LeanTween.move((RectTransform) rewardObject.transform, m_rewardShowPosition, m_stage1Duration)
                 .setEase(LeanTweenType.easeOutCubic);
             // Turning by the negative start angle over the same duration leaves the text upright
             // when it arrives.
-            LeanTween.rotateAroundLocal((RectTransform) o.transform, Vector3.forward, -m_initialRewardAngle,
+            LeanTween.rotateAroundLocal((RectTransform) rewardObject.transform, Vector3.forward, -m_initialRewardAngle,
                 m_stage1Duration);
 
             // Waiting the full stage makes the returned transform sit at the show position.
             yield return new WaitForSeconds(m_stage1Duration);
-            yield return (RectTransform) o.transform;
+            yield return (RectTransform) rewardObject.transform;
         }
 
         Vector2 GetCurrencyTextPosition(int x)

@@ -264,14 +264,14 @@ namespace Base.UI
 
         private CarStars CreateStars(Transform car)
         {
-            var s = Instantiate(m_starsPrefab, car);
-            RectTransform t = (RectTransform)s.transform;
+            var stars = Instantiate(m_starsPrefab, car);
+            RectTransform t = (RectTransform)stars.transform;
             t.anchorMin = new Vector2(0.5f, 0f);
             t.anchorMax = new Vector2(0.5f, 0f);
             t.pivot = new Vector2(0.5f, 0f);
             t.anchoredPosition = m_starAreaPosition;
             t.sizeDelta = m_starAreaSize;
-            return s;
+            return stars;
         }
 
         private static void SetLabelText(Transform transform, string labelPath, string text)

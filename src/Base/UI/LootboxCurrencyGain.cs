@@ -140,27 +140,27 @@ namespace Base.UI
 
         private IEnumerator ISpawnReward(string rewardString)
         {
-            GameObject o = new GameObject("Reward");
-            TextMeshProUGUI text = o.AddComponent<TextMeshProUGUI>();
+            GameObject rewardObject = new GameObject("Reward");
+            TextMeshProUGUI text = rewardObject.AddComponent<TextMeshProUGUI>();
             text.fontSize = 60;
             text.text = rewardString;
 
-            o.transform.SetParent(transform);
-            ((RectTransform)o.transform).anchoredPosition = GetRewardStartPosition();
-            ((RectTransform)o.transform).sizeDelta = m_rewardBoxSize;
-            o.transform.rotation = Quaternion.Euler(0f, 0f, m_initialRewardAngle);
-            o.transform.localScale = Vector3.one;
-            LeanTween.move((RectTransform)o.transform, m_rewardShowPosition, m_stage1Duration)
+            rewardObject.transform.SetParent(transform);
+            ((RectTransform)rewardObject.transform).anchoredPosition = GetRewardStartPosition();
+            ((RectTransform)rewardObject.transform).sizeDelta = m_rewardBoxSize;
+            rewardObject.transform.rotation = Quaternion.Euler(0f, 0f, m_initialRewardAngle);
+            rewardObject.transform.localScale = Vector3.one;
+            LeanTween.move((RectTransform)rewardObject.transform, m_rewardShowPosition, m_stage1Duration)
                 .setEase(LeanTweenType.easeOutCubic);
             // Rotating by the negative start angle over the same time leaves the text upright when
             // it reaches its show position.
-            LeanTween.rotateAroundLocal((RectTransform)o.transform, Vector3.forward, -m_initialRewardAngle,
+            LeanTween.rotateAroundLocal((RectTransform)rewardObject.transform, Vector3.forward, -m_initialRewardAngle,
                 m_stage1Duration);
             yield return new WaitForSeconds(m_stage1Duration);
 
             // The last yielded value is the coroutine's result, read through CoroutineWithData by
             // the caller.
-            yield return o.transform as RectTransform;
+            yield return rewardObject.transform as RectTransform;
         }
 
         private Vector2 GetCurrencyTextPosition(int x)

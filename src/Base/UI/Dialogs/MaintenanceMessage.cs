@@ -38,9 +38,9 @@ namespace Base.UI.Dialogs
         {
             var canvas = GameObject.FindWithTag("Canvas");
             var maintenanceMessage = canvas.transform.Find("Content/MaintenanceMessage").gameObject;
-            var mm = maintenanceMessage.GetComponent<MaintenanceMessage>();
+            var message = maintenanceMessage.GetComponent<MaintenanceMessage>();
             // Set before activation so that the first countdown tick uses the new time.
-            mm.MaintenanceStart = maintenanceStart;
+            message.MaintenanceStart = maintenanceStart;
             maintenanceMessage.SetActive(true);
         }
         
