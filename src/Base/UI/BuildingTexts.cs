@@ -38,12 +38,12 @@ namespace Base.UI
 			public string StatsString;
 
 			/// <summary>
-			/// Despite the name this holds the raw coin cost as an int, so UpgradeWindow can
+			/// The raw coin cost as an int, so UpgradeWindow can
 			/// compare it with the balance before formatting it.
 			/// </summary>
-			public int CoinCostString;
+			public int CoinCost;
 
-			public int MetalCostString;
+			public int MetalCost;
 
 			public string DiamondCostString;
 
@@ -55,8 +55,8 @@ namespace Base.UI
 			{
 				// Shows the level the upgrade leads to, so a level 3 building reads as level 4.
 				LevelString = Translate("UPGRADE_LEVEL_TEXT", building.Level + 1);
-				CoinCostString = building.UpgradeCoinCost;
-				MetalCostString = building.UpgradeMetalCost;
+				CoinCost = building.UpgradeCoinCost;
+				MetalCost = building.UpgradeMetalCost;
 				DiamondCostString = building.InstantUpgradeCost.ToString();
 				// The "g" TimeSpan format drops leading zero units, so 3725 seconds prints as
 				// 1:02:05. UpgradeTime is read as whole seconds.

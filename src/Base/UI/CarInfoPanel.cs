@@ -110,7 +110,7 @@ namespace Base.UI
             m_mergeButton.gameObject.SetActive(Player.Cars.Any(mergePred) && !InMission(car));
             if (m_car.RepairTimeRemaining() > 0)
             {
-                StartCoroutine(IUpdateUpgradeCost());
+                StartCoroutine(IUpdateRepairCost());
             }
             else
             {
@@ -171,7 +171,7 @@ namespace Base.UI
             }
         }
 
-        private IEnumerator IUpdateUpgradeCost()
+        private IEnumerator IUpdateRepairCost()
         {
             m_repairButton.gameObject.SetActive(true);
             var timeRemaining = m_car.RepairTimeRemaining();

@@ -122,19 +122,19 @@ namespace Base.UI
 
 			// A cost equal to the balance counts as affordable. Only the color changes, and the
 			// button stays interactable.
-			if (buildingUpgrade.CoinCostString > Currencies.I.Coins.Balance)
+			if (buildingUpgrade.CoinCost > Currencies.I.Coins.Balance)
 			{
 				m_coinCostText.color = Color.red;
 			}
 
-			m_coinCostText.text = TextUtils.IntToCurrency(buildingUpgrade.CoinCostString);
+			m_coinCostText.text = TextUtils.IntToCurrency(buildingUpgrade.CoinCost);
 
-			if (buildingUpgrade.MetalCostString > Currencies.I.Metal.Balance)
+			if (buildingUpgrade.MetalCost > Currencies.I.Metal.Balance)
 			{
 				m_metalCostText.color = Color.red;
 			}
 
-			m_metalCostText.text = TextUtils.IntToCurrency(buildingUpgrade.MetalCostString);
+			m_metalCostText.text = TextUtils.IntToCurrency(buildingUpgrade.MetalCost);
 
 			m_diamondCostText.text = buildingUpgrade.DiamondCostString;
 
