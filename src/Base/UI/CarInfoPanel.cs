@@ -97,10 +97,10 @@ namespace Base.UI
             // Maps speeds 5.8 to 15.6 onto a bar from 0.1 to 1, so an empty bar still shows a
             // sliver; Lerp clamps t, so values outside the range pin to an end. Speed 10.7 gives t
             // 0.5 and a bar of 0.55.
-            m_speedBar.value = Mathf.Lerp(0.1f, 1f, (car.MaximumSpeed - 5.8f) / 9.8f);
+            m_speedBar.value = Mathf.Lerp(0.1f, 1f, (car.MaximumSpeed - MinSpeed) / (MaxSpeed - MinSpeed));
             // Inverted: acceleration 1.35 gives a full bar and 4 gives 0.1, so a lower value fills
             // more. Acceleration 2.675 gives t 0.5 and a bar of 0.55.
-            m_accelerationBar.value = Mathf.Lerp(1f, 0.1f, (car.Acceleration - 1.35f) / 2.65f);
+            m_accelerationBar.value = Mathf.Lerp(1f, 0.1f, (car.Acceleration - MaxAcceleration) / (MinAcceleration - MaxAcceleration));
             m_handlingBar.value = 0.4f;
             // A merge partner must share the model, be a different car, and not be in the active
             // mission.

@@ -255,7 +255,7 @@ namespace Base.UI.CarList
 		{
 			// Durability is shown out of 4 segments. Below full, the time until the next segment
 			// is repaired is appended.
-			int maxDurability = 4;
+			int maxDurability = Shared.Cars.Car.MaxDurability;
 			if (durability == maxDurability)
 			{
 				m_durabilityText.text = string.Format("{0}/{0}", maxDurability);
@@ -272,7 +272,7 @@ namespace Base.UI.CarList
 			int durability = m_car.GetDurability();
 			// Polls once a second until full. The tile is reactivated as soon as durability rises
 			// above zero, and the loop ends at 4.
-			while (durability < 4)
+			while (durability < Shared.Cars.Car.MaxDurability)
 			{
 				yield return new WaitForSeconds(1f);
 				if (durability != m_car.GetDurability())
