@@ -49,7 +49,7 @@ namespace Base.UI.Dialogs.Facebook
             // linking error.
             FacebookManager.GetAccessToken(token =>
             {
-                PlayerPrefs.SetInt("LoginMethod", 1); // Has to be set before reload
+                PlayerPrefs.SetInt("LoginMethod", (int)Shared.PlayFab.PlayFabManager.LoginMethod.Facebook); // Has to be set before reload
 
                 TransitionHandler.I.LoadScene("LoadingScreen");
             },
