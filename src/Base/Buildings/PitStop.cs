@@ -77,7 +77,7 @@ namespace Base.Buildings
         {
             Dictionary<Rarity, int> repairTimes = new Dictionary<Rarity, int>();
             LitJson.JsonData data = TitleData.Data["Car"]["Repair time"];
-            foreach (KeyValuePair<string, LitJson.JsonData> item in (System.Collections.IEnumerable)data)
+            foreach (KeyValuePair<string, LitJson.JsonData> item in data)
             {
                 repairTimes.Add((Rarity)System.Enum.Parse(typeof(Rarity), item.Key), int.Parse((string)item.Value));
             }
