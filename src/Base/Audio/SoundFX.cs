@@ -31,9 +31,7 @@ namespace Base.Audio
 		{
 			// FindObjectsOfTypeAll also returns inactive buttons, so hidden menus get the click
 			// sound too; buttons created after Start get none.
-			var buttons = Resources.FindObjectsOfTypeAll<Button>();
-
-			foreach (var button in buttons)
+			foreach (var button in Resources.FindObjectsOfTypeAll<Button>())
 			{
 				button.onClick.AddListener(PlayButtonSound);
 			}

@@ -119,8 +119,7 @@ namespace Base.Input
         {
             // GetComponentsInChildren also returns m_buildings itself, so its own position is part
             // of the bounce box.
-            Transform[] buildingTransforms = m_buildings.GetComponentsInChildren<Transform>();
-            foreach (Transform building in buildingTransforms)
+            foreach (Transform building in m_buildings.GetComponentsInChildren<Transform>())
             {
                 if (building.position.x > m_bounceMaxX)
                     m_bounceMaxX = building.position.x;
