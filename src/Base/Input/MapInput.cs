@@ -34,7 +34,7 @@ namespace Base.Input
             // The first factor starts at 3 and falls to 1 over the first 0.2 s of a drag, so a
             // quick flick moves the map further. The second rises from min to max pan speed as
             // orthographic size goes from 3 to 6, so zoomed out pans faster.
-            get { return Mathf.Lerp(3, 1, m_dragTime / 0.2f) * Mathf.Lerp(m_minPanSpeed, m_maxPanSpeed, (Camera.main.orthographicSize - 3) / 3); }
+            get { return Mathf.Lerp(3, 1, m_dragTime / 0.2f) * Mathf.Lerp(m_minPanSpeed, m_maxPanSpeed, (Camera.main.orthographicSize - MaxZoom) / (MinZoom - MaxZoom)); }
         }
 
         private float CameraX
