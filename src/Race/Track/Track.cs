@@ -165,18 +165,18 @@ namespace Race.Track
             }
            
             //How many points after each spline point to generate
-            int temp = splinePoints.Length * 10;
+            int sampleCount = splinePoints.Length * 10;
 
             float lastPointDistance = 0;
             Vector3 currentPoint = Vector3.zero;
             Vector3 previousPoint = Vector3.zero;
 
             //First generate points in the middle
-            for (int i = 0; i <= temp; i++)
+            for (int i = 0; i <= sampleCount; i++)
             {
-                currentPoint = GetPoint((float)i / (float)temp, splinePoints);
+                currentPoint = GetPoint((float)i / (float)sampleCount, splinePoints);
 
-                if(i == 0 || i == temp)
+                if(i == 0 || i == sampleCount)
                 {
                     centerPoints.Add(currentPoint);
                 }
@@ -287,19 +287,19 @@ namespace Race.Track
             // Two extra point sets form the road edges around the driving lanes; GenerateWaypoints
             // later removes them.
             List<Vector2>[] trackPoints = SplinePointsToVector2(TrackPoints, m_numberOfLanes + 2, 0.5f, TrackWidth);
-            List<Vector2>[] wall1Points = SplinePointsToVector2(LeftWallPoints, 3, 0.5f, WallWidth);
-            List<Vector2>[] wall2Points = SplinePointsToVector2(RightWallPoints, 3, 0.5f, WallWidth);
+            List<Vector2>[] leftWallPoints = SplinePointsToVector2(LeftWallPoints, 3, 0.5f, WallWidth);
+            List<Vector2>[] rightWallPoints = SplinePointsToVector2(RightWallPoints, 3, 0.5f, WallWidth);
 
             GenerateRoad(trackPoints);
             GenerateWall(LeftWallPoints, GameObject.Find("LeftWall"));
             GenerateWall(RightWallPoints, GameObject.Find("RightWall"));
             // The off-road area lies between the wall's inner edge and the road's left edge.
-            GenerateOffRoad(wall1Points[wall1Points.Length-1], trackPoints[0], GameObject.Find("LeftOffRoad"), m_leftOffRoadMaterial);
-            GenerateOffRoad(trackPoints[trackPoints.Length-1], wall2Points[0], GameObject.Find("RightOffRoad"), m_rightOffRoadMaterial);
+            GenerateOffRoad(leftWallPoints[leftWallPoints.Length-1], trackPoints[0], GameObject.Find("LeftOffRoad"), m_leftOffRoadMaterial);
+            GenerateOffRoad(trackPoints[trackPoints.Length-1], rightWallPoints[0], GameObject.Find("RightOffRoad"), m_rightOffRoadMaterial);
 
             if (m_generateOffRoadMesh)
             {
-                GenerateOffRoadMesh(wall1Points[1], wall2Points[1], GameObject.Find("LeftOffRoad"), m_leftOffRoadMaterial);
+                GenerateOffRoadMesh(leftWallPoints[1], rightWallPoints[1], GameObject.Find("LeftOffRoad"), m_leftOffRoadMaterial);
             }
 
             GenerateFixedObstacles();
@@ -423,16 +423,16 @@ namespace Race.Track
             int middlePoints = trackPoints.Length / 2;
 
             //Checkpoint is the start line
-            int checkPointTemp = trackPoints[middlePoints].Count / 4;
-            checkPoint.transform.localPosition = trackPoints[middlePoints][checkPointTemp];
-            checkPoint.transform.rotation = GetRotation(trackPoints[middlePoints][checkPointTemp + 1] - trackPoints[middlePoints][checkPointTemp]);
+            int checkPointIndex = trackPoints[middlePoints].Count / 4;
+            checkPoint.transform.localPosition = trackPoints[middlePoints][checkPointIndex];
+            checkPoint.transform.rotation = GetRotation(trackPoints[middlePoints][checkPointIndex + 1] - trackPoints[middlePoints][checkPointIndex]);
 
             checkPoint = GameObject.Find("Checkpoint_2");
 
             //Checkpoint2 is the finish line
-            checkPointTemp = trackPoints[middlePoints].Count * 3 / 4;
-            checkPoint.transform.localPosition = trackPoints[middlePoints][checkPointTemp];
-            checkPoint.transform.rotation = GetRotation(trackPoints[middlePoints][checkPointTemp + 1] - trackPoints[middlePoints][checkPointTemp]);
+            checkPointIndex = trackPoints[middlePoints].Count * 3 / 4;
+            checkPoint.transform.localPosition = trackPoints[middlePoints][checkPointIndex];
+            checkPoint.transform.rotation = GetRotation(trackPoints[middlePoints][checkPointIndex + 1] - trackPoints[middlePoints][checkPointIndex]);
 
             GameObject startLine = GameObject.Find("StartLine");
 
@@ -492,14 +492,14 @@ namespace Race.Track
 
         private void GenerateOffRoad(List<Vector2> leftSide, List<Vector2> rightSide, GameObject offRoadObject, Material material)
         {
-            List<Vector2> temp = new List<Vector2>(leftSide);
+            List<Vector2> outline = new List<Vector2>(leftSide);
             // Reversing one side makes the polygon outline run down the left edge and back up the
             // right edge without crossing itself.
-            temp.Reverse();
-            temp.AddRange(rightSide);
+            outline.Reverse();
+            outline.AddRange(rightSide);
 
             PolygonCollider2D collider = offRoadObject.GetComponent<PolygonCollider2D>();
-            collider.points = temp.ToArray();
+            collider.points = outline.ToArray();
         }
 
         private void GenerateOffRoadMesh(List<Vector2> leftSide, List<Vector2> rightSide, GameObject offRoadObject, Material material)
@@ -528,8 +528,8 @@ namespace Race.Track
 
         private void GenerateBackgroundMesh()
         {
-            Mesh road1 = GameObject.Find("Road").GetComponent<MeshFilter>().sharedMesh;
-            Bounds bounds = road1.bounds;
+            Mesh roadMesh = GameObject.Find("Road").GetComponent<MeshFilter>().sharedMesh;
+            Bounds bounds = roadMesh.bounds;
 
             GameObject background = GameObject.CreatePrimitive(PrimitiveType.Quad);
 
@@ -550,7 +550,7 @@ namespace Race.Track
 
             background.name = "Background";
             background.transform.parent = parent;
-            background.transform.position = road1.bounds.center;
+            background.transform.position = roadMesh.bounds.center;
             background.transform.position += Vector3.forward;
 
             // Pads the quad by 20 units beyond the road bounds on each axis.
