@@ -138,7 +138,7 @@ namespace Race.Cars
         {
             float maxSpeed = Car.MaximumSpeed * m_cheatMultiplier;
 
-            maxSpeed *= Mathf.Lerp(1f, MaxOffRoadPenalty, (float)m_wheelsOffRoad / 4f);
+            maxSpeed *= Mathf.Lerp(1f, MaxOffRoadPenalty, m_wheelsOffRoad / 4f);
 
             if (m_rigidbody.velocity.magnitude >= maxSpeed)
                 return;

@@ -212,7 +212,7 @@ namespace Race.Cars
 
             // Each off-road wheel trigger lowers the cap linearly: 0 wheels gives 100%, 2 give
             // 90%, 4 give 80% of top speed.
-            maxSpeed *= Mathf.Lerp(1f, MaxOffRoadPenalty, (float)m_wheelsOffRoad / 4f);
+            maxSpeed *= Mathf.Lerp(1f, MaxOffRoadPenalty, m_wheelsOffRoad / 4f);
 
 
             if (m_rigidbody.velocity.magnitude >= maxSpeed)

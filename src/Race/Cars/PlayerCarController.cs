@@ -247,7 +247,7 @@ namespace Race.Cars
         {
             float maxSpeed = Car.MaximumSpeed * m_boost.SpeedMultiplier;
 
-            maxSpeed *= Mathf.Lerp(1f, MaxOffRoadPenalty, (float)m_wheelsOffRoad / 4f);
+            maxSpeed *= Mathf.Lerp(1f, MaxOffRoadPenalty, m_wheelsOffRoad / 4f);
 
             if (m_rigidbody.velocity.magnitude >= maxSpeed)
                 return;

@@ -53,7 +53,7 @@ namespace Race.Cars
         {
             // E.g. 100 waypoints and a point of 0.2 give a bonus going from start to end value
             // across waypoints 0 to 20.
-            m_cheatMultiplier = Mathf.Lerp(m_startingCheatMultiplier, m_finalCheatMultiplier, m_currentWaypoint / ((float)Race.Game.I.Waypoints[m_lane].Count * StopCheatingPoint));
+            m_cheatMultiplier = Mathf.Lerp(m_startingCheatMultiplier, m_finalCheatMultiplier, m_currentWaypoint / (Race.Game.I.Waypoints[m_lane].Count * StopCheatingPoint));
         }
 
         private void Start()

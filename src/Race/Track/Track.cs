@@ -174,7 +174,7 @@ namespace Race.Track
             //First generate points in the middle
             for (int i = 0; i <= sampleCount; i++)
             {
-                currentPoint = GetPoint((float)i / (float)sampleCount, splinePoints);
+                currentPoint = GetPoint((float)i / sampleCount, splinePoints);
 
                 if(i == 0 || i == sampleCount)
                 {
