@@ -356,7 +356,7 @@ namespace Race.Cars
             {
                 // Impact strength is the closing speed along the contact normal; glancing touches
                 // of 2 or less are ignored.
-                var force = Mathf.Abs(Vector3.Dot((Vector3)collision.contacts[0].normal, (Vector3)collision.relativeVelocity));
+                var force = Mathf.Abs(Vector3.Dot(collision.contacts[0].normal, collision.relativeVelocity));
 
                 if (force > 2f)
                 {

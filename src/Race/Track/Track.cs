@@ -143,7 +143,7 @@ namespace Race.Track
                 i *= 3;
             }
 
-            return (Vector2)Bezier.GetPoint(points[i], points[i + 1], points[i + 2], points[i + 3], t);
+            return Bezier.GetPoint(points[i], points[i + 1], points[i + 2], points[i + 3], t);
         }
 
         /// <summary>
@@ -251,10 +251,10 @@ namespace Race.Track
 
             for (int i = 0; i < count; i++)
             {
-                vertices.Add((Vector3)leftPoints[Mathf.RoundToInt(i * leftStep)]);
-                vertices.Add((Vector3)rightPoints[Mathf.RoundToInt(i * rightStep)]);
-                vertices.Add((Vector3)leftPoints[Mathf.RoundToInt((i + 1) * leftStep)]);
-                vertices.Add((Vector3)rightPoints[Mathf.RoundToInt((i + 1) * rightStep)]);
+                vertices.Add(leftPoints[Mathf.RoundToInt(i * leftStep)]);
+                vertices.Add(rightPoints[Mathf.RoundToInt(i * rightStep)]);
+                vertices.Add(leftPoints[Mathf.RoundToInt((i + 1) * leftStep)]);
+                vertices.Add(rightPoints[Mathf.RoundToInt((i + 1) * rightStep)]);
 
                 uvs.Add(new Vector2(0f, 0));
                 uvs.Add(new Vector2(1f, 0));
