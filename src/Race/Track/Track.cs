@@ -87,8 +87,7 @@ namespace Race.Track
         private const float StartingPositionsLeftOffsetX = -0.8f;
         private const float StartingPositionsRightOffsetX = 0.8f;
         /// <summary>
-        /// Indices into Waypoints; SetStartingPositions writes 1 and 3 as literals and does not
-        /// read these constants.
+        /// Indices into Waypoints of the lanes the grid's left and right slots take.
         /// </summary>
         private const int StartingPositionsLeftLane = 1;
         private const int StartingPositionsRightLane = 3;
@@ -568,7 +567,7 @@ namespace Race.Track
                 // Even-numbered cars take lane 1 on the left and odd-numbered cars lane 3 on the
                 // right, each placed 1 unit further back than the one before. The car with index 2
                 // sits at y offset -1.1 + -2 = -3.1.
-                StartingPositions.Add(new StartingPosition((i%2==0?1:3), i, StartLinePosition + new Vector2((i%2==0? StartingPositionsLeftOffsetX:StartingPositionsRightOffsetX),StartingPositionsFirstOffsetY + StartingPositionsOffsetY*i), Quaternion.identity));
+                StartingPositions.Add(new StartingPosition((i%2==0?StartingPositionsLeftLane:StartingPositionsRightLane), i, StartLinePosition + new Vector2((i%2==0? StartingPositionsLeftOffsetX:StartingPositionsRightOffsetX),StartingPositionsFirstOffsetY + StartingPositionsOffsetY*i), Quaternion.identity));
                 FindClosestWaypoint(StartingPositions[i]);
             }
         }
