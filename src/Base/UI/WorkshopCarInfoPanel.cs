@@ -187,7 +187,7 @@ namespace Base.UI
 
         private IEnumerator IUpgrade()
         {
-            var request = Server.Server.Post("cars/upgrade", new bs<string>(m_car.ID));
+            var request = Server.Server.Post("cars/upgrade", new Communication.Structs.Body<string>(m_car.ID));
             
             yield return request.SendWebRequest();
 

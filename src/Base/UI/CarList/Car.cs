@@ -291,7 +291,7 @@ namespace Base.UI.CarList
 
 		private IEnumerator ISendDefendingCarToServer()
 		{
-			var request = Server.Server.Post("cars/set-active", new bs<string>(CarData.ID));
+			var request = Server.Server.Post("cars/set-active", new Communication.Structs.Body<string>(CarData.ID));
 			yield return request.SendWebRequest();
 			
 			Server.Server.DisposeRequest(request);
