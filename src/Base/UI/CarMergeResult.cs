@@ -105,7 +105,7 @@ namespace Base.UI
         
         IEnumerator IMergeFlow()
         {  
-            var request = Server.Server.Post("cars/merge", new bp<string, string>(OriginalCar.ID, VictimCar.ID));
+            var request = Server.Server.Post("cars/merge", new PairBody<string, string>(OriginalCar.ID, VictimCar.ID));
             var mergeOp = request.SendWebRequest();
 
             // Captured before OriginalCar.Update below overwrites them; the upgrade animation and
