@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using playfabmodels = PlayFab.ClientModels;
+using PlayFabModels = PlayFab.ClientModels;
 
 namespace Shared.IAP
 {
@@ -61,7 +61,7 @@ namespace Shared.IAP
             m_storeController.InitiatePurchase(item.Name);
         }
 
-        private void StoreLoaded(IList<playfabmodels.StoreItem> store)
+        private void StoreLoaded(IList<PlayFabModels.StoreItem> store)
         {
             m_items.Clear();
             foreach (var storeItem in store)
@@ -86,7 +86,7 @@ namespace Shared.IAP
             UnityPurchasing.Initialize(this, builder);
         }
 
-        private void CatalogLoaded(IList<playfabmodels.CatalogItem> catalog)
+        private void CatalogLoaded(IList<PlayFabModels.CatalogItem> catalog)
         {
             foreach (var item in m_items)
             {
