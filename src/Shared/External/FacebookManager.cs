@@ -79,7 +79,7 @@ namespace Shared.External
         {
             PlayFabManager.UnlinkFacebookAccount(() =>
             {
-                PlayerPrefs.SetInt(LoginMethodKey, 0);
+                PlayerPrefs.SetInt(LoginMethodKey, (int)PlayFabManager.LoginMethod.Auto);
                 callback();
             });
         }
@@ -93,7 +93,7 @@ namespace Shared.External
             {
                 FB.LogOut();
             }
-            PlayerPrefs.SetInt(LoginMethodKey, 0);
+            PlayerPrefs.SetInt(LoginMethodKey, (int)PlayFabManager.LoginMethod.Auto);
         }
 
         private static Error ToError(PlayFabErrorCode code)
