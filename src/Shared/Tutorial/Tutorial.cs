@@ -242,19 +242,19 @@ namespace Shared.Tutorial
 
         private string GetDialogText(int step, bool allowAlternativeText)
         {
-            string text;
+            string key;
             // The flag is cleared only when an alternative key exists for the step, so it stays
             // set until such a step is reached.
             if (allowAlternativeText && ShowAlternativeText && m_alternativeDialogKeys.ContainsKey(step))
             {
-                text = m_alternativeDialogKeys[step];
+                key = m_alternativeDialogKeys[step];
                 ShowAlternativeText = false;
             }
             else
             {
-                text = m_dialogKeys[step];
+                key = m_dialogKeys[step];
             }
-            return text != null ? Localizations.I.Translate(text) : string.Empty;
+            return key != null ? Localizations.I.Translate(key) : string.Empty;
         }
 
         private void ShowDialogText()
@@ -482,9 +482,9 @@ namespace Shared.Tutorial
 
             GameObject canvas = GameObject.FindWithTag("Canvas");
             m_emptyGarageSlotsText = Instantiate(m_emptyGarageSlotTextPrefab, canvas.transform);
-            string key = Localizations.I.Translate("TUTORIAL_EMPTY_GARAGE_SLOTS");
+            string format = Localizations.I.Translate("TUTORIAL_EMPTY_GARAGE_SLOTS");
             // The localized text is a format string whose {0} receives the number of empty slots.
-            string text = string.Format(key, images.Count);
+            string text = string.Format(format, images.Count);
             m_emptyGarageSlotsText.GetComponentInChildren<TextMeshProUGUI>().text = text;
             m_emptyGarageSlotsText.GetComponentInChildren<Button>().onClick.AddListener(() =>
             {
