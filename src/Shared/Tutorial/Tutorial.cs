@@ -226,8 +226,7 @@ namespace Shared.Tutorial
         {
             if (TutorialManager.I.Base)
             {
-                NavbarButton[] buttons = UnityEngine.Object.FindObjectsOfType<NavbarButton>();
-                foreach (NavbarButton b in buttons)
+                foreach (NavbarButton b in UnityEngine.Object.FindObjectsOfType<NavbarButton>())
                 {
                     b.gameObject.SetActive(false);
                 }
