@@ -1,4 +1,4 @@
-// The garage area of the Base scene (issues 7 and 8), built in code as the scene file would hold it: the
+// The garage area of the Base scene, built in code as the scene file would hold it: the
 // car-tile and car-list prefabs, the garage's navbar button and window (car info panel, sell prompt, merge
 // window and merge result), and the windows of the visitable buildings (workshop with its car panel,
 // research lab). Car sprites are missing art: the sprite list is empty.

@@ -1,4 +1,4 @@
-// The Base scene's mission pieces (issue 10), built in code as the scene file would hold them: the missions
+// The Base scene's mission pieces, built in code as the scene file would hold them: the missions
 // button with its panel of mission cards (and the Missions object that fills it), the mission card prefab, the
 // mission window (car choice with its confirm prompt, the booked car, the reward brackets, the claim panel) and
 // the screen where a reward without a box flies into the currency bar. A box reward opens through the shop

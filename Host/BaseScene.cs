@@ -63,7 +63,7 @@ namespace Host
             Tutorial();
         }
 
-        // The areas of later issues, each in its own file.
+        // The areas, each in its own file.
         static partial void Construction();
         static partial void Garage();
         static partial void Shop();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The garage (issue 8): the car list, a car's details, the defending car, repairs, selling and merging.</summary>
+    /// <summary>The garage: the car list, a car's details, the defending car, repairs, selling and merging.</summary>
     public class GarageTests
     {
         /// <summary>Seed.Base with a pit stop, a research lab, a warehouse and a level 2 workshop; 2000 coins, 1000 metal, 50 diamonds.</summary>
@@ -235,7 +235,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>The visitable buildings (issue 7): the workshop's star upgrades, the research lab, the pit stop and the warehouse.</summary>
+    /// <summary>The visitable buildings: the workshop's star upgrades, the research lab, the pit stop and the warehouse.</summary>
     public class VisitTests
     {
         static string Visit(string building) => $"click {building}(Clone)\nclick {building}(Clone)/VisitableBuildingMenu(Clone)/Visit";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Missions (issue 10): the list, sending a car, following it, and the reward.</summary>
+    /// <summary>Missions: the list, sending a car, following it, and the reward.</summary>
     public class MissionTests
     {
         internal const string OpenFirst = "click MissionsButton\nwait 1\nclick MissionsPanel/Cards/MissionCard(Clone)\nwait 1";
