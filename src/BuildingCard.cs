@@ -185,12 +185,12 @@ public class BuildingCard : MonoBehaviour
 
         if (seconds >= 3600)
         {
-            result += string.Format(Localizations.I.Translate("TIME_HOURS"), Mathf.CeilToInt((float)seconds / 3600f));
+            result += string.Format(Localizations.I.Translate("TIME_HOURS"), Mathf.CeilToInt(seconds / 3600f));
             return result;
         }
         if (seconds >= 60f)
         {
-            result += string.Format(Localizations.I.Translate("TIME_MINUTES"), Mathf.CeilToInt((float)seconds / 60f));
+            result += string.Format(Localizations.I.Translate("TIME_MINUTES"), Mathf.CeilToInt(seconds / 60f));
             return result;
         }
 
